@@ -1,0 +1,79 @@
+using UnityEngine;
+
+namespace TabTale.CameraControl
+{
+    public class LinearInterpolator : PointPath, IPathInterpolator
+    {
+        private LinearInterpolator (Transform[] transforms) : base(transforms)
+        {   
+
+        }
+
+        #region IPathInterpolator implementation
+
+        public PathStatus GetNormalized(float t, out Vector3 position, out Quaternion orientation)
+        {
+            return Get (t * _length, out position, out orientation);
+        }
+        public PathStatus GetNormalized(float t, out Vector3 position)
+        {
+            Quaternion orientation;
+            return Get (t * _length, out position, out orientation);
+        }
+
+        public PathStatus Get(float t, out Vector3 position, out Quaternion orientation)
+        {
+			var pathStatus = PathStatus.OnPath;
+			
+			float mark = t;
+			if (t < 0) 
+			{
+				pathStatus = PathStatus.OutOfPath;
+				mark = 0;
+			}
+			else if (t > _length)
+			{
+				pathStatus = PathStatus.OutOfPath;
+				mark = _length;
+			}
+			
+			int markIndex = 0;
+			
+			for(; markIndex < _marks.Length; markIndex++)
+			{
+				if (_marks[markIndex] > mark)
+					break;
+			}
+			
+			if (markIndex == _marks.Length) {
+				markIndex--;
+			}
+			
+            int prevMarkIndex = markIndex - 1;
+            int nextMarkIndex = prevMarkIndex + 1;
+            
+            float nodeDistance = mark - _marks[prevMarkIndex];
+            
+            Vector3 prev = _sortedPath[prevMarkIndex].position;
+            Vector3 next = _sortedPath[nextMarkIndex].position;
+            
+            Vector3 direction = next - prev;
+            Vector3 normDir = direction.normalized;
+            
+            position = nodeDistance * normDir + prev;
+
+            orientation = Quaternion.FromToRotation(Vector3.forward, normDir);
+			
+			return pathStatus;
+        }
+		
+        #endregion
+		
+        public static LinearInterpolator Create(Transform[] transforms)
+        {
+            var interpolator = new LinearInterpolator(transforms);
+            return interpolator;
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TabTale.CityBuilders
+{
+    public class DirtContainer : GameView
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+namespace TabTale.CityBuilders
+{
+    public class HumanBuildingInteractionView : GameView
+    {
+        public float animationDuration;
+        public BuildingView buildingView;
+    }
+}
