@@ -282,6 +282,16 @@ namespace TabTale.CityBuilders {
             isRewardAnimating = false;
         }
 
+        // CityFTUE: of the buttons shown, only the first limit + 1 can be pressed; -1 lifts the limit.
+        public void SetButtonLimit(int limit) {
+            List<GroundElementMenuButtonView> shown = allButtonViews.Where(b => b.gameObject.activeSelf).ToList();
+            for (int i = 0; i < shown.Count; i++) {
+                foreach (Button button in shown[i].GetComponentsInChildren<Button>(true)) {
+                    button.interactable = limit < 0 || i <= limit;
+                }
+            }
+        }
+
         public void SelectFirstElement() {
             StartCoroutine(SelectFirstElementAfterDelay(0f));
         }

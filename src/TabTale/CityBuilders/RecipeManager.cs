@@ -337,7 +337,7 @@ namespace TabTale.CityBuilders
 
         public bool RecipeMatchesRequestType(Recipe recipe, ThoughtBubbleView.BuildingRequestType requestType) {
 
-            if (requestType == ThoughtBubbleView.BuildingRequestType.DemolishBuilding) {
+            if (requestType == ThoughtBubbleView.BuildingRequestType.CleanBuilding) {
                 return recipe.cleanable;
             }
 

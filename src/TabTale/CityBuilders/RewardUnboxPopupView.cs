@@ -447,7 +447,7 @@ namespace TabTale.CityBuilders
 					// Air Elements
 					string[] airAssets = Enum.GetNames(typeof(AirElementType));
 					List<string> tempList = Enum.GetNames(typeof(RewardItemType)).Intersect(airAssets).ToList<string>();
-					tempList.Remove("Empty");
+					tempList.RemoveAll(n => Enum.Parse(typeof(RewardItemType), n).Equals(RewardItemType.Empty));
 					currentRewardItemType = (RewardItemType)System.Enum.Parse(typeof(RewardItemType), tempList[UnityEngine.Random.Range(0, tempList.Count)]);
 					currentRewardAmount = 1;
 				}
@@ -456,7 +456,7 @@ namespace TabTale.CityBuilders
 					// Ground Elements
 					string[] groundAssets = Enum.GetNames(typeof(GroundElementType));
 					List<string> tempList = Enum.GetNames(typeof(RewardItemType)).Intersect(groundAssets).ToList<string>();
-					tempList.Remove("Empty");
+					tempList.RemoveAll(n => Enum.Parse(typeof(RewardItemType), n).Equals(RewardItemType.Empty));
 					currentRewardItemType = (RewardItemType)System.Enum.Parse(typeof(RewardItemType), tempList[UnityEngine.Random.Range(0, tempList.Count)]);
 					currentRewardAmount = currentRewardItemType == RewardItemType.Destroy ? UnityEngine.Random.Range(3, 6) : UnityEngine.Random.Range(1, 4);
 				}

@@ -135,7 +135,7 @@ namespace TabTale.CityBuilders
                         requestingObject.AddThoughtBubble();
 
                         // record the past thought bubble requesters
-                        if (requestingObject.GetRequesterType() == IThoughtBubblesRequest.RequesterType.Building)
+                        if (requestingObject.GetRequesterType() == ThoughtBubbleRequesterType.Building)
                         {
                             this.pastBuildingRequesters.Enqueue(requestingObject);
 

@@ -903,7 +903,7 @@ namespace TabTale.CityBuilders
             }
 
             StartCoroutine(PlaceRewardItem(false, newRecipe, rewardTimeStateModel.RewardsReceived == 0 ? 6f : newRecipe.buildSeconds));
-            rewardConsumedSignal.Dispatch();
+            rewardConsumedSignal.Dispatch(newRecipe.rewardItemType);
         }
 
         IEnumerator PlaceRewardItem(bool fromScaffold, Recipe newRecipe, float scaffoldDelay)

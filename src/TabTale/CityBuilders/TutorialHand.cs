@@ -45,7 +45,7 @@ namespace TabTale.CityBuilders
             gameObject.SetActive(false);
         }
 
-        public void Point( GameObject obj, float _offset, float angle)    
+        public void Point( GameObject obj, float _offset = 0f, float angle = 0f)    
         {
             var thisPos = obj.transform.position;
             thisPos.z = gameObject.transform.position.z; 

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace CityBuildersHost
+{
+	// The scenes the game switches to and the Resources prefabs, built as Unity would load them.
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			Scene("MainMenu", MainMenuScene.Build);
+			Scene("CitySelect", CitySelectScene.Build);
+			Scene("CityView", CityViewScene.Build);
+			MainMenuScene.RegisterPrefabs();
+			CityViewScene.RegisterPrefabs();
+		}
+
+		// A scene: built in loading mode, then its empty widget and art fields get blank placeholders.
+		public static void Scene(string name, Action build)
+		{
+			EngineHost.RegisterScene(name, () =>
+			{
+				HashSet<GameObject> before = new HashSet<GameObject>(EngineHost.LiveRoots());
+				build();
+				foreach (GameObject root in EngineHost.LiveRoots().Where(r => !before.Contains(r)).ToList())
+					GameHost.FillBlanks(root);
+			});
+		}
+
+		public static void Prefab(string path, Action<GameObject> build)
+		{
+			EngineHost.RegisterPrefab(path, root =>
+			{
+				build(root);
+				GameHost.FillBlanks(root);
+			});
+		}
+
+		// A child object under parent (a UI object gets a RectTransform).
+		public static GameObject Child(GameObject parent, string name, bool ui = true)
+		{
+			GameObject go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+			if (parent != null)
+				go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		public static T Add<T>(GameObject parent, string name, bool ui = true) where T : Component
+		{
+			return Child(parent, name, ui).AddComponent<T>();
+		}
+
+		public static Camera MainCamera()
+		{
+			Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+			camera.gameObject.tag = "MainCamera";
+			return camera;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace TabTale
+{
+    public class AchievementsConfigData : IConfigData
+    {
+        public string id;
+    }
+
+    public class AchievementsConfigModel : ConfigModel<AchievementsConfigData>
+    {
+    }
+}

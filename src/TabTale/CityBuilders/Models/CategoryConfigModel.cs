@@ -1,0 +1,11 @@
+namespace TabTale
+{
+    public class CategoryConfigData : IConfigData
+    {
+        public string id;
+    }
+
+    public class CategoryConfigModel : ConfigModel<CategoryConfigData>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace TabTale
+{
+    public class LeaderboardConfigData : IConfigData
+    {
+        public string id;
+    }
+
+    public class LeaderboardConfigModel : ConfigModel<LeaderboardConfigData>
+    {
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using CityBuildersHost;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CityBuilders.Tests
+{
+	// Each test starts a fresh engine, and boots the game through the host when it needs the game.
+	public abstract class TestGame : IDisposable
+	{
+		protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "citybuilders-tests", Guid.NewGuid().ToString("N"));
+
+		protected TestGame()
+		{
+			EngineHost.Reset();
+			Directory.CreateDirectory(DataPath);
+			Application.persistentDataPath = DataPath;
+		}
+
+		protected void Boot(string platform = null)
+		{
+			GameHost.Boot(DataPath, platform);
+		}
+
+		protected static string Run(string command)
+		{
+			return GameHost.Execute(command);
+		}
+
+		public virtual void Dispose()
+		{
+			EngineHost.Reset();
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+		}
+	}
+}
