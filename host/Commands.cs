@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -13,12 +14,23 @@ namespace CityBuildersHost
 	// The host's commands, one a line: what a player does, and what the player sees.
 	public static class Commands
 	{
+		private static readonly Dictionary<string, Func<string[], string>> _more = new Dictionary<string, Func<string[], string>>();
+
+		// A command that a scene's part of the host adds (tap, drag, ...).
+		public static void Add(string name, Func<string[], string> run)
+		{
+			_more[name] = run;
+		}
+
 		public static string Run(string command, string[] args)
 		{
+			Func<string[], string> more;
+			if (_more.TryGetValue(command, out more))
+				return more(args);
 			switch (command)
 			{
 				case "help":
-					return "wait <seconds> | click <Type>.<Method> | back | pause | resume | tree [name] | prefs | quit";
+					return "wait <seconds> | click <Type>.<Method> | back | pause | resume | tree [name] | prefs | quit | " + string.Join(" | ", _more.Keys);
 				case "wait":
 					GameHost.Run(args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 1f);
 					return null;

@@ -8,10 +8,16 @@ namespace CityBuildersHost
 		public static void Build()
 		{
 			Scenes.MainCamera();
+			CityViewSky.Build();
+			CityViewResidents.Build();
+			CityViewRewards.Build();
 		}
 
 		public static void RegisterPrefabs()
 		{
+			CityViewSky.RegisterPrefabs();
+			CityViewResidents.RegisterPrefabs();
+			CityViewRewards.RegisterPrefabs();
 		}
 	}
 }
