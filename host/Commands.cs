@@ -52,7 +52,7 @@ namespace CityBuildersHost
 					GameHost.Run(0.1f);
 					return null;
 				case "quit":
-					EngineHost.QuitRequested = true;
+					Application.Quit();
 					return "bye";
 				default:
 					return "unknown command: " + command;

@@ -14,7 +14,9 @@ namespace CityBuildersHost
 			Scene("CitySelect", CitySelectScene.Build);
 			Scene("CityView", CityViewScene.Build);
 			MainMenuScene.RegisterPrefabs();
+			CitySelectScene.RegisterPrefabs();
 			CityViewScene.RegisterPrefabs();
+			Components.Register();
 		}
 
 		// A scene: built in loading mode, then its empty widget and art fields get blank placeholders.
@@ -29,13 +31,29 @@ namespace CityBuildersHost
 			});
 		}
 
+		private static readonly Dictionary<string, Action<GameObject>> _builders = new Dictionary<string, Action<GameObject>>();
+
 		public static void Prefab(string path, Action<GameObject> build)
 		{
+			_builders[path] = build;
 			EngineHost.RegisterPrefab(path, root =>
 			{
 				build(root);
 				GameHost.FillBlanks(root);
 			});
+		}
+
+		// The prefab paths registered so far.
+		public static IEnumerable<string> Registered
+		{
+			get { return _builders.Keys; }
+		}
+
+		// Adds to a prefab another part registered: more runs after its builder, before the blanks are filled.
+		public static void Extend(string path, Action<GameObject> more)
+		{
+			Action<GameObject> first = _builders[path];
+			Prefab(path, root => { first(root); more(root); });
 		}
 
 		// A child object under parent (a UI object gets a RectTransform).

@@ -257,7 +257,7 @@ namespace TabTale.CityBuilders
 				}
 
 				// OnThoughtBubbleFulfilled in this same view then clears the bubble if it is
-				// NonInteractive.
+				// a resident request.
 				thoughtBubbleFulfilledSignal.Dispatch(thoughtBubble);
 
 				PlaySound("UI/bubble_tap");
@@ -268,7 +268,7 @@ namespace TabTale.CityBuilders
 		}
 
 		/// <summary>
-		/// Ignores null and non-NonInteractive bubbles. Walk is set only when the umbrella is not
+		/// Ignores null and non-resident-request bubbles. Walk is set only when the umbrella is not
 		/// open, because the umbrella path sets Walk itself and OnRainStop handles it later.
 		/// </summary>
 		private void OnThoughtBubbleFulfilled(ThoughtBubbleView thoughtBubble)

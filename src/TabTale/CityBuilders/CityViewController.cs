@@ -363,7 +363,9 @@ namespace TabTale.CityBuilders
 
 		private IEnumerator FinishLoadingRoutine()
 		{
-			// the tiles build their buildings one frame after they are asked
+			// the tiles build their buildings one frame after they are asked and show them a frame later (junk listens
+			// for the loading's end while shown)
+			yield return null;
 			yield return null;
 			yield return null;
 
@@ -457,13 +459,28 @@ namespace TabTale.CityBuilders
 			}
 			currentRotation.z += delta.x * dragRotationSpeed;
 			ApplyView();
+			// a vertical drag slides the camera cart, when the camera rides one
+			CityCameraController cameraController = GetComponent<CityCameraController>();
+			if (cameraController != null && cameraController.cameraCart != null)
+			{
+				cameraController.OnScreenPan(delta);
+			}
 		}
 
-		// Horizontal scroll turns the city, vertical scroll zooms.
+		// Horizontal scroll turns the city, vertical scroll zooms: the camera cart along its rail when the camera rides
+		// one (CityCameraController), else the field of view.
 		public void OnScreenScroll(Vector2 delta)
 		{
 			currentRotation.z += delta.x * scrollRotationSpeed;
-			zoom = Mathf.Clamp01(zoom + delta.y * zoomStep);
+			CityCameraController cameraController = GetComponent<CityCameraController>();
+			if (cameraController != null && cameraController.cameraCart != null)
+			{
+				cameraController.OnScreenScroll(delta);
+			}
+			else
+			{
+				zoom = Mathf.Clamp01(zoom + delta.y * zoomStep);
+			}
 			ApplyView();
 		}
 
@@ -554,7 +571,10 @@ namespace TabTale.CityBuilders
 				if (Recipe.CanBeTraveledByType(building.recipe, type))
 				{
 					int tiles = BuildingView.allBuildings.Count(b => b.recipe != null && Recipe.CanBeTraveledByType(b.recipe, type));
-					if (VehicleView.allVehicles.Count < Mathf.Min(maxVehicles, tiles / travelTilesPerVehicle))
+					// the vehicles of this kind: those heading for a tile of this kind
+					int vehicles = VehicleView.allVehicles.Count(v => v.GetTargetTile() != null && v.GetTargetTile().building != null
+						&& v.GetTargetTile().building.recipe != null && Recipe.CanBeTraveledByType(v.GetTargetTile().building.recipe, type));
+					if (VehicleView.allVehicles.Count < maxVehicles && vehicles < tiles / travelTilesPerVehicle)
 					{
 						VehicleView.CreateVehicle(type, building);
 					}

@@ -304,8 +304,11 @@ namespace TabTale.CityBuilders
                 try
                 {
                     // The reward key is matched to an AirElementType name, ignoring case. A key
-                    // that names no member throws ArgumentException, which is caught, so other
-                    // reward kinds dispatch nothing.
+                    // that names no member throws ArgumentException, which is caught, and a recipe
+                    // id (a number, which Enum.Parse would take as a value) is passed over, so
+                    // other reward kinds dispatch nothing.
+                    if (char.IsDigit(lastReward.key, 0))
+                        return;
                     AirElementType tappedReward = (AirElementType)Enum.Parse(typeof(AirElementType), lastReward.key, true);
 
                     airElementClickedSignal.Dispatch(tappedReward);

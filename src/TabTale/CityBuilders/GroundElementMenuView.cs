@@ -317,7 +317,7 @@ namespace TabTale.CityBuilders {
                         recipeManager.MarkRecipeAsDiscovered(currentPaletteRecipe);
                         StartCoroutine(ShowRecipePaletteRoutine(currentPaletteRecipe, false));
                     }
-                    else
+                    else if (!char.IsDigit(element.key, 0)) // a recipe id (a number) would parse as a tool's value
                     {
                         var type = (GroundElementType)Enum.Parse(typeof(GroundElementType), element.key, true);
                         elementClickedSignal.Dispatch(type);

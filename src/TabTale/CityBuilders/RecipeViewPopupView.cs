@@ -685,7 +685,7 @@ namespace TabTale.CityBuilders
 					{
 						if(recipeManager.IsRecipeDiscovered(recipe) || fullVersionPurchased)
 						{
-							Recipe subRecipe = recipeManager.RecipeForElementTypes(recipe.recipe[i]);
+							Recipe subRecipe = recipeManager.RecipeForElementTypes(recipe.recipe[i], false);
 							List<GroundElementType> subIngredientList = subRecipe.recipe[0];
                             AddToIngredientBox(subIngredientList[0],recipe.recipe.Count,i);
 						}
@@ -885,7 +885,7 @@ namespace TabTale.CityBuilders
 			if(string.IsNullOrEmpty(recipeID))
 				return;
 
-			Recipe recipe = recipeManager.RecipeForRecipeID (recipeID);
+			Recipe recipe = recipeManager.RecipeForRecipeID (recipeID, false);
 
 			if(recipe == null)
 				return;

@@ -283,9 +283,9 @@ namespace TabTale.CityBuilders
 				{
 					airElementConsumedOnLoadSignl.Dispatch(airElementType);
 				}
-			}
 
-			StartCoroutine(CapAirObjects(airObjectView));
+				StartCoroutine(CapAirObjects(airObjectView));
+			}
 		}
 
 		public void RemoveAirObject(AirObjectView airObjectView)

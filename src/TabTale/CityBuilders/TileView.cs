@@ -953,6 +953,7 @@ namespace TabTale.CityBuilders
                 ShowInvalidEffect();
                 GameObject.Destroy(building.gameObject);
                 building = null;
+                yield break;
             }
 
             newBuildingSignal.Dispatch(building);

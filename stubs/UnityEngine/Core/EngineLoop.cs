@@ -457,6 +457,7 @@ namespace UnityEngine
             RunUpdates("Update");
             RunCoroutines(false);
             RunUpdates("LateUpdate");
+            Renderer.UpdateVisibility();
             RunCoroutines(true);
             RunDestroys();
             UnityEngine.SceneManagement.SceneManager.LoadPending();

@@ -161,5 +161,18 @@ namespace UnityEngine
         }
 
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
+
+        // Whether a corner or the centre of the box falls inside the view between the clip planes (for Renderer.isVisible).
+        internal bool Sees(Bounds b)
+        {
+            for (int i = 0; i < 9; i++)
+            {
+                Vector3 e = b.extents;
+                Vector3 p = i == 8 ? b.center : b.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
+                Vector3 v = WorldToViewportPoint(p);
+                if (v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f && v.z >= nearClipPlane && v.z <= farClipPlane) return true;
+            }
+            return false;
+        }
     }
 }

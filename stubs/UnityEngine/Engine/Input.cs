@@ -63,6 +63,7 @@ namespace UnityEngine
 
         private static readonly Track<Vector3> s_MousePosition = new Track<Vector3>(Vector3.zero);
         private static readonly Track<bool> s_MouseDown = new Track<bool>(false);
+        private static readonly Track<Vector2> s_MouseScroll = new Track<Vector2>(Vector2.zero);
         private static readonly Track<Touch[]> s_Touches = new Track<Touch[]>(new Touch[0]);
         private static readonly Dictionary<KeyCode, Track<bool>> s_Keys = new Dictionary<KeyCode, Track<bool>>();
 
@@ -71,6 +72,12 @@ namespace UnityEngine
         {
             s_MousePosition.Set(position);
             s_MouseDown.Set(buttonDown);
+        }
+
+        // Host hook (not Unity API): the mouse wheel's turn in this frame (the host sets it back to zero after a frame).
+        public static void SetMouseScroll(Vector2 delta)
+        {
+            s_MouseScroll.Set(delta);
         }
 
         // Host hook (not Unity API): the touches on the screen, with the phases the host gives them.
@@ -102,8 +109,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_MousePosition.Now; } }
 
-        // There is no wheel in the host.
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static Vector2 mouseScrollDelta { get { return s_MouseScroll.Now; } }
 
         // Only the left button (0) is fed by the host.
         public static bool GetMouseButton(int button) { return button == 0 && s_MouseDown.Now; }

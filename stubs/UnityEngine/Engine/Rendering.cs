@@ -141,7 +141,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        // Nothing is culled without a renderer, so everything counts as seen by a camera.
+        // Seen by the main camera (see UpdateVisibility); a new renderer counts as seen until the frame's end.
         public bool isVisible { get; internal set; } = true;
 
         public int sortingOrder { get; set; }
@@ -218,6 +218,26 @@ namespace UnityEngine
         }
 
         internal virtual Bounds localBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
+
+        // Once a frame after LateUpdate: a renderer on an active object is visible while it is enabled and its bounds
+        // reach into the main camera's view; on a change its object's components get OnBecameVisible/OnBecameInvisible.
+        internal static void UpdateVisibility()
+        {
+            Camera camera = Camera.main;
+            if (camera == null) return;
+            foreach (Component c in EngineLoop.components.ToArray())
+            {
+                Renderer r = c as Renderer;
+                if (r == null || r.m_Destroyed || !r.gameObject.activeInHierarchy) continue;
+                bool visible = r.enabled && camera.Sees(r.bounds);
+                if (visible == r.isVisible) continue;
+                r.isVisible = visible;
+                foreach (Component other in r.gameObject.m_Components.ToArray())
+                {
+                    if (!other.m_Destroyed && other.m_Awoken) EngineLoop.Send(other, visible ? "OnBecameVisible" : "OnBecameInvisible");
+                }
+            }
+        }
     }
 
     public class MeshRenderer : Renderer

@@ -22,6 +22,7 @@ namespace UnityEngine
         public float outTangent { get; set; }
     }
 
+    [Serializable]
     public class AnimationCurve
     {
         private readonly List<Keyframe> m_Keys = new List<Keyframe>();

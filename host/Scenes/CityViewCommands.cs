@@ -1,0 +1,195 @@
+// The city view's commands: open a city, pick a tool, tap a tile, drag and scroll the city, and what the player sees of it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using strange.extensions.context.impl;
+using TabTale;
+using TabTale.CityBuilders;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace CityBuildersHost
+{
+	public static class CityViewCommands
+	{
+		private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+		public static void Register()
+		{
+			Commands.Add("open", Open);
+			Commands.Add("tool", args => Tool(args[0]));
+			Commands.Add("tap", args => Tap(int.Parse(args[0]), int.Parse(args[1])));
+			Commands.Add("drag", args => Drag(float.Parse(args[0], Inv)));
+			Commands.Add("scroll", args => Scroll(float.Parse(args[0], Inv)));
+			Commands.Add("city", args => City(args.Length > 0 && args[0] == "all"));
+		}
+
+		public static T Get<T>()
+		{
+			return ((CrossContext)GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context).injectionBinder.GetInstance<T>();
+		}
+
+		// What choosing a city on the city select screen does (index -1: the demo city): its saved state, colours, the switch.
+		private static string Open(string[] args)
+		{
+			int index = int.Parse(args[0]);
+			CityStateManager cities = Get<CityStateManager>();
+			while (index >= cities.GetNumberOfSavedCities())
+				cities.AddNewCity();
+			Color32[][] colors = { new[] { new Color32(160, 225, 130, 255), new Color32(135, 200, 115, 255) }, new[] { new Color32(250, 200, 220, 255), new Color32(230, 175, 200, 255) } };
+			int colorCity = index < 0 ? 1 : index;
+			if (cities.cityStateModel.GetColorData(colorCity) == null)
+				cities.cityStateModel.SetColorData(colorCity, colors[colorCity % 2][0], colors[colorCity % 2][1]);
+			CityViewController.newCity = cities.IsCityEmpty(index);
+			CitySelectController.selectedCityIndex = index;
+			GameApplication.Instance.SceneManager.SwitchScene("CityView");
+			GameHost.Run(1f);
+			return City(true);
+		}
+
+		// A tap on a tool button in the menu at the bottom.
+		private static string Tool(string name)
+		{
+			GroundElementMenuButtonView button = GroundElementMenuView.Instance.allButtonViews.FirstOrDefault(b => string.Equals(b.elementType.ToString(), name, StringComparison.OrdinalIgnoreCase));
+			if (button == null)
+				return "no tool " + name + "; the tools: " + string.Join(", ", CityViewScene.Tools);
+			ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+			GameHost.Run(0.1f);
+			return Tools();
+		}
+
+		// Pointer down and up on the tile's screen point: the event system raycasts the tile's collider.
+		private static string Tap(int row, int col)
+		{
+			TileView tile = Ground.Instance[row, col];
+			Vector3 point = Camera.main.WorldToScreenPoint(tile.transform.position);
+			RaycastHit hit;
+			if (point.z <= 0f || point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height
+				|| !Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit))
+				return "tile " + row + "," + col + " is out of view (drag to turn the city)";
+			if (hit.collider.gameObject != tile.gameObject)
+				return "tile " + row + "," + col + " is hidden behind " + hit.collider.name;
+			Input.SetMouse(point, true);
+			GameHost.Run(GameHost.FrameTime);
+			Input.SetMouse(point, false);
+			GameHost.Run(0.1f);
+			return null;
+		}
+
+		// Press in the middle of the screen, move dx pixels to the side over ten frames, letting go while still moving: a
+		// flick, after which the city goes on turning.
+		private static string Drag(float dx)
+		{
+			CityViewController city = CityViewController.Instance;
+			float before = city.currentRotation.z;
+			Vector3 start = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			for (int i = 0; i <= 10; i++)
+			{
+				Input.SetMouse(start + new Vector3(dx * i / 10f, 0f, 0f), i < 10);
+				GameHost.Run(GameHost.FrameTime);
+			}
+			return string.Format(Inv, "turned {0:0.0}° -> {1:0.0}° at release", before, city.currentRotation.z);
+		}
+
+		// The mouse wheel over the city, for one frame.
+		private static string Scroll(float dy)
+		{
+			Input.SetMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f), false);
+			Input.SetMouseScroll(new Vector2(0f, dy));
+			GameHost.Run(GameHost.FrameTime);
+			Input.SetMouseScroll(Vector2.zero);
+			GameHost.Run(0.1f);
+			return string.Format(Inv, "field of view {0:0.0}", Camera.main.fieldOfView);
+		}
+
+		// The city as the player sees it: level and happiness, the view, (all: the ground and decorations,) the tools, the
+		// buildings, popups.
+		public static string City(bool all)
+		{
+			CityViewController city = CityViewController.Instance;
+			if (city == null || Ground.Instance == null)
+				return "no city open";
+			StringBuilder sb = new StringBuilder();
+			RewardButtonView reward = city.rewardButtonView;
+			sb.AppendFormat(Inv, "city {0}: level {1}, happiness {2}{3}; turned {4:0.0}°, field of view {5:0.0}, facing column {6}{7}\n", city.cityIndex,
+				reward.cityLevelText.text, reward.currentHappiness, reward.happinessMeterObj.activeInHierarchy ? "" : " (meter hidden)", city.currentRotation.z,
+				Camera.main.fieldOfView, FacingColumn(), Time.timeScale == 0f ? " (game paused)" : "");
+
+			Ground ground = Ground.Instance;
+			IEnumerable<TileView> tiles = ground.tileRingList.SelectMany(r => r);
+			if (all)
+				Land(sb, ground, tiles);
+			sb.Append(Tools()).Append('\n');
+			if (city.restoreMaterialsSecondsLeft > 0)
+				sb.Append("tools restock in ").Append(TimeSpan.FromSeconds(city.restoreMaterialsSecondsLeft)).Append('\n');
+			if (all && DecorationSideBarView.Instance != null)
+				sb.Append("decorations: ").Append(string.Join(", ", DecorationSideBarView.Instance.allButtonViews.Select(b => b.airElementType + " " + b.quanity)))
+					.Append("; in the sky: ").Append(SkyView.Instance == null ? 0 : SkyView.Instance.allAirObjects.Count).Append('\n');
+			List<string> built = tiles.Select(Describe).Where(d => d != null).ToList();
+			sb.Append("buildings (").Append(built.Count).Append("): ").Append(string.Join("; ", built)).Append('\n');
+			int tokens = Object.FindObjectsOfType<Happiness>().Length;
+			if (tokens > 0)
+				sb.Append("happiness tokens: ").Append(tokens).Append('\n');
+			GameObject popups = GameObject.Find("PopupCanvas");
+			foreach (Transform popup in popups.transform)
+				if (popup.gameObject.activeInHierarchy)
+					sb.Append("popup: ").Append(popup.name).Append(' ').Append(string.Join(" | ", popup.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.text.Trim()))).Append('\n');
+			return sb.ToString().TrimEnd();
+		}
+
+		// The tiles' colours, the locked columns and the For Sale signs.
+		private static void Land(StringBuilder sb, Ground ground, IEnumerable<TileView> tiles)
+		{
+			Color32[] colors = ground.GroundMesh.SuperMeshColors;
+			sb.Append("ground: ").Append(tiles.Count()).Append(" tiles in ").Append(ground.tileRingList.Count).Append(" rows; colours ")
+				.Append(string.Join(", ", tiles.GroupBy(t => Rgb(colors[t.upperLeftIndex])).Select(g => g.Key + " x" + g.Count()))).Append('\n');
+			List<int> locked = Enumerable.Range(0, Ground.tileColCount).Where(c => ground.IsLockedTile(4, c)).ToList();
+			sb.Append("locked columns: ").Append(locked.Count == 0 ? "none" : locked.First() + "-" + locked.Last()).Append("; For Sale signs at ")
+				.Append(string.Join(" ", tiles.Where(t => t.buildingRootTransform.Cast<Transform>().Any(c => c.name.StartsWith("ForSale"))).Select(t => t.rowIndex + "," + t.colIndex))).Append('\n');
+		}
+
+		// The tools with their counts, badges and the one selected.
+		private static string Tools()
+		{
+			ElementSelector selector = CityViewController.Instance.elementSelector;
+			return "tools: " + string.Join(", ", GroundElementMenuView.Instance.allButtonViews.Select(b => b.elementType + " " + (b.quanity < 0 ? "unlimited" : b.quanity.ToString())
+				+ (b.getFreeBanner.gameObject.activeSelf ? " (locked: free video)" : b.lockedBadge.gameObject.activeSelf ? " (locked)" : b.countdownBG.gameObject.activeSelf ? " (locked: restock " + b.countdownText.text + ")" : "")))
+				+ "; selected: " + (selector.IsElementSelected() ? selector.GetSelectedElement().ToString() : "none");
+		}
+
+		// A tile's building, what it is turning into and its effects; null for an empty tile.
+		private static string Describe(TileView tile)
+		{
+			List<string> parts = new List<string>();
+			BuildingView building = tile.building;
+			if (building != null && building.recipe != null && !building.IsBeingDemolished())
+				parts.Add(building.recipe.name + (building.recipe.group == Recipe.RecipeGroup.Junk1 ? " (junk)" : ""));
+			if (tile.queuedRecipe != null)
+				parts.Add(string.Format(Inv, "-> {0} in {1:0}s", tile.isQueuedRecipeSpecial ? "the merged building" : tile.queuedRecipe.name, tile.queuedSecondsLeft));
+			if (tile.specialBuildingMainTile != null && tile.specialBuildingMainTile != tile)
+				parts.Add("part of the building at " + tile.specialBuildingMainTile.rowIndex + "," + tile.specialBuildingMainTile.colIndex);
+			if (tile.transform.Find("invalidParticle") != null)
+				parts.Add("(invalid!)");
+			if (tile.buildingRootTransform.Find("constructionEffect") != null)
+				parts.Add("(dust)");
+			return parts.Count == 0 ? null : tile.rowIndex + "," + tile.colIndex + " " + string.Join(" ", parts);
+		}
+
+		// The column at the top of the view: the camera's angle around the axis.
+		private static int FacingColumn()
+		{
+			Vector3 p = Camera.main.transform.position;
+			float angle = Mathf.Repeat(Mathf.Atan2(p.y, p.x) * Mathf.Rad2Deg, 360f);
+			return Mathf.FloorToInt(angle / (360f / Ground.tileColCount)) % Ground.tileColCount;
+		}
+
+		private static string Rgb(Color32 c)
+		{
+			return c.r + "," + c.g + "," + c.b;
+		}
+	}
+}
