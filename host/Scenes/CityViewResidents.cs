@@ -1,11 +1,13 @@
 // The "CityView" scene's part for residents, traffic and wishes (built after the city itself): the wish loop, the prefabs of the residents, vehicles, wish bubble and city-care props, what the building models add for them, and the commands bubble and life.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using TabTale.CityBuilders;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 namespace CityBuildersHost
@@ -95,6 +97,7 @@ namespace CityBuildersHost
 			cloud.transform.localPosition = new Vector3(0f, 0.3f, 0f);
 			cloud.AddComponent<SpriteRenderer>();
 			cloud.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.05f);
+			cloud.AddComponent<BubbleTrigger>();
 			bubble.requestedObject = Scenes.Add<SpriteRenderer>(cloud, "RequestedObject", false);
 			bubble.waterHoseSprite = new Sprite { name = "WaterHose" };
 			bubble.shearsSprite = new Sprite { name = "Shears" };
@@ -162,7 +165,7 @@ namespace CityBuildersHost
 			crossing.animator = Scenes.Add<Animator>(crossing.gameObject, "Gate", false);
 		}
 
-		// bubble [n]: a tap on the n-th wish bubble (as life lists them), what its EventTrigger does: ThoughtBubbleView.OnPointerUp.
+		// bubble [n]: pointer down and up on the n-th wish bubble (as life lists them), through the event system's raycast.
 		private static string TapBubble(string[] args)
 		{
 			List<ThoughtBubbleView> bubbles = CityLifeWatch.Bubbles();
@@ -170,13 +173,33 @@ namespace CityBuildersHost
 			if (n < 1 || n > bubbles.Count)
 				return bubbles.Count == 0 ? "no wish bubbles" : "bubble 1 to " + bubbles.Count;
 			string wish = CityLifeWatch.Describe(bubbles[n - 1]);
-			bubbles[n - 1].OnPointerUp();
+			Collider cloud = bubbles[n - 1].GetComponentInChildren<Collider>();
+			Vector3 point = Camera.main.WorldToScreenPoint(cloud.transform.position);
+			RaycastHit hit;
+			if (point.z <= 0f || point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+				return "bubble " + n + " is out of view (drag to turn the city)";
+			if (!Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit) || hit.collider != cloud && hit.collider.GetComponent<SkyView>() == null)
+				return "bubble " + n + " is hidden behind " + (hit.collider == null ? "nothing" : hit.collider.name);
+			Input.SetMouse(point, true);
+			GameHost.Run(GameHost.FrameTime);
+			Input.SetMouse(point, false);
 			GameHost.Run(0.1f);
 			GameObject palette = GameObject.Find("RecipePalette");
 			if (palette == null)
 				return "tapped: " + wish;
 			Recipe shown = (Recipe)typeof(GroundElementMenuView).GetField("currentPaletteRecipe", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GroundElementMenuView.Instance);
 			return "tapped: " + wish + "; the " + (palette.transform.Find("GetFree").gameObject.activeSelf ? "unlock" : "recipe") + " palette opens for the " + shown.name;
+		}
+	}
+
+	// What the bubble prefab's EventTrigger does: the pointer going up on the cloud calls ThoughtBubbleView.OnPointerUp.
+	public class BubbleTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+	{
+		public void OnPointerDown(PointerEventData eventData) { }
+
+		public void OnPointerUp(PointerEventData eventData)
+		{
+			GetComponentInParent<ThoughtBubbleView>().OnPointerUp();
 		}
 	}
 
@@ -187,6 +210,7 @@ namespace CityBuildersHost
 		private readonly List<string> _events = new List<string>();
 		private readonly Dictionary<Object, string> _names = new Dictionary<Object, string>();
 		private readonly Dictionary<Object, string> _states = new Dictionary<Object, string>();
+		private readonly Dictionary<string, int> _waves = new Dictionary<string, int>();
 		private readonly Dictionary<ResidentView, string> _edges = new Dictionary<ResidentView, string>();
 		private int _edgesWalked, _forbiddenEdges;
 		private ThoughtBubbleFulfilledSignal _fulfilled;
@@ -225,7 +249,9 @@ namespace CityBuildersHost
 				if (body.GetBool("Wave"))
 				{
 					body.ResetTrigger("Wave");
-					_events.Add(Name(resident) + " waves");
+					int waves;
+					_waves.TryGetValue(Name(resident), out waves);
+					_waves[Name(resident)] = waves + 1;
 				}
 				TileView side = resident.GetAdjacentTileToPath();
 				string edge = tile == null || side == null || resident.interactingWithBuilding ? null : Tile(tile) + "|" + Tile(side);
@@ -246,14 +272,12 @@ namespace CityBuildersHost
 				bool waiting = !vehicle.GetComponent<VehicleNavAgent>().enabled && barrier != null && barrier.building.isOn;
 				Change(vehicle, waiting ? "waiting" : body.localPosition.y > 0.01f ? "bridge" : "driving", (was, now) =>
 					now == "waiting" ? Name(vehicle) + " waits at the closed barrier at " + Tile(barrier) + (body.GetComponent<Animator>().enabled ? "" : " (wheels stopped)")
-					: now == "bridge" ? Name(vehicle) + " bobs up over the bridge at " + Tile(at)
+					: now == "bridge" ? Name(vehicle) + " bobs up over the bridge at " + Tile(new[] { at, vehicle.GetPreviousTargetTile() }.FirstOrDefault(t => t != null && t.building != null && t.building.recipe != null && (t.building.recipe.id == "021" || t.building.recipe.id == "022")) ?? at)
 					: was == "waiting" ? Name(vehicle) + " drives on" : null);
 			}
-			foreach (Object gone in _names.Keys.Where(k => k == null && k is VehicleView).ToList())
-			{
-				_events.Add(_names[gone] + " removed: nowhere to go");
-				_names.Remove(gone);
-			}
+			// DestroyVehicle takes a vehicle off the list at once; the object goes at the end of the frame
+			foreach (VehicleView gone in Object.FindObjectsOfType<VehicleView>().Where(v => !VehicleView.allVehicles.Contains(v)))
+				Change(gone, "removed", (was, now) => Name(gone) + " at " + Tile(gone.GetTargetTile()) + " removed: nowhere to go", true);
 			foreach (BuildingView building in BuildingView.allBuildings.Where(b => b != null && b.recipe != null && b.recipe.id == "030"))
 			{
 				RailroadCrossing crossing = building.GetComponentInChildren<RailroadCrossing>();
@@ -261,18 +285,18 @@ namespace CityBuildersHost
 					(was, now) => was == null ? null : "crossing at " + Tile(building.parentTile) + ": " + now);
 			}
 			foreach (ThoughtBubbleView bubble in Bubbles())
-				Change(bubble, "shown", (was, now) => Describe(bubble));
+				Change(bubble, Describe(bubble), (was, now) => now, true);
 		}
 
 		// Records a new state; the event text (when not null) is given the old and new state.
-		private void Change(Object thing, string state, Func<string, string, string> describe)
+		private void Change(Object thing, string state, Func<string, string, string> describe, bool first = false)
 		{
 			string was;
 			_states.TryGetValue(thing, out was);
 			if (was == state)
 				return;
 			_states[thing] = state;
-			string text = was == null && state != "shown" && state != "waiting" && state != "bridge" ? null : describe(was, state);
+			string text = was == null && !first && state != "waiting" && state != "bridge" ? null : describe(was, state);
 			if (text != null)
 				_events.Add(text);
 		}
@@ -313,7 +337,9 @@ namespace CityBuildersHost
 			if (watch == null)
 				return "no city open";
 			StringBuilder sb = new StringBuilder();
-			sb.Append("happiness ").Append(CityViewController.Instance.rewardButtonView.currentHappiness).Append('\n');
+			RewardButtonView reward = CityViewController.Instance.rewardButtonView;
+			float partial = (float)typeof(RewardButtonView).GetField("partialHappiness", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reward);
+			sb.AppendFormat(CultureInfo.InvariantCulture, "happiness {0} (+{1:0.0} toward the next token; tokens on the ground: {2})\n", reward.currentHappiness, partial, Object.FindObjectsOfType<Happiness>().Length);
 			List<string> residents = ResidentView.allResidents.Select(r => watch.Name(r) + " at " + Tile(r.GetCurrentTile()) + " " + Doing(r) + Hidden(r.GetComponent<Renderer>())).ToList();
 			sb.Append("residents (").Append(residents.Count).Append("): ").Append(string.Join("; ", residents)).Append('\n');
 			if (watch._edgesWalked > 0)
@@ -327,9 +353,11 @@ namespace CityBuildersHost
 				sb.Append("bubble ").Append(i + 1).Append(": ").Append(Describe(bubbles[i])).Append('\n');
 			List<BuildingView> hidden = BuildingView.allBuildings.Where(b => b != null && b.GetComponent<Renderer>() != null && !b.GetComponent<Renderer>().isVisible).ToList();
 			sb.Append("buildings off screen: ").Append(hidden.Count).Append(hidden.Count == 0 ? "" : " (" + hidden.Sum(b => b.GetComponentsInChildren<Behaviour>().Count(x => !x.enabled)) + " parts paused)").Append('\n');
+			watch._events.AddRange(watch._waves.Select(w => w.Key + " waved " + w.Value + (w.Value == 1 ? " time" : " times")));
 			if (watch._events.Count > 0)
 				sb.Append("since last look: ").Append(string.Join("; ", watch._events)).Append('\n');
 			watch._events.Clear();
+			watch._waves.Clear();
 			return sb.ToString().TrimEnd();
 		}
 

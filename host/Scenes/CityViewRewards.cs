@@ -46,6 +46,11 @@ namespace CityBuildersHost
 			Image getFree = (Image)typeof(GroundElementMenuView).GetField("getFreeImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
 			getFree.gameObject.AddComponent<Button>().onClick.AddListener(menu.ShowRewardedVideoPopup);
 			Scenes.Add<Button>(palette, "CloseButton").onClick.AddListener(menu.RecipePaletteCloseClicked);
+			foreach (GroundElementMenuButtonView tool in menu.allButtonViews.Where(t => t.buttonImage == null))
+			{
+				tool.buttonImage = Scenes.Add<Image>(tool.gameObject, "buttonImage");
+				tool.buttonImage.sprite = new Sprite { name = tool.elementType.ToString() };
+			}
 
 			DailyTasksButton daily = city.dailyTasksButton;
 			daily.backgroundImage = Scenes.Add<Image>(daily.gameObject, "Background");
@@ -114,6 +119,7 @@ namespace CityBuildersHost
 			Scenes.Prefab(GroupName, root => Scenes.Add<Text>(root, "Name"));
 			Scenes.Prefab(BookButton, root =>
 			{
+				root.AddComponent<RectTransform>();
 				RecipeViewPopupBuildingButtonView view = root.AddComponent<RecipeViewPopupBuildingButtonView>();
 				root.AddComponent<Button>();
 				view.groundBox = Scenes.Add<Image>(root, "GroundBox");
@@ -431,12 +437,14 @@ namespace CityBuildersHost
 		}
 
 		// The recipe book as shown: the groups, each building (? when not discovered), the discovered count, the formula.
-		// With a recipe (name or id), a tap on its building first.
+		// With a recipe (name or id): a tap on its building, then the count and the formula.
 		private static string Book(string recipe)
 		{
 			RecipeViewPopupView book = Object.FindObjectOfType<RecipeViewPopupView>();
+			GameObject palette = GameObject.Find("RecipePalette");
 			if (book == null)
-				return "the recipe book is closed";
+				return palette == null ? "the recipe book is closed" : "the recipe book is closed; pinned to the palette: " + Formula(palette.transform.Find("FormulaIngredients"),
+					palette.transform.Find("FormulaResult")) + (palette.transform.Find("GetFree").gameObject.activeSelf ? " [GET FREE: watch a video]" : "");
 			List<RecipeViewPopupBuildingButtonView> buttons = book.scrollContent.GetComponentsInChildren<RecipeViewPopupBuildingButtonView>().ToList();
 			if (recipe != null)
 			{
@@ -447,7 +455,7 @@ namespace CityBuildersHost
 				GameHost.Run(0.1f);
 			}
 			StringBuilder sb = new StringBuilder();
-			foreach (Transform row in book.scrollContent)
+			foreach (Transform row in recipe == null ? book.scrollContent.Cast<Transform>() : Enumerable.Empty<Transform>())
 			{
 				if (!row.gameObject.activeSelf)
 					continue;
@@ -459,8 +467,23 @@ namespace CityBuildersHost
 					sb.Append(name.text).Append(": ");
 			}
 			sb.Append(book.GetComponentsInChildren<Text>().First(t => t.name == "Discovered").text);
+			string formula = Formula(book.formulaIngredients.transform, book.formulaResult.transform);
+			if (formula.Length > 0)
+				sb.Append("\nformula: ").Append(formula);
+			if (book.playToWinLocked.activeSelf || book.playToWinUnlocked.activeSelf)
+				sb.Append("\n").Append((book.playToWinLocked.activeSelf ? book.playToWinLocked : book.playToWinUnlocked).GetComponentInChildren<Text>().text.Replace("\n", " "));
+			if (book.pinRecipeButton.gameObject.activeSelf)
+				sb.Append("\n[PIN to the palette]");
+			if (book.rewardedVideoButton.gameObject.activeSelf)
+				sb.Append("\n[HINT: watch a video to unlock]");
+			return sb.ToString();
+		}
+
+		// A formula box: the ingredients (? when hidden), the signs and the building, (dark) when not discovered.
+		private static string Formula(Transform ingredients, Transform result)
+		{
 			List<string> formula = new List<string>();
-			foreach (Transform part in book.formulaIngredients.transform.Cast<Transform>().Concat(book.formulaResult.transform.Cast<Transform>()))
+			foreach (Transform part in ingredients.Cast<Transform>().Concat(result.Cast<Transform>()))
 			{
 				RecipeViewPopupBuildingIngredientView view = part.GetComponentInChildren<RecipeViewPopupBuildingIngredientView>();
 				Text sign = part.GetComponentInChildren<Text>();
@@ -474,15 +497,7 @@ namespace CityBuildersHost
 				else if (sign != null)
 					formula.Add(sign.text);
 			}
-			if (formula.Count > 0)
-				sb.Append("\nformula: ").Append(string.Join(" ", formula));
-			if (book.playToWinLocked.activeSelf || book.playToWinUnlocked.activeSelf)
-				sb.Append("\n").Append((book.playToWinLocked.activeSelf ? book.playToWinLocked : book.playToWinUnlocked).GetComponentInChildren<Text>().text.Replace("\n", " "));
-			if (book.pinRecipeButton.gameObject.activeSelf)
-				sb.Append("\n[PIN to the palette]");
-			if (book.rewardedVideoButton.gameObject.activeSelf)
-				sb.Append("\n[HINT: watch a video to unlock]");
-			return sb.ToString();
+			return string.Join(" ", formula);
 		}
 
 		// The tutorial's step, what the bubble says, where the hand points, the highlighted tiles and the locked controls.

@@ -12,7 +12,8 @@ namespace TabTale.CityBuilders
 	// The happiness jar with the city level and the present, and the surprise-building slot of the element menu.
 	// Happiness tokens fill the jar and raise the city level (saved in CityData.level, the jar's count in PlayerPrefs).
 	// The reward timer readies the present (RewardReadySignal); opening it shows the reward unbox popup, whose last
-	// card puts a surprise building into the slot; tapping the slot selects it for placement.
+	// card puts a surprise building into the slot; tapping the slot selects it for placement. Each surprise building
+	// placed is a rate-us satisfaction point, the first one forced (it asks for a rating).
 	public class RewardButtonView : GameView
 	{
 		private const string kRewardUnboxPopupPrefabPath = "Prefabs/UI/RewardUnboxPopupView";
@@ -31,6 +32,7 @@ namespace TabTale.CityBuilders
 		[Inject] public RewardConsumedSignal rewardConsumedSignal { get; set; }
 		[Inject] public RewardClickedSignal rewardClickedSignal { get; set; }
 		[Inject] public SoundManager soundManager { get; set; }
+		[Inject] public RateUsManager rateUsManager { get; set; }
 
 		// Surprise-building slot in the element menu
 		public Image baseImage;
@@ -256,6 +258,8 @@ namespace TabTale.CityBuilders
 
 		private void OnRewardConsumed(RewardItemType type)
 		{
+			rateUsManager.AddSatisfactionPoints(1, true);
+
 			if (rewardQuantity > 0)
 			{
 				currentRewardQuantity--;

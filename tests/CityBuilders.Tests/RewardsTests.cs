@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using System.Linq;
+using CityBuildersHost;
+using strange.extensions.context.impl;
+using strange.extensions.injector.api;
+using TabTale;
+using TabTale.CityBuilders;
+using TabTale.Publishing;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace CityBuilders.Tests
+{
+	public class RewardsTests : TestGame
+	{
+		// A video started and closed before its end.
+		private class SkippedVideo : IRewardedAds
+		{
+			public bool IsAdReady() { return true; }
+			public bool ShowAd() { return false; }
+		}
+
+		private static T Get<T>()
+		{
+			return CityViewCommands.Get<T>();
+		}
+
+		// A player past the tutorial (and its book hints) opens city 0 at that level, saved with these tiles.
+		private static void Open(int level, params string[] ground)
+		{
+			TutorialStateModel tutorial = Get<TutorialStateModel>();
+			tutorial.CurrentTutorial = 3;
+			tutorial.IsFinished = true;
+			tutorial.RecipeHintShown = true;
+			tutorial.LockedRecipeHintShown = true;
+			CityStateModel cities = Get<CityStateModel>();
+			cities.AddCity();
+			cities.GetCity(0).level = level;
+			cities.GetCity(0).ground = ground.ToList();
+			cities.Save_();
+			Run("open 0");
+		}
+
+		private static RewardButtonView Reward
+		{
+			get { return CityViewController.Instance.rewardButtonView; }
+		}
+
+		[Fact]
+		public void TimerUpReadiesThePresentWhoseCardsGiveHappinessASkyDecorationAndASurpriseBuildingToPlace()
+		{
+			Boot();
+			RewardTimeStateModel timer = Get<RewardTimeStateModel>();
+			timer.RewardStartTime = RewardTimer.GetCurrentTimestamp() - 181;
+			timer.RewardSeconds = 180;
+			Open(1, "6,17,001");
+			Assert.StartsWith("reward timer: up (of 180s, rewards received 0); present: READY", Run("rewards"));
+			Run("click RewardButtonView.PresentClick");
+			Run("wait 2.5");
+			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: ZeppelinGreen x1 (cards left 1)", Run("card"));
+			Run("card");
+			Assert.Equal("sent card: surprise building x1 (cards left 0); the present closed", Run("card"));
+			Assert.Equal(2, Reward.currentHappiness);
+			Assert.Equal(AirElementType.ZeppelinGreen, SkyView.Instance.allAirObjects.Single().airElementType);
+			Assert.Equal(1, Reward.currentRewardQuantity);
+
+			Run("click RewardButtonView.RewardButtonClick");
+			Run("tap 6 18");
+			Run("wait 8");
+			Assert.Equal("Statue", Ground.Instance[6, 18].building.recipe.name);
+			Assert.Equal(0, Reward.currentRewardQuantity);
+			Assert.Equal(1, timer.RewardsReceived);
+			Assert.Equal(360, timer.RewardSeconds);
+		}
+
+		[Fact]
+		public void BookShowsGroupsAndFormulasAndAHintVideoUnlocksOnlyWhenWatched()
+		{
+			Boot();
+			PlayerPrefs.SetInt("HasInitialBeenForced", 1);
+			Open(1, "6,18,002");
+			Run("click RecipeButtonView.RecipeViewClick");
+			Run("wait 1.5");
+			Assert.Contains("Advanced Buildings: Villa, Shop (?), Cafe (?)", Run("book"));
+			Assert.Equal("DISCOVERED: 2/37\nformula: ChocolateCube + ChocolateCube = Villa\n[PIN to the palette]", Run("book Villa"));
+			Assert.Equal("DISCOVERED: 2/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book Shop"));
+
+			IInjectionBinder binder = ((CrossContext)GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context).injectionBinder;
+			binder.Bind<IRewardedAds>().To<SkippedVideo>();
+			Run("click RecipeViewPopupView.RewardedVideoClicked");
+			Assert.Equal("DISCOVERED: 2/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book"));
+			binder.Bind<IRewardedAds>().To<RewardedAds>();
+			Run("click RecipeViewPopupView.RewardedVideoClicked");
+			Assert.Equal("DISCOVERED: 3/37\nformula: ChocolateCube + ChocolateCoin = Shop\n[PIN to the palette]", Run("book"));
+			Assert.Contains("recipe book button: 1 new (punching)", Run("rewards"));
+			Assert.Equal(1, PlayerPrefs.GetInt("RateUsPoints"));
+
+			Run("wait 4");
+			Run("click RecipeViewPopupView.PinRecipeClicked");
+			Run("wait 1");
+			Assert.Equal("the recipe book is closed; pinned to the palette: ChocolateCube + ChocolateCoin = Shop", Run("book"));
+		}
+
+		// RecipeViewPopupView showed a discovered building's parts through a look-up that marks them discovered.
+		[Fact]
+		public void ShowingASpecialBuildingsFormulaDiscoversNoneOfItsParts()
+		{
+			Boot();
+			Get<RecipeStateModel>().MarkRecipeDiscovered("047", 0);
+			Open(1);
+			Run("click RecipeButtonView.RecipeViewClick");
+			Run("wait 1.5");
+			Assert.Contains("formula: ChocolateCube ChocolateCube ChocolateCube ChocolateCube = PoliceStation", Run("book PoliceStation"));
+			Assert.False(Get<RecipeManager>().IsRecipeDiscovered(Get<RecipeManager>().RecipeForRecipeID("005", false)));
+		}
+
+		[Fact]
+		public void DailyTasksCountBuildingRemovingAndCleaningThenTheGiftOpensThePresentAndAVideoStartsNewTasks()
+		{
+			Boot();
+			foreach (KeyValuePair<string, string> task in new Dictionary<string, string> { { "ConstructedRecipe", "001" }, { "DestroyedRecipe", "025" } })
+				PlayerPrefs.SetString("DailyTasks" + task.Key, task.Value);
+			foreach (string limit in new[] { "ConstructedLimit", "DestroyedLimit", "ThoughtBubbleLimit" })
+				PlayerPrefs.SetInt("DailyTasks" + limit, 1);
+			Get<RewardTimeStateModel>().RewardsReceived = 3;
+			Open(3, "6,19,025", "6,17,001");
+			Run("tool ChocolateCube");
+			Run("tap 6 18");
+			Run("tool Destroy");
+			Run("tap 6 19");
+			Ground.Instance[6, 17].building.GetComponent<CityCareBuildingAnimationView>().AddThoughtBubble();
+			Run("bubble 1");
+			Run("wait 10");
+			Assert.Contains("daily tasks: build House 1/1, remove Road 1/1, clean 1/1", Run("rewards"));
+
+			Run("click DailyTasksButton.DailyTasksClick");
+			Run("click DailyTasksPopupActive.GiftClick");
+			Run("wait 2");
+			Assert.Contains("popup: RewardUnboxPopupView(Clone) card: Happiness x2", Run("rewards"));
+			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: SugarDust x3 (cards left 1)", Run("card"));
+			Run("card");
+			Run("card");
+			Assert.Contains("daily tasks: done, new tasks in 23:59", Run("rewards"));
+
+			Run("click DailyTasksButton.DailyTasksClick");
+			Run("wait 0.5");
+			Assert.Contains("New tasks in 23h:59m", Run("rewards"));
+			Run("click DailyTasksPopupDisabled.VideoClick");
+			Run("wait 1");
+			Assert.Matches("popup: DailyTasksPopupActive\\(Clone\\) Daily tasks \\| Build x\\d \\| \\(0/\\d\\)", Run("rewards"));
+		}
+
+		[Fact]
+		public void TutorialLocksAllButTheRoadAndItsTilesAndAReopenedCityGoesOnFromTheSavedStep()
+		{
+			Boot();
+			Run("open 0");
+			Run("wait 4");
+			Assert.Equal("tutorial: step 1; bubble: \"Hi there, Mayor! Let's start by building a road.\"; hand shown; only highlighted tiles answer; locked: "
+				+ "ChocolateCube, Candy, PinkJuice, SodaBubbles, ChocolateCoin, SugarDust, Destroy, BackButton, RecipeButton", Run("tutorial"));
+			Run("tool SourStrip");
+			Run("tap 5 16");
+			Run("tap 5 17");
+			Run("tap 5 18");
+			Run("wait 3");
+			Assert.Contains("buildings (2): 5,18 Road; 5,19 Road", Run("city"));
+			Run("tap 5 17");
+			Run("wait 3");
+			Assert.Equal(1, Get<TutorialStateModel>().CurrentTutorial);
+
+			Boot();
+			Run("open 0");
+			Run("wait 4");
+			Assert.StartsWith("tutorial: step 2; bubble: \"Let's try a new tool!\"", Run("tutorial"));
+		}
+
+		[Fact]
+		public void AdsTimerKeepsItsTimeAcrossScenesAndOffersNoAdsAndTheFreeVideoButtonCoolsDown()
+		{
+			Boot("IPhonePlayer");
+			PlayerPrefs.SetFloat("AdsTimerPrevious", 2.5f);
+			Open(1);
+			Assert.Contains("ads timer: Ads in 00:01", Run("rewards"));
+			Run("wait 1.5");
+			Assert.Contains("popup: StorePopupViewRemoveAds(Clone) Remove ads", Run("rewards"));
+			Run("click StorePopupView.CloseClick");
+			Run("wait 1");
+			StorePopupView.ShowResourcesStore();
+			Run("wait 0.5");
+			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity;
+			Run("click RewardedVideoButtonView.ShowRewardedAd");
+			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal("Free in 10s", Object.FindObjectsOfType<CountdownLabel>().Single().label.text);
+			Run("click RewardedVideoButtonView.ShowRewardedAd");
+			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Run("click StorePopupView.CloseClick");
+			Run("wait 10");
+			Run("click CityViewController.BackClick");
+			Run("wait 3");
+			Assert.InRange(PlayerPrefs.GetFloat("AdsTimerPrevious"), 165f, 170f);
+		}
+
+		[Fact]
+		public void FirstSurpriseBuildingPlacedAsksForARatingThroughTheAgeGateOnIPhone()
+		{
+			Boot("IPhonePlayer");
+			PlayerPrefs.SetInt("RewardBuildingQuantity", 1);
+			PlayerPrefs.SetInt("RewardBuildingItemType", 101);
+			Open(1);
+			Run("click RewardButtonView.RewardButtonClick");
+			Run("tap 6 18");
+			Run("wait 1");
+			Assert.Contains("popup: RateUsPopup(Clone) Enjoying your city? Rate us!", Run("rewards"));
+			Run("click RateUsPopup.RateClicked");
+			AgeGatePopupView gate = Object.FindObjectOfType<AgeGatePopupView>();
+			int[] sum = gate.GetComponentsInChildren<Text>().First(t => t.name == "Formula").text.Split('+', '=').Take(2).Select(int.Parse).ToArray();
+			Assert.Null(EngineHost.LastOpenedURL);
+			Run("answer " + (sum[0] + sum[1]));
+			Assert.StartsWith("itms-apps://", EngineHost.LastOpenedURL);
+			Assert.Equal(1, PlayerPrefs.GetInt("RateUsAnswer"));
+		}
+	}
+}
