@@ -1,4 +1,4 @@
-// The "CityView" scene's part for residents, traffic and wishes (built after the city itself): the wish loop, the prefabs of the residents, vehicles, wish bubble and city-care props, what the building models add for them, and the commands bubble and life.
+// The "CityView" scene's part for residents, traffic and wishes (built after the city itself): the wish loop, the prefabs of the residents, vehicles, wish bubble and city-care props, what the building models add for them, and the commands bubble, life and seed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,6 +60,8 @@ namespace CityBuildersHost
 			}
 			Commands.Add("bubble", TapBubble);
 			Commands.Add("life", args => CityLifeWatch.Report());
+			// seed <n>: the same random choices from here on, for a run that can be repeated
+			Commands.Add("seed", args => { UnityEngine.Random.InitState(int.Parse(args[0])); return null; });
 		}
 
 		// A resident: its shadow (what the camera sees), the walking agent, the body's and the umbrella's animators, its wishes.
@@ -165,30 +167,55 @@ namespace CityBuildersHost
 			crossing.animator = Scenes.Add<Animator>(crossing.gameObject, "Gate", false);
 		}
 
-		// bubble [n]: pointer down and up on the n-th wish bubble (as life lists them), through the event system's raycast.
+		// bubble [n | words]: pointer down and up on the n-th wish bubble as life lists them (or the first whose wish reads
+		// with those words, one a tap reaches if there is one), through the event system's raycast.
 		private static string TapBubble(string[] args)
 		{
 			List<ThoughtBubbleView> bubbles = CityLifeWatch.Bubbles();
-			int n = args.Length > 0 ? int.Parse(args[0]) : 1;
+			int n;
+			Vector3 point;
+			if (args.Length > 0 && !int.TryParse(args[0], out n))
+			{
+				List<ThoughtBubbleView> fit = bubbles.Where(b => CityLifeWatch.Describe(b).IndexOf(string.Join(" ", args), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+				n = bubbles.IndexOf(fit.FirstOrDefault(b => Reach(b, out point) == null) ?? fit.FirstOrDefault()) + 1;
+			}
+			else
+				n = args.Length > 0 ? int.Parse(args[0]) : 1;
 			if (n < 1 || n > bubbles.Count)
-				return bubbles.Count == 0 ? "no wish bubbles" : "bubble 1 to " + bubbles.Count;
+				return bubbles.Count == 0 ? "no wish bubbles" : "no such bubble; " + bubbles.Count + " shown";
 			string wish = CityLifeWatch.Describe(bubbles[n - 1]);
-			Collider cloud = bubbles[n - 1].GetComponentInChildren<Collider>();
-			Vector3 point = Camera.main.WorldToScreenPoint(cloud.transform.position);
-			RaycastHit hit;
-			if (point.z <= 0f || point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
-				return "bubble " + n + " is out of view (drag to turn the city)";
-			if (!Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit) || hit.collider != cloud && hit.collider.GetComponent<SkyView>() == null)
-				return "bubble " + n + " is hidden behind " + (hit.collider == null ? "nothing" : hit.collider.name);
+			bool asksForBuilding = bubbles[n - 1].thoughtBubbleType == ThoughtBubbleView.ThoughBubbleType.ResidentRequest && bubbles[n - 1].residentRequestType != ThoughtBubbleView.ResidentRequestType.Umbrella;
+			string unreachable = Reach(bubbles[n - 1], out point);
+			if (unreachable != null)
+				return "bubble " + n + unreachable;
+			List<TileView> empty = Ground.Instance.tileRingList.SelectMany(r => r).Where(t => t.building == null && t.queuedRecipe == null).ToList();
 			Input.SetMouse(point, true);
 			GameHost.Run(GameHost.FrameTime);
 			Input.SetMouse(point, false);
 			GameHost.Run(0.1f);
+			string result = "tapped: " + wish;
+			foreach (TileView tile in empty.Where(t => t.building != null || t.queuedRecipe != null))
+				result += "; building " + CityLifeWatch.A((tile.queuedRecipe ?? tile.building.recipe).name) + " at " + tile.rowIndex + "," + tile.colIndex;
 			GameObject palette = GameObject.Find("RecipePalette");
-			if (palette == null)
-				return "tapped: " + wish;
-			Recipe shown = (Recipe)typeof(GroundElementMenuView).GetField("currentPaletteRecipe", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GroundElementMenuView.Instance);
-			return "tapped: " + wish + "; the " + (palette.transform.Find("GetFree").gameObject.activeSelf ? "unlock" : "recipe") + " palette opens for the " + shown.name;
+			if (asksForBuilding && palette != null && !result.Contains("; building"))
+			{
+				Recipe shown = (Recipe)typeof(GroundElementMenuView).GetField("currentPaletteRecipe", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GroundElementMenuView.Instance);
+				result += "; the " + (palette.transform.Find("GetFree").gameObject.activeSelf ? "unlock" : "recipe") + " palette opens for the " + shown.name;
+			}
+			return result;
+		}
+
+		// Where on the screen the bubble's cloud is, or why a tap does not reach it.
+		private static string Reach(ThoughtBubbleView bubble, out Vector3 point)
+		{
+			Collider cloud = bubble.GetComponentInChildren<Collider>();
+			point = Camera.main.WorldToScreenPoint(cloud.transform.position);
+			RaycastHit hit;
+			if (point.z <= 0f || point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+				return " is out of view (drag to turn the city)";
+			if (!Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit) || hit.collider != cloud && hit.collider.GetComponent<SkyView>() == null)
+				return " is hidden behind " + (hit.collider == null ? "nothing" : hit.collider.name);
+			return null;
 		}
 	}
 
@@ -285,7 +312,7 @@ namespace CityBuildersHost
 					(was, now) => was == null ? null : "crossing at " + Tile(building.parentTile) + ": " + now);
 			}
 			foreach (ThoughtBubbleView bubble in Bubbles())
-				Change(bubble, Describe(bubble), (was, now) => now, true);
+				Change(bubble, bubble.thoughtBubbleType + " " + bubble.residentRequestType + " " + bubble.buildingRequestType, (was, now) => Describe(bubble), true);
 		}
 
 		// Records a new state; the event text (when not null) is given the old and new state.
@@ -317,7 +344,7 @@ namespace CityBuildersHost
 			else
 			{
 				Recipe recipe = CityViewCommands.Get<RecipeManager>().RecipeForResidentRequestType(bubble.residentRequestType);
-				wish = "a " + (recipe == null ? bubble.residentRequestType.ToString() : recipe.name) + (bubble.requestedObject.sharedMaterial != null && bubble.requestedObject.sharedMaterial.name == "Grayscale" ? " (locked)" : "");
+				wish = A(recipe == null ? bubble.residentRequestType.ToString() : recipe.name) + (bubble.requestedObject.sharedMaterial != null && bubble.requestedObject.sharedMaterial.name == "Grayscale" ? " (locked)" : "");
 			}
 			return Owner(bubble) + " wishes for " + wish;
 		}
@@ -389,6 +416,11 @@ namespace CityBuildersHost
 				_names[thing] = name;
 			}
 			return name;
+		}
+
+		public static string A(string name)
+		{
+			return ("AEIOU".IndexOf(name[0]) >= 0 ? "an " : "a ") + name;
 		}
 
 		private static bool Travelled(TileView tile, VehicleType type)

@@ -385,16 +385,18 @@ namespace CityBuildersHost
 			StringBuilder sb = new StringBuilder();
 			sb.AppendFormat("reward timer: {0} (of {1}s, rewards received {2}); present: {3}\n", Clock(timer.GetSecondsLeft()), state.RewardSeconds, state.RewardsReceived,
 				reward.fullBoxImage.gameObject.activeSelf ? "READY" : "closed");
+			Recipe surprise = Instance<RecipeManager>().RecipeForRewardItemType((RewardItemType)PlayerPrefs.GetInt("RewardBuildingItemType"));
 			sb.AppendFormat("city level {0}, happiness {1}{2}; surprise building: {3}\n", reward.currentLevel, reward.currentHappiness,
-				reward.happinessMeterObj.activeInHierarchy ? "" : " (jar hidden)", reward.baseImage.enabled
-				? Instance<RecipeManager>().RecipeForRewardItemType((RewardItemType)PlayerPrefs.GetInt("RewardBuildingItemType")).name + " x" + reward.currentRewardQuantity
-				: "none");
+				reward.happinessMeterObj.activeInHierarchy ? "" : " (jar hidden)", !reward.baseImage.enabled ? "none"
+				: (surprise != null ? surprise.name : "?") + " x" + reward.currentRewardQuantity);
 			DailyTasksButton daily = city.dailyTasksButton;
 			if (!daily.iconImage.enabled)
 				sb.Append("daily tasks: locked (city level 3)\n");
 			else if (daily.isDisabled)
 				sb.Append("daily tasks: done, new tasks in ").Append(daily.GetDisabledTimeRemaining().ToString(@"hh\:mm\:ss")).Append('\n');
-			else if (daily.targetConstructedRecipe != null)
+			else if (daily.targetConstructedRecipe == null)
+				sb.Append("daily tasks: open\n");
+			else
 				sb.AppendFormat("daily tasks: build {0} {1}/{2}, remove {3} {4}/{5}, {6} {7}/{8}\n", daily.targetConstructedRecipe.name, daily.amountConstructedBuilding,
 					daily.limitConstructedBuilding, daily.targetDestroyedRecipe.name, daily.amountDestroyedBuilding, daily.limitDestroyedBuilding,
 					daily.GetStringForThoughtBubble().ToLowerInvariant(), daily.amountThoughtBubble, daily.limitThoughtBubble);
@@ -505,7 +507,7 @@ namespace CityBuildersHost
 		{
 			TutorialStateModel state = Instance<TutorialStateModel>();
 			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat("tutorial: step {0}{1}", state.CurrentTutorial + 1, state.IsFinished ? " (finished)" : "");
+			sb.Append(state.IsFinished ? "tutorial: finished" : "tutorial: step " + (state.CurrentTutorial + 1));
 			TutorialBubble bubble = Object.FindObjectOfType<TutorialBubble>();
 			if (bubble != null)
 				sb.Append("; bubble: \"").Append(bubble.text.First(t => t.gameObject.activeInHierarchy).text.Replace("\n", " ")).Append('"');

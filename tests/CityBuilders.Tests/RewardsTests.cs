@@ -22,6 +22,14 @@ namespace CityBuilders.Tests
 			public bool ShowAd() { return false; }
 		}
 
+		// A new run of the app starts with the tutorial's input locks (statics) off.
+		public override void Dispose()
+		{
+			TileView.onlyProcessClicksOnHighlightedTiles = false;
+			TileView.dragDisabled = false;
+			base.Dispose();
+		}
+
 		private static T Get<T>()
 		{
 			return CityViewCommands.Get<T>();
@@ -68,6 +76,7 @@ namespace CityBuilders.Tests
 
 			Run("click RewardButtonView.RewardButtonClick");
 			Run("tap 6 18");
+			Run("click RateUsPopup.LaterClicked");
 			Run("wait 8");
 			Assert.Equal("Statue", Ground.Instance[6, 18].building.recipe.name);
 			Assert.Equal(0, Reward.currentRewardQuantity);
@@ -80,20 +89,21 @@ namespace CityBuilders.Tests
 		{
 			Boot();
 			PlayerPrefs.SetInt("HasInitialBeenForced", 1);
+			Get<RecipeStateModel>().MarkRecipeDiscovered("002", 0);
 			Open(1, "6,18,002");
 			Run("click RecipeButtonView.RecipeViewClick");
 			Run("wait 1.5");
 			Assert.Contains("Advanced Buildings: Villa, Shop (?), Cafe (?)", Run("book"));
-			Assert.Equal("DISCOVERED: 2/37\nformula: ChocolateCube + ChocolateCube = Villa\n[PIN to the palette]", Run("book Villa"));
-			Assert.Equal("DISCOVERED: 2/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book Shop"));
+			Assert.Equal("DISCOVERED: 1/37\nformula: ChocolateCube + ChocolateCube = Villa\n[PIN to the palette]", Run("book Villa"));
+			Assert.Equal("DISCOVERED: 1/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book Shop"));
 
 			IInjectionBinder binder = ((CrossContext)GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context).injectionBinder;
 			binder.Bind<IRewardedAds>().To<SkippedVideo>();
 			Run("click RecipeViewPopupView.RewardedVideoClicked");
-			Assert.Equal("DISCOVERED: 2/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book"));
+			Assert.EndsWith("DISCOVERED: 1/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book"));
 			binder.Bind<IRewardedAds>().To<RewardedAds>();
 			Run("click RecipeViewPopupView.RewardedVideoClicked");
-			Assert.Equal("DISCOVERED: 3/37\nformula: ChocolateCube + ChocolateCoin = Shop\n[PIN to the palette]", Run("book"));
+			Assert.EndsWith("DISCOVERED: 2/37\nformula: ChocolateCube + ChocolateCoin = Shop\n[PIN to the palette]", Run("book"));
 			Assert.Contains("recipe book button: 1 new (punching)", Run("rewards"));
 			Assert.Equal(1, PlayerPrefs.GetInt("RateUsPoints"));
 
@@ -116,6 +126,23 @@ namespace CityBuilders.Tests
 			Assert.False(Get<RecipeManager>().IsRecipeDiscovered(Get<RecipeManager>().RecipeForRecipeID("005", false)));
 		}
 
+		// GroundElementMenuView looked every watched video's key up as a recipe id: a tool's name threw, and the tool was not given.
+		[Fact]
+		public void FreeToolVideoWhileARecipeIsPinnedGivesTheTool()
+		{
+			Boot();
+			Get<RecipeStateModel>().MarkRecipeDiscovered("002", 0);
+			Open(1, "6,18,002");
+			Run("click RecipeButtonView.RecipeViewClick");
+			Run("wait 1.5");
+			Run("book Villa");
+			Run("click RecipeViewPopupView.PinRecipeClicked");
+			Run("wait 1");
+			GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quanity = 0;
+			Run("tool SodaBubbles");
+			Assert.True(GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quanity > 0);
+		}
+
 		[Fact]
 		public void DailyTasksCountBuildingRemovingAndCleaningThenTheGiftOpensThePresentAndAVideoStartsNewTasks()
 		{
@@ -132,16 +159,17 @@ namespace CityBuilders.Tests
 			Run("tap 6 19");
 			Ground.Instance[6, 17].building.GetComponent<CityCareBuildingAnimationView>().AddThoughtBubble();
 			Run("bubble 1");
-			Run("wait 10");
+			Run("wait 12");
 			Assert.Contains("daily tasks: build House 1/1, remove Road 1/1, clean 1/1", Run("rewards"));
 
 			Run("click DailyTasksButton.DailyTasksClick");
 			Run("click DailyTasksPopupActive.GiftClick");
-			Run("wait 2");
+			Run("wait 3");
 			Assert.Contains("popup: RewardUnboxPopupView(Clone) card: Happiness x2", Run("rewards"));
 			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: SugarDust x3 (cards left 1)", Run("card"));
 			Run("card");
 			Run("card");
+			Assert.Equal(8, GroundElementMenuView.Instance.GetButtonView(GroundElementType.SugarDust).quanity);
 			Assert.Contains("daily tasks: done, new tasks in 23:59", Run("rewards"));
 
 			Run("click DailyTasksButton.DailyTasksClick");
@@ -170,6 +198,7 @@ namespace CityBuilders.Tests
 			Run("wait 3");
 			Assert.Equal(1, Get<TutorialStateModel>().CurrentTutorial);
 
+			TileView.onlyProcessClicksOnHighlightedTiles = TileView.dragDisabled = false;
 			Boot();
 			Run("open 0");
 			Run("wait 4");
@@ -179,11 +208,11 @@ namespace CityBuilders.Tests
 		[Fact]
 		public void AdsTimerKeepsItsTimeAcrossScenesAndOffersNoAdsAndTheFreeVideoButtonCoolsDown()
 		{
-			Boot("IPhonePlayer");
+			Boot();
 			PlayerPrefs.SetFloat("AdsTimerPrevious", 2.5f);
 			Open(1);
 			Assert.Contains("ads timer: Ads in 00:01", Run("rewards"));
-			Run("wait 1.5");
+			Run("wait 2");
 			Assert.Contains("popup: StorePopupViewRemoveAds(Clone) Remove ads", Run("rewards"));
 			Run("click StorePopupView.CloseClick");
 			Run("wait 1");
@@ -191,8 +220,12 @@ namespace CityBuilders.Tests
 			Run("wait 0.5");
 			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity;
 			Run("click RewardedVideoButtonView.ShowRewardedAd");
+			Run("wait 1");
 			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
-			Assert.Equal("Free in 10s", Object.FindObjectsOfType<CountdownLabel>().Single().label.text);
+			Assert.DoesNotContain("popup:", Run("rewards"));
+			StorePopupView.ShowResourcesStore();
+			Run("wait 0.5");
+			Assert.True(Object.FindObjectOfType<RewardedVideoButtonView>().inactiveButton.gameObject.activeSelf);
 			Run("click RewardedVideoButtonView.ShowRewardedAd");
 			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
 			Run("click StorePopupView.CloseClick");

@@ -196,9 +196,10 @@ namespace TabTale.CityBuilders
 			}
 		}
 
+		// The bubble is already destroyed when its wish is fulfilled (Unity's == calls it null), its fields still readable.
 		private void OnThoughtBubbleFulfilled(ThoughtBubbleView thoughtBubble)
 		{
-			if (thoughtBubble == null)
+			if (ReferenceEquals(thoughtBubble, null))
 			{
 				return;
 			}

@@ -312,7 +312,7 @@ namespace TabTale.CityBuilders {
                 try
                 {
                     // we don't want to highlight by accident
-                    if (currentPaletteRecipe != null && currentPaletteRecipe == recipeManager.RecipeForRecipeID(element.key))
+                    if (currentPaletteRecipe != null && currentPaletteRecipe.id == element.key)
                     {
                         recipeManager.MarkRecipeAsDiscovered(currentPaletteRecipe);
                         StartCoroutine(ShowRecipePaletteRoutine(currentPaletteRecipe, false));
