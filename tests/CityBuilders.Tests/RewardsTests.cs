@@ -22,14 +22,6 @@ namespace CityBuilders.Tests
 			public bool ShowAd() { return false; }
 		}
 
-		// A new run of the app starts with the tutorial's input locks (statics) off.
-		public override void Dispose()
-		{
-			TileView.onlyProcessClicksOnHighlightedTiles = false;
-			TileView.dragDisabled = false;
-			base.Dispose();
-		}
-
 		private static T Get<T>()
 		{
 			return CityViewCommands.Get<T>();
@@ -48,6 +40,7 @@ namespace CityBuilders.Tests
 			cities.GetCity(0).level = level;
 			cities.GetCity(0).ground = ground.ToList();
 			cities.Save_();
+			Run("seed 8");
 			Run("open 0");
 		}
 
@@ -158,7 +151,7 @@ namespace CityBuilders.Tests
 			Run("tool Destroy");
 			Run("tap 6 19");
 			Ground.Instance[6, 17].building.GetComponent<CityCareBuildingAnimationView>().AddThoughtBubble();
-			Run("bubble 1");
+			Run("bubble cleaned");
 			Run("wait 12");
 			Assert.Contains("daily tasks: build House 1/1, remove Road 1/1, clean 1/1", Run("rewards"));
 
@@ -198,7 +191,6 @@ namespace CityBuilders.Tests
 			Run("wait 3");
 			Assert.Equal(1, Get<TutorialStateModel>().CurrentTutorial);
 
-			TileView.onlyProcessClicksOnHighlightedTiles = TileView.dragDisabled = false;
 			Boot();
 			Run("open 0");
 			Run("wait 4");

@@ -22,6 +22,8 @@ namespace CityBuilders.Tests
 
 		protected void Boot(string platform = null)
 		{
+			// A new run of the app: the input locks a tutorial sets (statics) start off.
+			TabTale.CityBuilders.TileView.onlyProcessClicksOnHighlightedTiles = TabTale.CityBuilders.TileView.dragDisabled = false;
 			GameHost.Boot(DataPath, platform);
 		}
 
