@@ -105,36 +105,21 @@ namespace UnityEngine
         // Camera-local point (x right, y up, z forward) to viewport (0..1, z = depth) and back.
         private Vector3 LocalToViewport(Vector3 v)
         {
-            float hx, hy;
-            if (orthographic)
-            {
-                hy = orthographicSize;
-                hx = hy * aspect;
-            }
-            else
-            {
-                float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-                hy = t * v.z;
-                hx = hy * aspect;
-            }
-            return new Vector3(0.5f + 0.5f * v.x / hx, 0.5f + 0.5f * v.y / hy, v.z);
+            Vector2 half = HalfExtents(v.z);
+            return new Vector3(0.5f + 0.5f * v.x / half.x, 0.5f + 0.5f * v.y / half.y, v.z);
         }
 
         private Vector3 ViewportToLocal(Vector3 p)
         {
-            float hx, hy;
-            if (orthographic)
-            {
-                hy = orthographicSize;
-                hx = hy * aspect;
-            }
-            else
-            {
-                float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-                hy = t * p.z;
-                hx = hy * aspect;
-            }
-            return new Vector3((p.x * 2f - 1f) * hx, (p.y * 2f - 1f) * hy, p.z);
+            Vector2 half = HalfExtents(p.z);
+            return new Vector3((p.x * 2f - 1f) * half.x, (p.y * 2f - 1f) * half.y, p.z);
+        }
+
+        // Half the width and height of the view at the given depth.
+        private Vector2 HalfExtents(float depth)
+        {
+            float hy = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * depth;
+            return new Vector2(hy * aspect, hy);
         }
 
         private Vector3 WorldToLocal(Vector3 p) { return Quaternion.Inverse(transform.rotation) * (p - transform.position); }
