@@ -143,7 +143,7 @@ namespace CityBuildersHost
 		// The device's network: on, off, or auto (what the machine has).
 		private static string Network(string[] args)
 		{
-			NetworkCheck.ForcedConnection = args.Length == 0 || args[0] == "auto" ? (bool?)null : args[0] == "on";
+			EngineHost.ForcedReachability = args.Length == 0 || args[0] == "auto" ? (NetworkReachability?)null : args[0] == "on" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 			return "network " + (new NetworkCheck().HasInternetConnection() ? "on" : "off");
 		}
 

@@ -57,6 +57,8 @@ namespace TabTale
             this.UploadConfigModel<RankConfigData>(rankConfigModel);
             this.UploadConfigModel<AchievementsConfigData>(achievementsConfigModel);
             this.UploadConfigModel<LeaderboardConfigData>(leaderboardConfigModel);
+            this.UploadConfigModel<GeneralParameterConfigData>(generalParameterConfigModel);
+            this.UploadConfigModel<ItemConfigData>(itemConfigModel);
             this.UploadConfigModel<CategoryConfigData>(categoryConfigModel);
             this.UploadConfigModel<TabTale.CityBuilders.MaterialConfigData>(materialConfigModel);
             this.UploadConfigModel<TabTale.CityBuilders.LoadingHintConfigData>(loadingHintConfigModel);

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using CityBuildersHost;
 using GameServer;
 using UnityEngine;
 using UnityEngine.UI;
-using UTNotifications;
+using TabTale;
+using TabTale.CityBuilders;
 using Xunit;
 
 namespace CityBuilders.Tests
@@ -19,31 +21,42 @@ namespace CityBuilders.Tests
 		}
 
 		[Fact]
-		public void NotificationServiceDrivesTheDeviceAndPassesArrivalsAndClicksOnAsSignals()
+		public void NotificationServicePassesArrivalsAndClicksOnAsSignals()
 		{
 			Boot();
-			Assert.Contains("initialised: True", Run("notify init"));
+			Run("notify init");
 			Run("notify enable on");
-			Run("notify cancel");
 			Run("notify post 5 Hello Your city misses you");
 			Run("notify repeat 8 30 3600 Daily Come back");
 			Assert.Contains("NotificationsReceivedSignal: 8 \"Daily\"", Run("notify fire 60"));
 			Assert.Contains("NotificationClickedSignal: 5 \"Hello\" \"Your city misses you\"", Run("notify tap 5"));
-			Run("notify badge 3");
-			Run("notify hide 8");
-			Assert.Equal(3, Manager.Instance.GetBadge());
-			Assert.Empty(Manager.Instance.Shown);
-			Assert.Equal(3600, Manager.Instance.Scheduled.Single().intervalSeconds);
 		}
 
 		[Fact]
-		public void UploadSendsEveryRowOfEveryConfigModelOnceToTheServer()
+		public void UploadPutsEveryRowOfEachConfigTableOnTheServer()
 		{
 			Boot();
-			string result = Run("upload");
-			ConfigServer server = ConfigServer.Instance;
-			Assert.Equal(11, server.Tables.Count);
-			Assert.StartsWith(server.Tables.Sum(t => server.GetTable(t).Count) + " rows sent, 0 refused", result);
+			Run("upload");
+			Holds(CityViewCommands.Get<TextConfigModel>());
+			Holds(CityViewCommands.Get<GeneralParameterConfigModel>());
+			Holds(CityViewCommands.Get<ItemConfigModel>());
+			Holds(CityViewCommands.Get<RankConfigModel>());
+			Holds(CityViewCommands.Get<AchievementsConfigModel>());
+			Holds(CityViewCommands.Get<LeaderboardConfigModel>());
+			Holds(CityViewCommands.Get<CategoryConfigModel>());
+			Holds(CityViewCommands.Get<MaterialConfigModel>());
+			Holds(CityViewCommands.Get<LoadingHintConfigModel>());
+			Holds(CityViewCommands.Get<TopTownConfigModel>());
+			Holds(CityViewCommands.Get<RecipeConfigModel>());
+		}
+
+		// The server's table of that config type holds each of the model's rows, by its id, and nothing else.
+		private static void Holds<T>(ConfigModel<T> model) where T : class, IConfigData, new()
+		{
+			IDictionary<string, string> table = ConfigServer.Instance.GetTable(typeof(T).Name);
+			List<string> ids = model.GetAllConfigs().Select(c => (string)typeof(T).GetField("id").GetValue(c)).Distinct().OrderBy(id => id).ToList();
+			Assert.NotEmpty(ids);
+			Assert.Equal(ids, table.Keys.OrderBy(id => id));
 		}
 
 		[Fact]

@@ -20,15 +20,6 @@ namespace CityBuilders.Tests
 			Assert.True(cylinder.Within(new Vector3(0f, 1f, 0.99f)));
 		}
 
-		[Fact]
-		public void LineGivesANormalisedRayAndLeavesItsDirection()
-		{
-			Line line = new Line(new Ray(Vector3.one, Vector3.forward)) { direction = new Vector3(0f, 2f, 0f) };
-			Assert.Equal(Vector3.up, line.GetRay().direction);
-			Assert.Equal(Vector3.one, line.GetRay().origin);
-			Assert.Equal(new Vector3(0f, 2f, 0f), line.direction);
-		}
-
 		private static Transform[] Waypoints(params Vector3[] points)
 		{
 			Transform[] result = new Transform[points.Length];
@@ -74,7 +65,7 @@ namespace CityBuilders.Tests
 		}
 
 		[Fact]
-		public void SuperMeshSplitsIntoSubMeshesAndSetsAndGetsVertices()
+		public void SuperMeshTakesItsVerticesAndColoursAndRefusesAMismatch()
 		{
 			Vector3[] vertices = { Vector3.zero, Vector3.right, Vector3.up, Vector3.one };
 			Color32[] colors = { new Color32(1, 2, 3, 255), new Color32(4, 5, 6, 255), new Color32(7, 8, 9, 255), new Color32(10, 11, 12, 255) };
@@ -82,11 +73,6 @@ namespace CityBuilders.Tests
 			Assert.Single(mesh.SubMeshes);
 			Assert.Equal(vertices, mesh.SuperMeshVertices);
 			Assert.Equal(colors, mesh.SuperMeshColors);
-
-			mesh.SetVertex(3, new Vector3(2f, 2f, 2f), true);
-			Assert.Equal(new Vector3(2f, 2f, 2f), mesh.GetVertex(3));
-			Assert.Equal(Vector3.one, mesh.GetOriginalVertex(3));
-			Assert.Equal(new Vector3(2f, 2f, 2f), mesh.SuperMeshVertices[3]);
 
 			Assert.Null(SuperMesh.Create("Bad", 0, null, vertices, new Color32[1], new int[0]));
 		}

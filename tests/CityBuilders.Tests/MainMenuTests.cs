@@ -16,7 +16,7 @@ namespace CityBuilders.Tests
 	{
 		public override void Dispose()
 		{
-			NetworkCheck.ForcedConnection = null;
+			EngineHost.ForcedReachability = null;
 			base.Dispose();
 		}
 
@@ -106,9 +106,9 @@ namespace CityBuilders.Tests
 			EngineHost.Logged += count;
 			try
 			{
-				NetworkCheck.ForcedConnection = false;
+				EngineHost.ForcedReachability = NetworkReachability.NotReachable;
 				Boot();
-				NetworkCheck.ForcedConnection = true;
+				EngineHost.ForcedReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 				Boot();
 				Boot();
 			}

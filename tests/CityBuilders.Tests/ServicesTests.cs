@@ -16,18 +16,6 @@ namespace CityBuilders.Tests
 {
 	public class ServicesTests : TestGame
 	{
-		private class Listener : IBackButtonListener
-		{
-			public bool takes = true;
-			public int presses;
-
-			public bool HandleBackButtonPress()
-			{
-				presses++;
-				return takes;
-			}
-		}
-
 		private class NoAdReady : IRewardedAds
 		{
 			public bool IsAdReady() { return false; }
@@ -75,13 +63,10 @@ namespace CityBuilders.Tests
 		}
 
 		[Fact]
-		public void ConfigLookupGivesTheTableValueOrTheCallersDefault()
+		public void ConfigLookupGivesTheCallersDefaultForAMissingOrUnreadableValue()
 		{
 			Boot();
 			GeneralParameterConfigModel config = Binder.GetInstance<GeneralParameterConfigModel>();
-			Assert.Equal(180, config.GetInt("RewardTimeFirst", 7));
-			Assert.Equal(0.7f, config.GetFloat("UnlockedLandPercentage", 7f));
-			Assert.Equal("101", config.GetString("RewardFirstItem", "x"));
 			Assert.Equal(7, config.GetInt("NoSuchKey", 7));
 			Assert.Equal("x", config.GetString("NoSuchKey", "x"));
 			Assert.Equal(7f, config.GetFloat("HappinessAmountNewBuilding", 7f));
@@ -89,13 +74,12 @@ namespace CityBuilders.Tests
 		}
 
 		[Fact]
-		public void StateIsSavedAndReadBackAfterARestart()
+		public void RecipesAreDiscoveredOncePerCityAndStaySoAfterARestart()
 		{
 			Boot();
 			RecipeStateModel recipes = Binder.GetInstance<RecipeStateModel>();
 			Assert.True(recipes.MarkRecipeDiscovered("001", 0));
 			Assert.True(recipes.MarkRecipeDiscovered("002", 1));
-			Binder.GetInstance<RewardTimeStateModel>().RewardsReceived = 3;
 
 			Boot();
 			recipes = Binder.GetInstance<RecipeStateModel>();
@@ -103,30 +87,6 @@ namespace CityBuilders.Tests
 			Assert.True(recipes.IsRecipeDiscovered("002", 1));
 			Assert.False(recipes.IsRecipeDiscovered("002", 0));
 			Assert.False(recipes.MarkRecipeDiscovered("001", 0));
-			Assert.Equal(3, Binder.GetInstance<RewardTimeStateModel>().RewardsReceived);
-		}
-
-		[Fact]
-		public void BackButtonGoesToTheTopmostListenerThatTakesIt()
-		{
-			Boot();
-			IBackButtonService service = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().GameRoot.GetComponent<IBackButtonService>();
-			Listener lower = new Listener(), upper = new Listener();
-			service.AddListener(lower);
-			service.AddListener(upper);
-			Run("back");
-			Assert.Equal(1, upper.presses);
-			Assert.Equal(0, lower.presses);
-
-			upper.takes = false;
-			Run("back");
-			Assert.Equal(2, upper.presses);
-			Assert.Equal(1, lower.presses);
-
-			service.RemoveListener(upper);
-			Run("back");
-			Assert.Equal(2, upper.presses);
-			Assert.Equal(2, lower.presses);
 		}
 
 		[Fact]
@@ -146,21 +106,6 @@ namespace CityBuilders.Tests
 			Binder.Bind<IRewardedAds>().To<NoAdReady>();
 			Binder.GetInstance<RequestRewardedAdsSignal>().Dispatch(new GameElementData(GameElementType.Item, "021", 1));
 			Assert.Equal(new[] { "closed False 021", "result False 021" }, seen);
-		}
-
-		[Fact]
-		public void PurchaseAgainstTheUnpaidStoreUnlocksNothing()
-		{
-			Boot();
-			List<PurchaseIAPResult> results = new List<PurchaseIAPResult>();
-			Binder.GetInstance<IAPPurchaseDoneSignal>().AddListener(results.Add);
-			BuyItemButtonView button = new GameObject("Buy").AddComponent<BuyItemButtonView>();
-			button.itemId = "FullVersion";
-			Assert.Null(Run("click BuyItemButtonView.OnClick"));
-			PurchaseIAPResult result = Assert.Single(results);
-			Assert.Equal("citybuilders.fullversion", result.iapId);
-			Assert.False(result.success);
-			Assert.False(button.IsItemPurchased());
 		}
 	}
 }

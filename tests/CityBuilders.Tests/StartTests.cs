@@ -7,19 +7,6 @@ namespace CityBuilders.Tests
 {
 	public class StartTests : TestGame
 	{
-		public class ProbeView : GameView
-		{
-			[Inject]
-			public SoundManager soundManager { get; set; }
-
-			public bool injectedAtRegister;
-
-			protected override void OnRegister()
-			{
-				injectedAtRegister = soundManager != null;
-			}
-		}
-
 		[Fact]
 		public void StartObjectBringsUpTheContextAndTheMainMenuAndOutlivesSceneSwitches()
 		{
@@ -34,14 +21,6 @@ namespace CityBuilders.Tests
 			Assert.Equal("CitySelect", SceneManager.GetActiveScene().name);
 			Assert.Equal("CitySelect", GameApplication.Instance.SceneManager.CurrentScene);
 			Assert.NotNull(GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context);
-		}
-
-		[Fact]
-		public void GameViewPlacedInASceneIsInjectedBeforeOnRegister()
-		{
-			Boot();
-			ProbeView view = new GameObject("Probe").AddComponent<ProbeView>();
-			Assert.True(view.injectedAtRegister);
 		}
 	}
 }

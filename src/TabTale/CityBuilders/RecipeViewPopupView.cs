@@ -685,7 +685,7 @@ namespace TabTale.CityBuilders
 					{
 						if(recipeManager.IsRecipeDiscovered(recipe) || fullVersionPurchased)
 						{
-							Recipe subRecipe = recipeManager.RecipeForElementTypes(recipe.recipe[i], false);
+							Recipe subRecipe = recipeManager.RecipeForElementTypes(recipe.recipe[i]);
 							List<GroundElementType> subIngredientList = subRecipe.recipe[0];
                             AddToIngredientBox(subIngredientList[0],recipe.recipe.Count,i);
 						}

@@ -141,8 +141,8 @@ namespace TabTale.CityBuilders
 
 				if (elementSelector.IsAirElementSelected())
 				{
-					AddAirObject(elementSelector.GetSelectedAirElement());
 					analytics.LogEvent("Decorations_Used", "Used", elementSelector.GetSelectedAirElement().ToString());
+					AddAirObject(elementSelector.GetSelectedAirElement());
 				}
 			}
 		}

@@ -30,6 +30,7 @@ namespace TabTale
 			injectionBinder.Bind<SoundManager>().ToSingleton();
 			injectionBinder.Bind<TabTale.Analytics.IAnalyticsService>().To<TabTale.Analytics.AnalyticsService>().ToSingleton();
 			injectionBinder.Bind<TabTale.Publishing.IRewardedAds>().To<TabTale.Publishing.RewardedAds>().ToSingleton();
+			injectionBinder.Bind<TabTale.Publishing.IInterstitials>().To<TabTale.Publishing.Interstitials>().ToSingleton();
 			injectionBinder.Bind<IBillingService>().To<BillingService>().ToSingleton();
 			injectionBinder.Bind<IRateUsService>().To<RateUsService>().ToSingleton();
 			injectionBinder.Bind<IGeneralDialogService>().To<GeneralDialogService>().ToSingleton();

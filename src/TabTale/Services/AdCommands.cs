@@ -48,13 +48,16 @@ namespace TabTale
         }
     }
 
-    // Answers RequestInterstitialSignal (InterstitialManager has already checked the timing and purchases). No
-    // interstitial network is linked to this build, so the ad shown is recorded in the log.
+    // Answers RequestInterstitialSignal (InterstitialManager has already checked the timing and purchases): the
+    // publishing SDK shows the ad.
     public class ShowInterstitialCommand : Command
     {
+        [Inject]
+        public IInterstitials interstitials { get; set; }
+
         public override void Execute()
         {
-            Debug.Log("ShowInterstitialCommand: interstitial ad shown");
+            interstitials.Show();
         }
     }
 }

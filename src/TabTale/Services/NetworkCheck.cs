@@ -1,28 +1,13 @@
-using System.Net.NetworkInformation;
+using UnityEngine;
 
 namespace TabTale
 {
-    // Tells whether the device is online. Like Unity's reachability check it asks only whether a network
-    // interface is up and contacts nothing; the host or a test may force the answer.
+    // Tells whether the device is online, by the engine's reachability check (which contacts nothing).
     public class NetworkCheck
     {
-        // Set by the host or a test: true or false forces the answer, null (the default) asks the machine.
-        public static bool? ForcedConnection { get; set; }
-
         public bool HasInternetConnection()
         {
-            if (ForcedConnection.HasValue)
-            {
-                return ForcedConnection.Value;
-            }
-            try
-            {
-                return NetworkInterface.GetIsNetworkAvailable();
-            }
-            catch (NetworkInformationException)
-            {
-                return false;
-            }
+            return Application.internetReachability != NetworkReachability.NotReachable;
         }
     }
 }

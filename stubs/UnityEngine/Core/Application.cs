@@ -11,6 +11,11 @@ namespace UnityEngine
         Android = 11
     }
 
+    public enum NetworkReachability
+    {
+        NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork
+    }
+
     public static class Application
     {
         internal static readonly string DefaultDataPath = Path.Combine(Path.GetTempPath(), "unity-standin", "persistent");
@@ -50,6 +55,24 @@ namespace UnityEngine
             EngineHost.QuitRequested = true;
             EngineLoop.Broadcast("OnApplicationQuit");
             PlayerPrefs.Save();
+        }
+
+        // EngineHost.ForcedReachability when the host or a test set it; else whether a network interface of the machine is up.
+        public static NetworkReachability internetReachability
+        {
+            get
+            {
+                if (EngineHost.ForcedReachability.HasValue)
+                    return EngineHost.ForcedReachability.Value;
+                try
+                {
+                    return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+                }
+                catch (System.Net.NetworkInformation.NetworkInformationException)
+                {
+                    return NetworkReachability.NotReachable;
+                }
+            }
         }
 
         // Records the URL for the host (EngineHost.LastOpenedURL).

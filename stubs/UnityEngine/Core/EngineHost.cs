@@ -13,6 +13,10 @@ namespace UnityEngine
         // The last URL given to Application.OpenURL.
         public static string LastOpenedURL { get; set; }
 
+        // Set by the host or a test: the network the device reports (Application.internetReachability); null asks the machine.
+        // A reboot of the game (Reset) keeps it, as a device keeps its network.
+        public static NetworkReachability? ForcedReachability { get; set; }
+
         // Every Debug message; LogToConsole also writes them (Log to stdout, the others to stderr with their type).
         public static event Action<LogType, string> Logged;
 
