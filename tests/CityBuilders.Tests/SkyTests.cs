@@ -84,8 +84,13 @@ namespace CityBuilders.Tests
 			Run("click DecorationSideBarView.DecorationSideBarClick");
 			Run("wait 1");
 			Run("deco CloudHeart");
+			List<string> used = new List<string>();
+			System.Action<LogType, string> log = (type, message) => { if (message.Contains("Decorations_Used")) used.Add(message); };
+			EngineHost.Logged += log;
 			Run("tapsky 500 600");
 			Run("tapsky 300 600");
+			EngineHost.Logged -= log;
+			Assert.Equal(new[] { "Analytics: Decorations_Used {Used=CloudHeart}", "Analytics: Decorations_Used {Used=CloudHeart}" }, used);
 			Assert.True(Button(AirElementType.CloudHeart).getFreeBanner.gameObject.activeSelf);
 			Assert.Equal("CloudHeart 2; picked CloudHeart", Run("deco CloudHeart"));
 
