@@ -1,4 +1,4 @@
-// The host's commands for the small components, the city camera's rail, the pinch, notifications and the config upload.
+// The host's commands for the small components, the city camera's pinch and pan, notifications and the config upload.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ using strange.extensions.injector.api;
 using TabTale;
 using TabTale.CameraControl;
 using TabTale.CityBuilders;
-using TabTale.Geometry;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -43,13 +42,6 @@ namespace CityBuildersHost
 			Commands.Add("active", args => { FindObject(args[0]).SetActive(args[1] == "on"); GameHost.Run(0f); return Describe(FindObject(args[0])); });
 			Commands.Add("gui", PressButton);
 			Commands.Add("gizmos", DrawGizmos);
-			Commands.Add("rail", args =>
-			{
-				if (Object.FindObjectOfType<CityCameraController>() == null)
-					BuildRail(args.Length > 0 && args[0] == "linear");
-				GameHost.Run(0f);
-				return RailStatus();
-			});
 			Commands.Add("pinch", Pinch);
 			Commands.Add("pan", Pan);
 			Commands.Add("notify", Notify);
@@ -62,7 +54,6 @@ namespace CityBuildersHost
 				mesh.bones = new[] { head };
 				mesh.sharedMesh = Quad();
 			});
-			Scenes.Prefab("Host/TourCamera", tour => tour.AddComponent<TourCamera>());
 		}
 
 		#region Objects and components
@@ -358,97 +349,12 @@ namespace CityBuildersHost
 
 		#endregion
 
-		#region The city camera on its rail and the pinch
-
-		// The camera rig of the city view: under the city's sky root a rail of three waypoints from far to near, and the
-		// cart that carries the main camera along it; CityCameraController on the city controller's object. Without a city
-		// view scene the city controller is a minimal one: disabled, so it loads no city, but it answers the signals.
-		public static CityCameraController BuildRail(bool linear)
-		{
-			CityViewController city = Object.FindObjectOfType<CityViewController>();
-			if (city == null)
-			{
-				GameObject cityObject = new GameObject("CityView");
-				cityObject.SetActive(false);
-				city = cityObject.AddComponent<CityViewController>();
-				city.enabled = false;
-				cityObject.SetActive(true);
-			}
-			if (city.skyRootTrans == null)
-				city.skyRootTrans = new GameObject("SkyRoot").transform;
-
-			GameObject railObject = Scenes.Child(city.skyRootTrans.gameObject, "CameraRail", false);
-			railObject.SetActive(false);
-			Vector3 lookAt = new Vector3(0f, 5f, 1.5f);
-			Vector3[] points = { new Vector3(0f, 14f, -8f), new Vector3(0f, 10f, -5f), new Vector3(0f, 7.5f, -2f) };
-			for (int i = 0; i < points.Length; i++)
-			{
-				Transform waypoint = Scenes.Add<Waypoint>(railObject, "Waypoint" + i, false).transform;
-				waypoint.localPosition = points[i];
-				waypoint.localRotation = Quaternion.LookRotation(lookAt - points[i], Vector3.up);
-			}
-			Rail rail = railObject.AddComponent<Rail>();
-			rail.interpolation = linear ? PathInterpolation.Linear : PathInterpolation.CubicHermite;
-			CameraCart cart = Scenes.Add<CameraCart>(railObject, "CameraCart", false);
-			cart.rail = rail;
-			Camera camera = Camera.main ?? Scenes.MainCamera();
-			camera.transform.SetParent(cart.transform, false);
-			camera.transform.localPosition = Vector3.zero;
-			camera.transform.localRotation = Quaternion.identity;
-			railObject.SetActive(true);
-
-			GameObject tourCamera = Resources.Load<GameObject>("Host/TourCamera");
-			CityCameraController controller = city.gameObject.AddComponent<CityCameraController>();
-			controller.tourCameraPrefab = tourCamera;
-			controller.zoomStep = 2f;
-			controller.superZoomStep = 0.5f;
-			controller.superZoomFlexCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
-
-			// with no ground to pinch on, one tile in the middle of the view
-			if (Ground.Instance == null)
-			{
-				GameObject tile = new GameObject("Tile");
-				tile.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
-				tile.transform.position = new Vector3(0f, 5f, 1.5f);
-				tile.AddComponent<TileView>();
-			}
-			return controller;
-		}
-
-		private static string RailStatus()
-		{
-			CityCameraController controller = Object.FindObjectOfType<CityCameraController>();
-			CameraCart cart = controller.cameraCart;
-			if (cart == null)
-				return "no camera cart";
-			Rail rail = cart.rail;
-			Waypoint[] waypoints = rail.GetComponentsInChildren<Waypoint>();
-			string status = string.Format(CultureInfo.InvariantCulture, "rail: {0} waypoints around {1}, {2}, {3:0.##} long; cart at {4}, slid {5}; camera at {6} looking at {7}; {8}",
-				waypoints.Length, waypoints.Select(w => w.Position).Center(), rail.interpolation, rail.CreateInterpolator().Length,
-				F(cart.PositionInCurve), F(cart.slideDistance), cart.transform.position, cart.PointOfInterest, controller.State);
-			if (Ground.Instance != null)
-			{
-				Cylinder.Relation relation = Ground.Instance.Cylinder.GetRelation(cart.PointOfInterest, 0.001f);
-				status += string.Format(CultureInfo.InvariantCulture, "; that point is {0} ({1}) the ground; a 100-pixel drag turns {2:0.#} degrees", relation, relation.ToInt(), controller.GetRotationAngle(100f));
-			}
-			TourCamera tour = Object.FindObjectOfType<TourCamera>();
-			if (tour != null)
-			{
-				TileView seen = Object.FindObjectsOfType<TileView>().OrderBy(t => Vector3.Angle(tour.transform.forward, t.transform.position - tour.transform.position)).FirstOrDefault();
-				if (seen != null)
-					status += string.Format(CultureInfo.InvariantCulture, "; tour camera looks at tile {0},{1} ({2:0.#} degrees off)", seen.rowIndex, seen.colIndex,
-						Vector3.Angle(tour.transform.forward, seen.transform.position - tour.transform.position));
-			}
-			return status;
-		}
+		#region The pinch and the pan of the city camera
 
 		private static string CameraStatus()
 		{
-			CityCameraController controller = Object.FindObjectOfType<CityCameraController>();
-			if (controller != null && controller.cameraCart != null)
-				return "cart at " + F(controller.cameraCart.PositionInCurve) + " slid " + F(controller.cameraCart.slideDistance);
-			Camera camera = Camera.main;
-			return camera == null ? "no camera" : "field of view " + F(camera.fieldOfView);
+			CameraCart cart = Object.FindObjectOfType<CameraCart>();
+			return cart == null ? "no camera cart" : "cart at " + F(cart.PositionInCurve) + " slid " + F(cart.slideDistance);
 		}
 
 		private static Touch Finger(int id, Vector2 position, TouchPhase phase)

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using strange.extensions.context.impl;
 using TabTale;
+using TabTale.CameraControl;
 using TabTale.CityBuilders;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -95,15 +96,17 @@ namespace CityBuildersHost
 			return string.Format(Inv, "turned {0:0.0}° -> {1:0.0}° at release", before, city.currentRotation.z);
 		}
 
-		// The mouse wheel over the city, for one frame.
+		// The mouse wheel over the city, for one frame: what it changed of the camera cart's place on its rail.
 		private static string Scroll(float dy)
 		{
+			CameraCart cart = Object.FindObjectOfType<CameraCart>();
+			float before = cart.PositionInCurve;
 			Input.SetMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f), false);
 			Input.SetMouseScroll(new Vector2(0f, dy));
 			GameHost.Run(GameHost.FrameTime);
 			Input.SetMouseScroll(Vector2.zero);
 			GameHost.Run(0.1f);
-			return string.Format(Inv, "field of view {0:0.0}", Camera.main.fieldOfView);
+			return string.Format(Inv, "cart at {0:0.###} -> {1:0.###}; camera at {2}", before, cart.PositionInCurve, cart.transform.position);
 		}
 
 		// The city as the player sees it: level and happiness, the view, (all: the ground and decorations,) the tools, the
@@ -115,9 +118,9 @@ namespace CityBuildersHost
 				return "no city open";
 			StringBuilder sb = new StringBuilder();
 			RewardButtonView reward = city.rewardButtonView;
-			sb.AppendFormat(Inv, "city {0}: level {1}, happiness {2}{3}; turned {4:0.0}°, field of view {5:0.0}, facing column {6}{7}\n", city.cityIndex,
+			sb.AppendFormat(Inv, "city {0}: level {1}, happiness {2}{3}; turned {4:0.0}°, camera cart at {5:0.##}, facing column {6}{7}\n", city.cityIndex,
 				reward.cityLevelText.text, reward.currentHappiness, reward.happinessMeterObj.activeInHierarchy ? "" : " (meter hidden)", city.currentRotation.z,
-				Camera.main.fieldOfView, FacingColumn(), Time.timeScale == 0f ? " (game paused)" : "");
+				Object.FindObjectOfType<CameraCart>().PositionInCurve, FacingColumn(), Time.timeScale == 0f ? " (game paused)" : "");
 
 			Ground ground = Ground.Instance;
 			IEnumerable<TileView> tiles = ground.tileRingList.SelectMany(r => r);

@@ -1,5 +1,8 @@
-// The "CityView" scene: the ground, the turning sky root with the camera, the city controller and its HUD and tool menu, the canvases.
+// The "CityView" scene: the ground, the turning sky root with the camera on its rail, the city controller and its HUD and tool menu,
+// the canvases.
 using System.Collections.Generic;
+using TabTale;
+using TabTale.CameraControl;
 using TabTale.CityBuilders;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,12 +18,8 @@ namespace CityBuildersHost
 
 		public static void Build()
 		{
-			// The camera looks from before row 0 down onto the top of the ring (column 18); SkyRoot turns it around the axis.
 			GameObject skyRoot = new GameObject("SkyRoot");
-			Camera camera = Scenes.MainCamera();
-			camera.transform.SetParent(skyRoot.transform, false);
-			camera.transform.localPosition = new Vector3(0f, 8f, -3.5f);
-			camera.transform.localRotation = Quaternion.LookRotation(new Vector3(0f, 5f, 1.7f) - camera.transform.localPosition);
+			CameraRail(skyRoot);
 			GameObject sky = Scenes.Child(skyRoot, "SkyView", false);
 			sky.transform.localPosition = new Vector3(0f, 9f, 6f);
 			sky.AddComponent<BoxCollider>().size = new Vector3(20f, 10f, 0.1f);
@@ -47,7 +46,9 @@ namespace CityBuildersHost
 			hand.hand = Scenes.Child(hand.offset.gameObject, "Hand");
 			GameObject eventSystem = new GameObject("EventSystem");
 			eventSystem.AddComponent<EventSystem>();
-			eventSystem.AddComponent<StandaloneInputModule>();
+			// a 100-pixel pinch scrolls as far as a wheel turn of 1
+			eventSystem.AddComponent<MultitouchInputModule>().factor = 100f;
+			eventSystem.AddComponent<EditorInputModule>();
 
 			GameObject menuObj = Scenes.Child(canvas.gameObject, "ElementsMenuView");
 			menuObj.GetComponent<RectTransform>().localPosition = new Vector3(0f, -340f, 0f);
@@ -77,6 +78,12 @@ namespace CityBuildersHost
 			controllerObj.AddComponent<ScreenIdle>();
 			controllerObj.AddComponent<ScreenInertialDrag>();
 			controller.skyRootTrans = skyRoot.transform;
+			// it finds the cart under the sky root when it wakes
+			CityCameraController cameraController = controllerObj.AddComponent<CityCameraController>();
+			cameraController.tourCameraPrefab = Resources.Load<GameObject>("Host/TourCamera");
+			cameraController.zoomStep = 0.15f;
+			cameraController.superZoomStep = 0.05f;
+			cameraController.superZoomFlexCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 			controller.mainUICanvas = canvas;
 			controller.rewardButtonView = reward;
 			controller.tutorialHand = hand;
@@ -92,6 +99,29 @@ namespace CityBuildersHost
 			CityViewSky.Build();
 			CityViewResidents.Build();
 			CityViewRewards.Build();
+		}
+
+		// The camera rig under SkyRoot, which turns it around the axis: a rail of three waypoints from far to near, all
+		// looking at the top of the ring (column 18) from before row 0, and the cart carrying the main camera, which starts
+		// at the near end.
+		private static void CameraRail(GameObject skyRoot)
+		{
+			GameObject railObject = Scenes.Child(skyRoot, "CameraRail", false);
+			railObject.SetActive(false);
+			Vector3[] points = { new Vector3(0f, 14f, -9f), new Vector3(0f, 11f, -6.5f), new Vector3(0f, 8f, -3.5f) };
+			Transform waypoint = null;
+			for (int i = 0; i < points.Length; i++)
+			{
+				waypoint = Scenes.Add<Waypoint>(railObject, "Waypoint" + i, false).transform;
+				waypoint.localPosition = points[i];
+				waypoint.localRotation = Quaternion.LookRotation(new Vector3(0f, 5f, 1.7f) - points[i]);
+			}
+			CameraCart cart = Scenes.Add<CameraCart>(railObject, "CameraCart", false);
+			cart.rail = railObject.AddComponent<Rail>();
+			cart.transform.localPosition = waypoint.localPosition;
+			cart.transform.localRotation = waypoint.localRotation;
+			Scenes.MainCamera().transform.SetParent(cart.transform, false);
+			railObject.SetActive(true);
 		}
 
 		// The surprise-building slot at the left of the tool menu, and the happiness jar with the city level at the top left.
@@ -126,6 +156,7 @@ namespace CityBuildersHost
 		{
 			CityPrefabs.Register();
 			CityViewCommands.Register();
+			Scenes.Prefab("Host/TourCamera", tour => tour.AddComponent<TourCamera>());
 			CityViewSky.RegisterPrefabs();
 			CityViewResidents.RegisterPrefabs();
 			CityViewRewards.RegisterPrefabs();

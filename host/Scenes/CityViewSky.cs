@@ -40,7 +40,7 @@ namespace CityBuildersHost
 			float height = camera.orthographic ? 2f * camera.orthographicSize : 2f * SkyDistance * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
 			float width = height * camera.aspect;
 			GameObject sky = GameObject.Find("SkyView") ?? Scenes.Child(null, "SkyView", false);
-			sky.transform.SetParent(root, false);
+			sky.transform.SetParent(camera.transform.parent, false); // on the camera's cart: across the view wherever the cart goes
 			sky.transform.position = camera.transform.position + camera.transform.forward * SkyDistance;
 			sky.transform.rotation = camera.transform.rotation;
 			SkyView skyView = Get<SkyView>(sky);

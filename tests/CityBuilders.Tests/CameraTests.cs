@@ -10,27 +10,22 @@ namespace CityBuilders.Tests
 {
 	public class CameraTests : TestGame
 	{
-		// The city view (the demo city, the tutorial done) with its event system on the multitouch module, and the camera
-		// rig on its rail.
-		private CameraCart OpenCityWithRail()
+		// The city view (the demo city) at that tutorial step, and the camera cart on its rail.
+		private CameraCart OpenCity(int tutorial = 4)
 		{
 			Boot();
-			TutorialStateModel tutorial = CityViewCommands.Get<TutorialStateModel>();
-			tutorial.CurrentTutorial = 4;
-			tutorial.IsFinished = true;
-			TileView.dragDisabled = false; // a static that a tutorial in an earlier test may have left set
+			TutorialStateModel state = CityViewCommands.Get<TutorialStateModel>();
+			state.CurrentTutorial = tutorial;
+			state.IsFinished = tutorial >= 4;
 			Run("open -1");
-			Run("add EditorInputModule EventSystem");
-			Run("add MultitouchInputModule EventSystem");
-			Run("set EventSystem StandaloneInputModule enabled=false");
-			Run("rail");
 			return Object.FindObjectOfType<CameraCart>();
 		}
 
 		[Fact]
 		public void PinchZoomsTheCartAlongTheRailAndEasesBackToTheSuperZoomPointAndAPanSlidesIt()
 		{
-			CameraCart cart = OpenCityWithRail();
+			CameraCart cart = OpenCity();
+			Assert.IsType<MultitouchInputModule>(EventSystem.current.currentInputModule);
 			Run("pinch -300");
 			Assert.InRange(cart.PositionInCurve, 0.6f, 0.8f);
 			Vector3 far = cart.transform.position;
@@ -48,23 +43,40 @@ namespace CityBuilders.Tests
 		}
 
 		[Fact]
-		public void OnlyTheMultitouchModuleTurnsTwoFingersIntoAPinchAndNotWithMultitouchOff()
+		public void TwoFingersDoNotPinchWithMultitouchOff()
 		{
-			CameraCart cart = OpenCityWithRail();
-			Assert.IsType<MultitouchInputModule>(EventSystem.current.currentInputModule);
+			CameraCart cart = OpenCity();
 			Run("add DisableMultiTouch EventSystem");
 			Run("pinch -300");
 			Assert.Equal(1f, cart.PositionInCurve);
 		}
 
+		// Tutorial step 2: a house on the highlighted tile, upgraded to a villa, and the view zooms all the way out.
 		[Fact]
-		public void TourCameraLooksAtATileUntilTheTourStops()
+		public void TheEndOfTutorialStepTwoZoomsTheCartOut()
 		{
-			OpenCityWithRail();
+			CameraCart cart = OpenCity(1);
+			Run("wait 3");
+			Run("tool ChocolateCube");
+			Run("tap 6 18");
+			Run("wait 8");
+			Run("tap 6 18");
+			Run("wait 10");
+			Assert.Equal(1f, cart.PositionInCurve);
+			Run("wait 2");
+			Assert.Equal(0f, cart.PositionInCurve);
+		}
+
+		[Fact]
+		public void TourCameraLooksAtARandomTileUntilTheTourStops()
+		{
+			OpenCity();
+			Random.InitState(3);
+			TileView tile = Ground.Instance[Random.Range(0, Ground.Instance.Sizing.NumRows), Random.Range(0, Ground.Instance.Sizing.NumColumns)];
+			Random.InitState(3);
 			Run("click CityCameraController.ToggleTour");
 			TourCamera tour = Object.FindObjectOfType<TourCamera>();
-			Assert.Contains("tour camera looks at tile", Run("rail"));
-			Assert.Contains("(0 degrees off)", Run("rail"));
+			Assert.Equal(0f, Vector3.Angle(tour.transform.forward, tile.transform.position - tour.transform.position), 1);
 			Run("click CityCameraController.ToggleTour");
 			Assert.True(tour == null);
 			Assert.Equal(CityCameraController.InteractionState.Interaction, Object.FindObjectOfType<CityCameraController>().State);

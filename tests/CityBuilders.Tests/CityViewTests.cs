@@ -211,7 +211,7 @@ namespace CityBuilders.Tests
 			Assert.Equal(settled, city.currentRotation.z);
 			Run("wait 5");
 			Assert.True(city.currentRotation.z > settled + 3f);
-			Assert.Equal("field of view 51.0", Run("scroll 3"));
+			Assert.StartsWith("cart at 1 -> 0.85", Run("scroll -3"));
 		}
 
 		[Fact]

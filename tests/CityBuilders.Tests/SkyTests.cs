@@ -169,7 +169,8 @@ namespace CityBuilders.Tests
 			Assert.Equal("SkyscraperLightOn0", windows.textures[0].name);
 		}
 
-		// Each pixel of drag turns the city 0.1° and moves a decoration of the first depth 0.011 across the sky.
+		// Each pixel of drag moves a decoration of the first depth 0.011 across the sky; a 50-pixel flick hands on 44.4 (40
+		// past the 10-pixel drag threshold and 4.4 of inertia in the frame of the release).
 		[Fact]
 		public void DraggingTheCityMovesTheDecorationsWithParallax()
 		{
@@ -178,7 +179,7 @@ namespace CityBuilders.Tests
 			Run("drag 50");
 			float turned = CityViewController.Instance.currentRotation.z;
 			Assert.True(turned > 4f);
-			Assert.Equal(-1f + turned * 0.11f, Decorations.Single().transform.localPosition.x, 3);
+			Assert.Equal(-1f + 44.4f * 0.011f, Decorations.Single().transform.localPosition.x, 3);
 		}
 	}
 }

@@ -82,13 +82,8 @@ namespace TabTale.CityBuilders
 		public Transform skyRootTrans;
 		public AdsTimer adsTimer;
 		public GameObject fireworksPrefab;
-		// Camera.main when not set.
-		public Camera cityCamera;
 
-		public float dragRotationSpeed = 0.1f;		// degrees per pixel
 		public float scrollRotationSpeed = 1f;
-		public float zoomStep = 0.1f;				// per scroll unit; zoom goes from 0 (whole view) to 1
-		public float zoomedInFieldOfViewScale = 0.5f;
 		public float zoomDuration = 0.5f;
 		public int maxResidents = 12;
 		public int maxVehicles = 8;
@@ -108,10 +103,6 @@ namespace TabTale.CityBuilders
 		private int topTownIndex = -1;
 		private bool loaded;
 		private bool leaving;
-		private float zoom;
-		private Camera viewCamera;
-		private float baseFieldOfView;
-		private float baseOrthographicSize;
 		private Color32 lightColor = new Color32(160, 225, 130, 255);
 		private Color32 darkColor = new Color32(135, 200, 115, 255);
 		private DateTime pauseTime;
@@ -126,13 +117,6 @@ namespace TabTale.CityBuilders
 		protected override void Start()
 		{
 			base.Start();
-
-			viewCamera = cityCamera != null ? cityCamera : Camera.main;
-			if (viewCamera != null)
-			{
-				baseFieldOfView = viewCamera.fieldOfView;
-				baseOrthographicSize = viewCamera.orthographicSize;
-			}
 
 			LoadCity();
 			StartCoroutine(FinishLoadingRoutine());
@@ -451,57 +435,43 @@ namespace TabTale.CityBuilders
 
 		#region View
 
+		// A drag turns the city as far as the ground under the finger moves (CityCameraController.GetRotationAngle); its
+		// vertical part slides the camera cart.
 		private void OnScreenDragged(Vector2 delta)
 		{
 			if (TileView.dragDisabled)
 			{
 				return;
 			}
-			currentRotation.z += delta.x * dragRotationSpeed;
-			ApplyView();
-			// a vertical drag slides the camera cart, when the camera rides one
 			CityCameraController cameraController = GetComponent<CityCameraController>();
-			if (cameraController != null && cameraController.cameraCart != null)
+			if (cameraController.rotationActive)
 			{
-				cameraController.OnScreenPan(delta);
+				currentRotation.z += cameraController.GetRotationAngle(delta.x);
 			}
+			ApplyView();
+			cameraController.OnScreenPan(delta);
 		}
 
-		// Horizontal scroll turns the city, vertical scroll zooms: the camera cart along its rail when the camera rides
-		// one (CityCameraController), else the field of view.
+		// Horizontal scroll turns the city, vertical scroll (and a pinch) moves the camera cart along its rail.
 		public void OnScreenScroll(Vector2 delta)
 		{
 			currentRotation.z += delta.x * scrollRotationSpeed;
-			CityCameraController cameraController = GetComponent<CityCameraController>();
-			if (cameraController != null && cameraController.cameraCart != null)
-			{
-				cameraController.OnScreenScroll(delta);
-			}
-			else
-			{
-				zoom = Mathf.Clamp01(zoom + delta.y * zoomStep);
-			}
+			GetComponent<CityCameraController>().OnScreenScroll(delta);
 			ApplyView();
 		}
 
-		// Zooms all the way out, or all the way in when already out.
+		// Moves the camera cart all the way out (to the rail's start), or all the way in when already out.
 		public IEnumerator OnZoomClickRoutine()
 		{
-			float from = zoom;
-			float to = zoom > 0.5f ? 0f : 1f;
+			CityCameraController cameraController = GetComponent<CityCameraController>();
+			float from = cameraController.cameraCart.PositionInCurve;
+			float to = from > 0.5f ? 0f : 1f;
 			for (float t = 0; t < zoomDuration; t += Time.deltaTime)
 			{
-				zoom = Mathf.SmoothStep(from, to, t / zoomDuration);
-				ApplyView();
+				cameraController.cameraCart.PositionInCurve = Mathf.SmoothStep(from, to, t / zoomDuration);
 				yield return null;
 			}
-			zoom = to;
-			ApplyView();
-		}
-
-		public void OnZoomClick()
-		{
-			StartCoroutine(OnZoomClickRoutine());
+			cameraController.cameraCart.PositionInCurve = to;
 		}
 
 		private void ApplyView()
@@ -510,12 +480,6 @@ namespace TabTale.CityBuilders
 			if (skyRootTrans != null)
 			{
 				skyRootTrans.localEulerAngles = currentRotation;
-			}
-			if (viewCamera != null)
-			{
-				float scale = Mathf.Lerp(1f, zoomedInFieldOfViewScale, zoom);
-				viewCamera.fieldOfView = baseFieldOfView * scale;
-				viewCamera.orthographicSize = baseOrthographicSize * scale;
 			}
 		}
 
