@@ -323,7 +323,7 @@ namespace CityBuildersHost
 			GUI.PressedByHost = string.Join(" ", args);
 			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.isActiveAndEnabled).ToList())
 			{
-				MethodInfo onGui = b.GetType().GetMethod("OnGUI", Members);
+				MethodInfo onGui = Message(b, "OnGUI");
 				if (onGui == null)
 					continue;
 				onGui.Invoke(b, null);
@@ -337,6 +337,18 @@ namespace CityBuildersHost
 			return "no button \"" + string.Join(" ", args) + "\" shown";
 		}
 
+		// The message method Unity calls: declared on the component's class or on a base class (private ones too).
+		private static MethodInfo Message(MonoBehaviour b, string name)
+		{
+			for (Type type = b.GetType(); type != null; type = type.BaseType)
+			{
+				MethodInfo method = type.GetMethod(name, Members | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				if (method != null)
+					return method;
+			}
+			return null;
+		}
+
 		// gizmos [object]: what the editor's scene view draws for the components (OnDrawGizmos), by shape.
 		private static string DrawGizmos(string[] args)
 		{
@@ -344,7 +356,7 @@ namespace CityBuildersHost
 			StringBuilder sb = new StringBuilder();
 			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.isActiveAndEnabled && (only == null || b.transform.IsChildOf(only.transform))))
 			{
-				MethodInfo draw = b.GetType().GetMethod("OnDrawGizmos", Members);
+				MethodInfo draw = Message(b, "OnDrawGizmos");
 				if (draw == null)
 					continue;
 				Gizmos.Drawn.Clear();

@@ -154,19 +154,25 @@ namespace CityBuildersHost
 		}
 
 		// press <object> [child]: a tap on the first button at or under the active object of that name (and its child of
-		// that name); like a player's tap it does nothing while the EventSystem is off or the button is disabled.
+		// that name), on a canvas that takes taps (the topmost first); like a player's tap it does nothing while the
+		// EventSystem is off or the button is disabled.
 		private static string Press(string[] args)
 		{
 			if (args.Length == 0)
 				return "press <object> [child]";
-			Transform target = null;
-			foreach (GameObject root in EngineHost.LiveRoots())
-				target = target ?? FindActive(root.transform, args[0]);
-			if (target != null && args.Length > 1)
-				target = FindActive(target, args[1]);
-			Button button = target == null ? null : target.GetComponentInChildren<Button>();
-			if (button == null)
-				return "no active button " + string.Join(" ", args);
+			Button button = Find(args);
+			return button == null ? "no active button " + string.Join(" ", args) : Tap(button);
+		}
+
+		public static Button Find(params string[] args)
+		{
+			return EngineHost.LiveRoots().Select(r => FindActive(r.transform, args[0])).Select(t => t != null && args.Length > 1 ? FindActive(t, args[1]) : t)
+				.Select(t => t == null ? null : t.GetComponentInChildren<Button>()).Where(b => b != null && b.GetComponentInParent<GraphicRaycaster>() != null)
+				.OrderByDescending(b => b.GetComponentInParent<Canvas>().sortingOrder).FirstOrDefault();
+		}
+
+		public static string Tap(Button button)
+		{
 			if (EventSystem.current == null || !EventSystem.current.isActiveAndEnabled)
 				return "input is off";
 			if (!button.isActiveAndEnabled || !button.interactable)

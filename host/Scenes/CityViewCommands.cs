@@ -9,6 +9,7 @@ using TabTale;
 using TabTale.CityBuilders;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -33,22 +34,39 @@ namespace CityBuildersHost
 			return ((CrossContext)GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context).injectionBinder.GetInstance<T>();
 		}
 
-		// What choosing a city on the city select screen does (index -1: the demo city): its saved state, colours, the switch.
+		// Choosing a city the player's way (index -1: the demo city): Play on the main menu or the back button in a city,
+		// then, once the city select screen has faded in and the window responds, a tap on it; the game's choice follows.
 		private static string Open(string[] args)
 		{
-			int index = int.Parse(args[0]);
-			CityStateManager cities = Get<CityStateManager>();
-			while (index >= cities.GetNumberOfSavedCities())
-				cities.AddNewCity();
-			Color32[][] colors = { new[] { new Color32(160, 225, 130, 255), new Color32(135, 200, 115, 255) }, new[] { new Color32(250, 200, 220, 255), new Color32(230, 175, 200, 255) } };
-			int colorCity = index < 0 ? 1 : index;
-			if (cities.cityStateModel.GetColorData(colorCity) == null)
-				cities.cityStateModel.SetColorData(colorCity, colors[colorCity % 2][0], colors[colorCity % 2][1]);
-			CityViewController.newCity = cities.IsCityEmpty(index);
-			CitySelectController.selectedCityIndex = index;
-			GameApplication.Instance.SceneManager.SwitchScene("CityView");
+			string window = args[0] == "-1" ? "DemoCity" : "City" + args[0], popups = Popups(new StringBuilder());
+			if (popups.Length > 0)
+				return "a popup covers the screen\n" + popups.TrimEnd();
+			if (CitySelectController.Instance == null)
+			{
+				Button way = CitySelectScene.Find(CityViewController.Instance != null ? "BackButton" : "Play");
+				string said = way == null ? "no Play or back button shown" : CitySelectScene.Tap(way);
+				if (said != null)
+					return said;
+			}
+			Until(() => CitySelectController.Instance != null && CitySelectController.Instance.titleTrans.GetComponent<Image>().color.a >= 1f, 20f);
+			GameHost.Run(0.2f);
+			Until(() => CitySelectScene.Find(window)?.isActiveAndEnabled == true, 1f);
+			Button button = CitySelectScene.Find(window);
+			string tapped = button == null ? "no window " + window : CitySelectScene.Tap(button);
+			tapped = tapped == null ? null : window + ": " + tapped;
+			if (tapped == null)
+				Until(() => SceneManager.GetActiveScene().name == "CityView" || StorePopupView.IsShown, 5f);
+			if (SceneManager.GetActiveScene().name != "CityView")
+				return (tapped != null ? tapped + "; " : "") + "no city opened" + Popups(new StringBuilder("\n")).TrimEnd();
 			GameHost.Run(1f);
 			return City(true);
+		}
+
+		// Runs frames until done, at most for that long.
+		private static void Until(Func<bool> done, float seconds)
+		{
+			for (float t = 0f; t < seconds && !done(); t += GameHost.FrameTime)
+				GameHost.Run(GameHost.FrameTime);
 		}
 
 		// A tap on a tool button in the menu at the bottom.
@@ -131,14 +149,20 @@ namespace CityBuildersHost
 					.Append("; in the sky: ").Append(SkyView.Instance == null ? 0 : SkyView.Instance.allAirObjects.Count).Append('\n');
 			List<string> built = tiles.Select(Describe).Where(d => d != null).ToList();
 			sb.Append("buildings (").Append(built.Count).Append("): ").Append(string.Join("; ", built)).Append('\n');
-			int tokens = Object.FindObjectsOfType<Happiness>().Length;
-			if (tokens > 0)
-				sb.Append("happiness tokens: ").Append(tokens).Append('\n');
-			GameObject popups = GameObject.Find("PopupCanvas");
-			foreach (Transform popup in popups.transform)
+			Happiness[] tokens = Object.FindObjectsOfType<Happiness>();
+			if (tokens.Length > 0)
+				sb.Append("happiness tokens at (screen points): ").Append(string.Join(" ", tokens.Select(h => Camera.main.WorldToScreenPoint(h.transform.position))
+					.Select(p => string.Format(Inv, "{0:0},{1:0}", p.x, p.y)))).Append('\n');
+			return Popups(sb).TrimEnd();
+		}
+
+		// The popups shown.
+		private static string Popups(StringBuilder sb)
+		{
+			foreach (Transform popup in GameObject.Find("PopupCanvas").transform)
 				if (popup.gameObject.activeInHierarchy)
 					sb.Append("popup: ").Append(popup.name).Append(' ').Append(string.Join(" | ", popup.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.text.Trim()))).Append('\n');
-			return sb.ToString().TrimEnd();
+			return sb.ToString();
 		}
 
 		// The tiles' colours, the locked columns and the For Sale signs.

@@ -23,7 +23,7 @@ namespace CityBuildersHost
 		public static void Build()
 		{
 			CityViewController city = Object.FindObjectOfType<CityViewController>();
-			GameObject canvas = GameObject.Find("Canvas"), tutorialCanvas = GameObject.Find("TutorialCanvas");
+			GameObject canvas = city.mainUICanvas.gameObject, tutorialCanvas = GameObject.Find("TutorialCanvas");
 			GroundElementMenuView menu = GameObject.Find("ElementsMenuView").GetComponent<GroundElementMenuView>();
 			RewardButtonView reward = city.rewardButtonView;
 			reward.fullBoxImage.gameObject.AddComponent<Button>().onClick.AddListener(reward.PresentClick);

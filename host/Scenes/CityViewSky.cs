@@ -90,13 +90,13 @@ namespace CityBuildersHost
 			background.discoView = disco;
 			background.shootingStarsView = shootingStars;
 
-			BuildDrawer();
+			BuildDrawer(city);
 		}
 
 		// The decoration drawer on the HUD: its button, the sliding drawer with a button for each decoration.
-		private static void BuildDrawer()
+		private static void BuildDrawer(CityViewController city)
 		{
-			GameObject bar = GameObject.Find("DecorationSideBar") ?? Scenes.Child(GameObject.Find("Canvas"), "DecorationSideBar");
+			GameObject bar = GameObject.Find("DecorationSideBar") ?? Scenes.Child(city.mainUICanvas.gameObject, "DecorationSideBar");
 			DecorationSideBarView view = Get<DecorationSideBarView>(bar);
 			Button open = Scenes.Add<Button>(bar, "DecorationButton");
 			open.onClick.AddListener(view.DecorationSideBarClick);

@@ -36,7 +36,7 @@ namespace CityBuildersHost
 			canvas.gameObject.AddComponent<CanvasScaler>();
 			canvas.gameObject.AddComponent<GraphicRaycaster>();
 			GameObject ui = canvas.gameObject;
-			RectTransform sound = Widget(ui, "Sound", true);
+			RectTransform sound = Widget(ui, "Sound", true, menu.SoundClick);
 			Set(menu, "mainCanvas", canvas);
 			Set(menu, "cameraCanvas", cameraCanvas);
 			Set(menu, "camera3D", camera3D);
@@ -45,13 +45,13 @@ namespace CityBuildersHost
 			Set(menu, "birdRootObj", birds);
 			Set(menu, "savedRootObj", root);
 			Set(menu, "titleTrans", Widget(ui, "Title", false));
-			Set(menu, "playTrans", Widget(ui, "Play", true));
-			Set(menu, "storeTrans", Widget(ui, "Store", true));
-			RectTransform moreApps = Widget(ui, "MoreApps", true);
+			Set(menu, "playTrans", Widget(ui, "Play", true, menu.PlayClick));
+			Set(menu, "storeTrans", Widget(ui, "Store", true, menu.StoreClick));
+			RectTransform moreApps = Widget(ui, "MoreApps", true, menu.MoreAppsClick);
 			Set(menu, "moreAppsTrans", moreApps);
 			Set(menu, "moreAppsButtonView", moreApps.gameObject.AddComponent<MoreAppsButtonView>());
 			Set(menu, "swappedTrans", Widget(ui, "Swapped", true));
-			Set(menu, "forParentsTrans", Widget(ui, "ForParents", true));
+			Set(menu, "forParentsTrans", Widget(ui, "ForParents", true, menu.ForParentsClick));
 			Set(menu, "soundTrans", sound);
 			Set(menu, "soundWavesTrans", Widget(sound.gameObject, "SoundWaves", false));
 
@@ -80,13 +80,13 @@ namespace CityBuildersHost
 			Commands.Add("browser", args => Browser());
 		}
 
-		// An image (and button) on a canvas.
-		private static RectTransform Widget(GameObject parent, string name, bool button)
+		// An image (and button, wired to onClick) on a canvas.
+		private static RectTransform Widget(GameObject parent, string name, bool button, UnityEngine.Events.UnityAction onClick = null)
 		{
 			GameObject go = Scenes.Child(parent, name);
 			go.AddComponent<Image>();
 			if (button)
-				go.AddComponent<Button>();
+				go.AddComponent<Button>().onClick.AddListener(onClick);
 			return go.GetComponent<RectTransform>();
 		}
 
@@ -103,18 +103,18 @@ namespace CityBuildersHost
 			return null;
 		}
 
-		// A tap on the age gate's choice with that number.
+		// A tap on the age gate's choice that shows that number.
 		private static string Answer(string[] args)
 		{
 			AgeGatePopupView gate = Object.FindObjectsOfType<AgeGatePopupView>().FirstOrDefault(g => g.isActiveAndEnabled);
 			if (gate == null)
 				return "no age gate shown";
-			Text choice = gate.GetComponentsInChildren<Text>().FirstOrDefault(t => t.transform.parent.name.StartsWith("Answer") && t.text == args[0]);
+			Button choice = gate.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name.StartsWith("Answer") && b.GetComponentInChildren<Text>().text == args[0]);
 			if (choice == null)
 				return "no answer " + args[0] + " shown";
-			gate.AnswerClicked(choice);
-			GameHost.Run(0.5f);
-			return null;
+			string said = CitySelectScene.Tap(choice);
+			GameHost.Run(0.4f);
+			return said;
 		}
 
 		// A tap on the store popup's button for that item (Land, Resources, NoAds, FullVersion, DecorationKit).
@@ -124,10 +124,9 @@ namespace CityBuildersHost
 				.FirstOrDefault(b => b.isActiveAndEnabled && b.GetComponent<BuyItemButtonView>().itemId == args[0]);
 			if (item == null)
 				return "no store button " + args[0] + " shown";
-			Object.FindObjectsOfType<StorePopupView>().First(s => item.transform.IsChildOf(s.transform)).StoreButtonClick(item);
-			item.OnClick();
-			GameHost.Run(0.5f);
-			return null;
+			string said = CitySelectScene.Tap(item.GetComponent<Button>());
+			GameHost.Run(0.4f);
+			return said;
 		}
 
 		// The reminders the device holds.

@@ -44,9 +44,13 @@ namespace CityBuildersHost
 			{
 				Button answer = Scenes.Add<Button>(background, "Answer" + i);
 				answer.gameObject.AddComponent<Image>();
-				MainMenuScene.Set(gate, "answerText" + i, Scenes.Add<Text>(answer.gameObject, "Text"));
+				Text text = Scenes.Add<Text>(answer.gameObject, "Text");
+				MainMenuScene.Set(gate, "answerText" + i, text);
+				ClickWith.Wire(answer, gate, "AnswerClicked", text);
 			}
-			gate.closeButton = Scenes.Add<Button>(background, "CloseButton").GetComponent<RectTransform>();
+			Button close = Scenes.Add<Button>(background, "CloseButton");
+			close.onClick.AddListener(gate.CloseClick);
+			gate.closeButton = close.GetComponent<RectTransform>();
 		}
 
 		// The clouds that close over the screen between scenes, with "Loading..." and a hint; kept across the load.
@@ -93,26 +97,54 @@ namespace CityBuildersHost
 				string itemId = parts[parts.Length - 1];
 				GameObject item = Scenes.Child(background, parts[0]);
 				item.AddComponent<Image>();
-				item.AddComponent<Button>();
+				Button button = item.AddComponent<Button>();
 				Scenes.Add<Text>(item, "Label").text = ItemLabels[itemId];
 				BuyItemButtonView buy = item.AddComponent<BuyItemButtonView>();
 				buy.itemId = itemId;
 				buy.price = Scenes.Add<Text>(item, "Price");
 				buy.price.text = "Buy";
-				item.AddComponent<StoreButtonView>();
+				StoreButtonView view = item.AddComponent<StoreButtonView>();
+				ClickWith.Wire(button, store, "StoreButtonClick", view);
+				button.onClick.AddListener(view.OnClick);
 			}
 			Button storeButton = Scenes.Add<Button>(background, "StoreButton");
 			storeButton.gameObject.AddComponent<Image>();
 			Scenes.Add<Text>(storeButton.gameObject, "Label").text = "All offers";
+			storeButton.onClick.AddListener(store.FullStoreClick);
 			storeButton.gameObject.SetActive(fullStoreLink);
 			store.storeButton = storeButton.GetComponent<RectTransform>();
-			store.closeButton = Scenes.Add<Button>(background, "CloseButton").GetComponent<RectTransform>();
+			Button close = Scenes.Add<Button>(background, "CloseButton");
+			close.onClick.AddListener(store.CloseClick);
+			store.closeButton = close.GetComponent<RectTransform>();
 		}
 
 		private static void FakeAd(GameObject root, string label)
 		{
 			Scenes.Add<Image>(root, "Fade").color = new Color(0f, 0f, 0f, 0.8f);
 			Scenes.Add<Text>(root, "Label").text = label;
+		}
+	}
+
+	// An onClick entry that passes an object to the handler, as the inspector keeps it: the target and the argument are
+	// cloned with the prefab.
+	public class ClickWith : MonoBehaviour
+	{
+		public MonoBehaviour target;
+		public Object argument;
+		public string method;
+
+		public static void Wire(Button button, MonoBehaviour target, string method, Object argument)
+		{
+			ClickWith click = button.gameObject.AddComponent<ClickWith>();
+			click.target = target;
+			click.method = method;
+			click.argument = argument;
+			button.onClick.AddListener(click.Click);
+		}
+
+		public void Click()
+		{
+			target.GetType().GetMethod(method).Invoke(target, new object[] { argument });
 		}
 	}
 }

@@ -44,7 +44,7 @@ namespace CityBuilders.Tests
 		{
 			Get<TutorialStateModel>().CurrentTutorial = tutorial;
 			CitySelectController.isFirstLaunch = firstLaunch;
-			Run("click MainMenuController.PlayClick");
+			Run("press Play");
 			Run("wait 8");
 		}
 
@@ -77,7 +77,7 @@ namespace CityBuilders.Tests
 			Assert.Equal("00111111", string.Concat(Enumerable.Range(0, 8).Select(i => Window("City" + i).IsLocked() ? 1 : 0)));
 			Run("press City3");
 			Assert.NotNull(GameObject.Find("StorePopupViewGetMoreLand(Clone)"));
-			Run("click StorePopupView.CloseClick");
+			Run("press CloseButton");
 			Run("wait 0.5");
 
 			Run("press City1");
@@ -86,6 +86,15 @@ namespace CityBuilders.Tests
 			Run("wait 1.5");
 			Assert.Equal("CityView", SceneManager.GetActiveScene().name);
 			Assert.Equal(1, CityViewController.Instance.cityIndex);
+		}
+
+		[Fact]
+		public void OpeningALockedCityFromTheMainMenuShowsTheGetMoreLandStoreAndNoCity()
+		{
+			Boot();
+			Get<TutorialStateModel>().CurrentTutorial = 2;
+			Assert.StartsWith("no city opened\npopup: StorePopupViewGetMoreLand(Clone)", Run("open 3"));
+			Assert.Equal("CitySelect", SceneManager.GetActiveScene().name);
 		}
 
 		[Fact]

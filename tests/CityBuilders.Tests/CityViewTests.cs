@@ -64,7 +64,7 @@ namespace CityBuilders.Tests
 			Assert.Equal(8, ground.tileRingList.Count);
 			Assert.All(ground.tileRingList, row => Assert.Equal(74, row.Count));
 			Color32[] colors = ground.GroundMesh.SuperMeshColors;
-			Color32 light = new Color32(160, 225, 130, 255), dark = new Color32(135, 200, 115, 255);
+			Color32 light = new Color32(160, 225, 130, 255), dark = new Color32(135, 200, 105, 255);	// city 0's on the city select screen
 			Assert.Equal(light, colors[Tile(4, 19).upperLeftIndex]);
 			Assert.Equal(dark, colors[Tile(4, 18).upperLeftIndex]);
 			Assert.Equal(Color32.Lerp(dark, Color.black, 0.5f), colors[Tile(4, 50).upperLeftIndex]);
@@ -133,7 +133,7 @@ namespace CityBuilders.Tests
 			Run("tap 4 20");
 			Assert.NotNull(Object.FindObjectOfType<PickaxePopupView>());
 			Assert.Equal("200", Built(4, 20));
-			Run("click PickaxePopupView.VideoClick");
+			Run("press PickaxePopupView(Clone) videoButton");
 			Run("wait 1");
 			Assert.Null(Object.FindObjectOfType<PickaxePopupView>());
 			Assert.Equal(5, Tool(GroundElementType.Destroy).quanity);
@@ -165,7 +165,7 @@ namespace CityBuilders.Tests
 			Run("tap 4 18");
 			Assert.NotNull(Object.FindObjectOfType<BuildingTimePopupView>());
 			Assert.Equal(0f, Time.timeScale);
-			Run("click BuildingTimePopupView.VideoClick");
+			Run("press BuildingTimePopupView(Clone) videoButton");
 			Run("wait 1");
 			Assert.Null(Object.FindObjectOfType<BuildingTimePopupView>());
 			Assert.Equal("004", Built(4, 18));
@@ -179,7 +179,8 @@ namespace CityBuilders.Tests
 			Run("tool Destroy");
 			Run("tap 4 20");
 			Run("wait 2");
-			Run("click Happiness.OnPointerClick");
+			Vector3 token = Camera.main.WorldToScreenPoint(Object.FindObjectOfType<Happiness>().transform.position);
+			Run("tapsky " + (int)token.x + " " + (int)token.y);
 			Run("wait 1");
 			RewardButtonView reward = CityViewController.Instance.rewardButtonView;
 			Assert.Equal(2, reward.currentLevel);
@@ -266,13 +267,13 @@ namespace CityBuilders.Tests
 				Run("tool ChocolateCube");
 				Run("tap 4 18");
 				Run("tap 4 18");
-				Run("click BuildingTimePopupView.CloseClick");
+				Run("press BuildingTimePopupView(Clone) closeButton");
 				Run("wait 1");
 				Assert.Equal(0, shown);
 				Run("wait 30");
 				Run("tap 4 19");
 				Run("tap 4 19");
-				Run("click BuildingTimePopupView.CloseClick");
+				Run("press BuildingTimePopupView(Clone) closeButton");
 				Run("wait 1");
 				Assert.Equal(1, shown);
 			}

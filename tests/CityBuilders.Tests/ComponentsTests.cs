@@ -84,7 +84,7 @@ namespace CityBuilders.Tests
 			Run("add MeshRenderer Loading/Background");
 			Run("add LoadingController Loading backgroundRenderer=Loading/Background mainCanvas=Loading/Canvas loadingText=Loading/Canvas/Title dotList=Loading/Canvas/Title");
 			Run("add DoNotDestroy Loading");
-			Run("click MainMenuController.PlayClick");
+			Run("press Play");
 			Run("wait 0.8");
 			Assert.InRange(Components.FindObject("Loading/Canvas/Title").GetComponent<Text>().color.a, 0.1f, 0.9f);
 			Run("wait 1");

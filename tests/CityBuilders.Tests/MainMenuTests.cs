@@ -38,7 +38,7 @@ namespace CityBuilders.Tests
 		public void PlayRunsTheIntroTransitionAndShowsTheCitySelectScreen()
 		{
 			Boot();
-			Run("click MainMenuController.PlayClick");
+			Run("press Play");
 			Run("wait 2.5");
 			Assert.Equal("CitySelect", SceneManager.GetActiveScene().name);
 			Transform menu = Object.FindObjectOfType<MainMenuController>().transform;
@@ -51,10 +51,10 @@ namespace CityBuilders.Tests
 		{
 			Boot();
 			SoundManager sound = Get<SoundManager>();
-			Run("click MainMenuController.SoundClick");
+			Run("press Sound");
 			Assert.True(sound.IsLayerMuted(SoundLayer.Main) && sound.IsLayerMuted(SoundLayer.Music));
 			Assert.Null(GameObject.Find("SoundWaves"));
-			Run("click MainMenuController.SoundClick");
+			Run("press Sound");
 			Assert.False(sound.IsLayerMuted(SoundLayer.Main) || sound.IsLayerMuted(SoundLayer.Music));
 			Assert.NotNull(GameObject.Find("SoundWaves"));
 		}
@@ -63,18 +63,18 @@ namespace CityBuilders.Tests
 		public void UnpaidStoreUnlocksNothingAndCloseAndBackCloseIt()
 		{
 			Boot();
-			Run("click MainMenuController.StoreClick");
+			Run("press Store");
 			Assert.True(StorePopupView.IsShown);
 			Run("buy FullVersion");
 			Assert.False(Get<IBillingService>().IsPurchased("citybuilders.fullversion"));
 			Assert.NotNull(GameObject.Find("Store"));
-			Run("click MainMenuController.StoreClick");
+			Run("press Store");
 			Run("wait 0.5");
 			Assert.Equal("Buy", GameObject.Find("FullVersion").GetComponent<BuyItemButtonView>().price.text);
-			Run("click StorePopupView.CloseClick");
+			Run("press CloseButton");
 			Run("wait 0.5");
 			Assert.False(StorePopupView.IsShown);
-			Run("click MainMenuController.StoreClick");
+			Run("press Store");
 			Run("back");
 			Run("wait 0.5");
 			Assert.False(StorePopupView.IsShown);
@@ -84,16 +84,16 @@ namespace CityBuilders.Tests
 		public void MoreAppsAndForParentsAreBehindTheAgeGateOnIPhoneOnly()
 		{
 			Boot("IPhonePlayer");
-			Run("click MainMenuController.MoreAppsClick");
+			Run("press MoreApps");
 			Run("answer " + AgeGateChoice(false));
 			Assert.Null(Object.FindObjectOfType<AgeGatePopupView>());
 			Assert.Null(EngineHost.LastOpenedURL);
-			Run("click MainMenuController.ForParentsClick");
+			Run("press ForParents");
 			Run("answer " + AgeGateChoice(true));
 			Assert.Contains("privacy-policy", EngineHost.LastOpenedURL);
 
 			Boot();
-			Run("click MainMenuController.MoreAppsClick");
+			Run("press MoreApps");
 			Assert.Null(Object.FindObjectOfType<AgeGatePopupView>());
 			Assert.Contains("more-apps", EngineHost.LastOpenedURL);
 		}
@@ -168,7 +168,7 @@ namespace CityBuilders.Tests
 		{
 			typeof(TabTale.CityBuilders.GlobalObject).GetField("isFirstLaunch", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			Boot();
-			Run("click MainMenuController.PlayClick");
+			Run("press Play");
 			Run("wait 1.5");
 			MainMenuController kept = Object.FindObjectOfType<MainMenuController>();
 			Run("restart");
@@ -184,7 +184,7 @@ namespace CityBuilders.Tests
 		public void BackClosesOnlyTheTopmostPopup()
 		{
 			Boot("IPhonePlayer");
-			Run("click MainMenuController.StoreClick");
+			Run("press Store");
 			Run("wait 0.5");
 			Run("buy Land");
 			Assert.NotNull(Object.FindObjectOfType<AgeGatePopupView>());

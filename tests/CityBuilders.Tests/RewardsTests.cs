@@ -206,7 +206,7 @@ namespace CityBuilders.Tests
 			Assert.Contains("ads timer: Ads in 00:01", Run("rewards"));
 			Run("wait 2");
 			Assert.Contains("popup: StorePopupViewRemoveAds(Clone) Remove ads", Run("rewards"));
-			Run("click StorePopupView.CloseClick");
+			Run("press CloseButton");
 			Run("wait 1");
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
@@ -220,7 +220,7 @@ namespace CityBuilders.Tests
 			Assert.True(Object.FindObjectOfType<RewardedVideoButtonView>().inactiveButton.gameObject.activeSelf);
 			Run("click RewardedVideoButtonView.ShowRewardedAd");
 			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
-			Run("click StorePopupView.CloseClick");
+			Run("press CloseButton");
 			Run("wait 10");
 			Run("click CityViewController.BackClick");
 			Run("wait 3");

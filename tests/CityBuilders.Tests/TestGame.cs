@@ -22,8 +22,9 @@ namespace CityBuilders.Tests
 
 		protected void Boot(string platform = null)
 		{
-			// A new run of the app: the input locks a tutorial sets (statics) start off.
+			// A new run of the app: the input locks a tutorial sets (statics) start off, the city select screen plays its intro.
 			TabTale.CityBuilders.TileView.onlyProcessClicksOnHighlightedTiles = TabTale.CityBuilders.TileView.dragDisabled = false;
+			TabTale.CityBuilders.CitySelectController.isFirstLaunch = true;
 			GameHost.Boot(DataPath, platform);
 		}
 
