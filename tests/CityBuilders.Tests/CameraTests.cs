@@ -10,14 +10,14 @@ namespace CityBuilders.Tests
 {
 	public class CameraTests : TestGame
 	{
-		// The city view (the demo city) at that tutorial step, and the camera cart on its rail.
+		// The city view (the first city) at that tutorial step, and the camera cart on its rail.
 		private CameraCart OpenCity(int tutorial = 4)
 		{
 			Boot();
 			TutorialStateModel state = CityViewCommands.Get<TutorialStateModel>();
 			state.CurrentTutorial = tutorial;
 			state.IsFinished = tutorial >= 4;
-			Run("open -1");
+			Run("open 0");
 			return Object.FindObjectOfType<CameraCart>();
 		}
 

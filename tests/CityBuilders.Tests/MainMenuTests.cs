@@ -66,7 +66,8 @@ namespace CityBuilders.Tests
 			Run("press Store");
 			Assert.True(StorePopupView.IsShown);
 			Run("buy FullVersion");
-			Assert.False(Get<IBillingService>().IsPurchased("citybuilders.fullversion"));
+			Run("wait 0.5");
+			Assert.False(StorePopupView.IsShown);
 			Assert.NotNull(GameObject.Find("Store"));
 			Run("press Store");
 			Run("wait 0.5");

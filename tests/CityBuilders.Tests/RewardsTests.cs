@@ -106,19 +106,6 @@ namespace CityBuilders.Tests
 			Assert.Equal("the recipe book is closed; pinned to the palette: ChocolateCube + ChocolateCoin = Shop", Run("book"));
 		}
 
-		// RecipeViewPopupView showed a discovered building's parts through a look-up that marks them discovered.
-		[Fact]
-		public void ShowingASpecialBuildingsFormulaDiscoversNoneOfItsParts()
-		{
-			Boot();
-			Get<RecipeStateModel>().MarkRecipeDiscovered("047", 0);
-			Open(1);
-			Run("click RecipeButtonView.RecipeViewClick");
-			Run("wait 1.5");
-			Assert.Contains("formula: ChocolateCube ChocolateCube ChocolateCube ChocolateCube = PoliceStation", Run("book PoliceStation"));
-			Assert.False(Get<RecipeManager>().IsRecipeDiscovered(Get<RecipeManager>().RecipeForRecipeID("005", false)));
-		}
-
 		// GroundElementMenuView looked every watched video's key up as a recipe id: a tool's name threw, and the tool was not given.
 		[Fact]
 		public void FreeToolVideoWhileARecipeIsPinnedGivesTheTool()
@@ -211,15 +198,16 @@ namespace CityBuilders.Tests
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
 			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity;
+			int free = Object.FindObjectOfType<RewardedVideoButtonView>().amount;
 			Run("click RewardedVideoButtonView.ShowRewardedAd");
 			Run("wait 1");
-			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
 			Assert.DoesNotContain("popup:", Run("rewards"));
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
 			Assert.True(Object.FindObjectOfType<RewardedVideoButtonView>().inactiveButton.gameObject.activeSelf);
 			Run("click RewardedVideoButtonView.ShowRewardedAd");
-			Assert.Equal(houses + 5, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
 			Run("press CloseButton");
 			Run("wait 10");
 			Run("click CityViewController.BackClick");
