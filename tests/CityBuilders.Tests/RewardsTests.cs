@@ -186,7 +186,7 @@ namespace CityBuilders.Tests
 			Run("tap 5 17");
 			Run("tap 5 18");
 			Run("wait 3");
-			Assert.Contains("buildings (2): 5,18 Road; 5,19 Road", Run("city"));
+			Assert.Matches("buildings \\(4\\): .*5,18 Road; 5,19 Road", Run("city")); // and the junk
 			Run("tap 5 17");
 			Run("wait 3");
 			Assert.Equal(1, Get<TutorialStateModel>().CurrentTutorial);

@@ -262,6 +262,10 @@ namespace TabTale.CityBuilders
 					airQuantities = city.airQuantities;
 					secondsAway = cityStateManager.GetSecondsSinceSave(cityIndex);
 				}
+				else if (city != null)
+				{
+					groundData = NewCityJunk();
+				}
 			}
 			newCity = false;
 
@@ -334,6 +338,21 @@ namespace TabTale.CityBuilders
 			}
 		}
 
+		// A new city holds a piece of each junk on free land, off the tiles the tutorial builds on (5,17-19 and 6,18).
+		private List<string> NewCityJunk()
+		{
+			List<TileView> free = AllTiles().Where(t => !Ground.Instance.IsLockedTile(t.rowIndex, t.colIndex)
+				&& !(t.rowIndex == 5 && t.colIndex >= 17 && t.colIndex <= 19) && !(t.rowIndex == 6 && t.colIndex == 18)).ToList();
+			List<string> junk = new List<string>();
+			foreach (Recipe recipe in recipeManager.AllJunk())
+			{
+				TileView tile = free[UnityEngine.Random.Range(0, free.Count)];
+				free.Remove(tile);
+				junk.Add(tile.rowIndex + "," + tile.colIndex + "," + recipe.id);
+			}
+			return junk;
+		}
+
 		// "type,x,y,z,depth,secondsLeft", the position local to the SkyView
 		private void LoadAir(List<string> airData, int secondsAway)
 		{
@@ -370,12 +389,22 @@ namespace TabTale.CityBuilders
 			yield return null;
 
 			loaded = true;
+			// first a car on a road beside each hospital, bus stop and police station: it is their ambulance, bus or police car
+			foreach (BuildingView special in BuildingView.allBuildings.Where(b => b.recipe != null && new[] { "045", "032", "047" }.Contains(b.recipe.id)).ToList())
+			{
+				List<TileView> tiles;
+				List<GroundDirection> directions;
+				Ground.Instance.GetAdjacentTiles(out tiles, out directions, special.parentTile);
+				TileView road = tiles.FirstOrDefault(t => t.building != null && t.building.recipe != null && Recipe.CanBeTraveledByType(t.building.recipe, VehicleType.CAR));
+				AddTraffic(road != null ? road.building : null);
+			}
 			foreach (BuildingView building in BuildingView.allBuildings.ToList())
 			{
 				AddTraffic(building);
 			}
 
-			rainTimer.SetTimer();
+			// a rain the last visit left is over (its stop went with that scene); OnRainStop sets the timer again
+			rainTimer.Cancel();
 			dayTimer.StartCycle();
 
 			if (tutorialStateModel.CurrentTutorial >= 2)
@@ -402,7 +431,7 @@ namespace TabTale.CityBuilders
 				return;
 			}
 
-			city.ground = AllTiles().Select(t => GetTileEntry(t)).Where(e => e != null).ToList();
+			city.ground = AllTiles().OrderBy(t => LoadOrder(t)).Select(t => GetTileEntry(t)).Where(e => e != null).ToList();
 			city.air = SkyView.Instance == null ? new List<string>() : SkyView.Instance.allAirObjects.Select(a => GetAirEntry(a)).ToList();
 			if (GroundElementMenuView.Instance != null)
 			{
@@ -438,6 +467,13 @@ namespace TabTale.CityBuilders
 				return position + tile.building.recipe.id;
 			}
 			return null;
+		}
+
+		// Each special building's parts together, its main tile last: LoadGround rebuilds it at the part it reads last.
+		private static int LoadOrder(TileView tile)
+		{
+			TileView main = tile.specialBuildingMainTile;
+			return main == null ? int.MaxValue : (main.rowIndex * 1000 + main.colIndex) * 2 + (main == tile ? 1 : 0);
 		}
 
 		private string GetAirEntry(AirObjectView air)
@@ -636,7 +672,7 @@ namespace TabTale.CityBuilders
 		{
 			leaving = true;
 			SaveGame();
-			if (loaded && cityIndex >= 0 && !TopTownsPopup.topTownClicked)
+			if (loaded && cityIndex >= 0 && !TopTownsPopup.topTownClicked && !cityStateManager.IsCityEmpty(cityIndex))
 			{
 				yield return StartCoroutine(TakeScreenshotRoutine());
 			}

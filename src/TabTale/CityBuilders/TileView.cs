@@ -571,6 +571,7 @@ namespace TabTale.CityBuilders
                     StartCoroutine(StartConstruction(false, queuedRecipe, isQueuedRecipeNewlyDiscovered, isQueuedRecipeSpecial, 0, scaffoldNeighbor));
                 }
             }
+            yield return null; // the new building replaces the scaffold a frame later: until then the queue is what is saved
             queuedRecipe = null;
         }
 
