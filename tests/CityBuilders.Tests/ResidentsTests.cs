@@ -80,7 +80,7 @@ namespace CityBuilders.Tests
 		[Fact]
 		public void WishesOnceTheTutorialAllowsAreAnsweredByATapOrTimeOut()
 		{
-			Open(3, tutorial: 2);
+			Open(1, tutorial: 2);
 			Run("wait 12");
 			Assert.Equal("no wish bubbles", Run("bubble"));
 			CityViewCommands.Get<TutorialStateModel>().CurrentTutorial = 4;
