@@ -13,13 +13,7 @@ namespace CityBuilders.Tests
 		private void Open(params string[] ground)
 		{
 			Boot();
-			TutorialStateModel tutorial = CityViewCommands.Get<TutorialStateModel>();
-			tutorial.CurrentTutorial = 4;
-			tutorial.IsFinished = true;
-			CityStateModel cities = CityViewCommands.Get<CityStateModel>();
-			cities.AddCity();
-			cities.GetCity(0).ground = new List<string>(ground);
-			cities.Save_();
+			SaveFirstCityPastTheTutorial(ground);
 			Run("open 0");
 		}
 

@@ -16,13 +16,7 @@ namespace CityBuilders.Tests
 		{
 			Boot();
 			CityViewCommands.Get<DayTimer>().dayDuration = dayDuration;
-			TutorialStateModel tutorial = CityViewCommands.Get<TutorialStateModel>();
-			tutorial.CurrentTutorial = 4;
-			tutorial.IsFinished = true;
-			CityStateModel cities = CityViewCommands.Get<CityStateModel>();
-			cities.AddCity();
-			cities.GetCity(0).ground = new List<string>(ground);
-			cities.Save_();
+			SaveFirstCityPastTheTutorial(ground);
 			Run("open 0");
 		}
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using CityBuildersHost;
+using TabTale.CityBuilders;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +28,18 @@ namespace CityBuilders.Tests
 			TabTale.CityBuilders.TileView.onlyProcessClicksOnHighlightedTiles = TabTale.CityBuilders.TileView.dragDisabled = false;
 			TabTale.CityBuilders.CitySelectController.isFirstLaunch = true;
 			GameHost.Boot(DataPath, platform);
+		}
+
+		// A player past the tutorial, city 0 saved with these tiles (none: a new city).
+		protected static void SaveFirstCityPastTheTutorial(params string[] ground)
+		{
+			TutorialStateModel tutorial = CityViewCommands.Get<TutorialStateModel>();
+			tutorial.CurrentTutorial = 4;
+			tutorial.IsFinished = true;
+			CityStateModel cities = CityViewCommands.Get<CityStateModel>();
+			cities.AddCity();
+			cities.GetCity(0).ground = new List<string>(ground);
+			cities.Save_();
 		}
 
 		protected static string Run(string command)
