@@ -162,7 +162,7 @@ namespace CityBuilders.Tests
 
 			Run("pause");
 			Run("resume");
-			Run("click CityViewController.BackClick");
+			Run("press BackButton");
 			Run("wait 5");
 			Assert.False(TopTownsPopup.topTownClicked);
 			Assert.Equal(cities, PlayerPrefs.GetString("cityState"));

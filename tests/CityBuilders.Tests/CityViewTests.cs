@@ -221,7 +221,7 @@ namespace CityBuilders.Tests
 			Open(ground: new[] { "4,18,001", "4,19,001" }, air: new[] { "Rainbow,0,6,0,1,86400" });
 			Run("tool ChocolateCube");
 			Run("tap 4 18");
-			Run("click CityViewController.BackClick");
+			Run("press BackButton");
 			Run("wait 2");
 			Assert.Equal("CitySelect", SceneManager.GetActiveScene().name);
 			for (int visit = 0; visit < 2; visit++)

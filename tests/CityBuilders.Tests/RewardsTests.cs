@@ -58,7 +58,7 @@ namespace CityBuilders.Tests
 			timer.RewardSeconds = 180;
 			Open(1, "6,17,001");
 			Assert.StartsWith("reward timer: up (of 180s, rewards received 0); present: READY", Run("rewards"));
-			Run("click RewardButtonView.PresentClick");
+			Run("press FullBox");
 			Run("wait 2.5");
 			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: ZeppelinGreen x1 (cards left 1)", Run("card"));
 			Run("card");
@@ -67,9 +67,9 @@ namespace CityBuilders.Tests
 			Assert.Equal(AirElementType.ZeppelinGreen, SkyView.Instance.allAirObjects.Single().airElementType);
 			Assert.Equal(1, Reward.currentRewardQuantity);
 
-			Run("click RewardButtonView.RewardButtonClick");
+			Run("press RewardButton");
 			Run("tap 6 18");
-			Run("click RateUsPopup.LaterClicked");
+			Run("press LaterButton");
 			Run("wait 8");
 			Assert.Equal("Statue", Ground.Instance[6, 18].building.recipe.name);
 			Assert.Equal(0, Reward.currentRewardQuantity);
@@ -84,7 +84,7 @@ namespace CityBuilders.Tests
 			PlayerPrefs.SetInt("HasInitialBeenForced", 1);
 			Get<RecipeStateModel>().MarkRecipeDiscovered("002", 0);
 			Open(1, "6,18,002");
-			Run("click RecipeButtonView.RecipeViewClick");
+			Run("press RecipeButton");
 			Run("wait 1.5");
 			Assert.Contains("Advanced Buildings: Villa, Shop (?), Cafe (?)", Run("book"));
 			Assert.Equal("DISCOVERED: 1/37\nformula: ChocolateCube + ChocolateCube = Villa\n[PIN to the palette]", Run("book Villa"));
@@ -92,16 +92,16 @@ namespace CityBuilders.Tests
 
 			IInjectionBinder binder = ((CrossContext)GameApplication.Instance.ModuleContainer.Get<StrangeRoot>().context).injectionBinder;
 			binder.Bind<IRewardedAds>().To<SkippedVideo>();
-			Run("click RecipeViewPopupView.RewardedVideoClicked");
+			Run("press HintVideo");
 			Assert.EndsWith("DISCOVERED: 1/37\nformula: ? + ? = Shop (dark)\n[HINT: watch a video to unlock]", Run("book"));
 			binder.Bind<IRewardedAds>().To<RewardedAds>();
-			Run("click RecipeViewPopupView.RewardedVideoClicked");
+			Run("press HintVideo");
 			Assert.EndsWith("DISCOVERED: 2/37\nformula: ChocolateCube + ChocolateCoin = Shop\n[PIN to the palette]", Run("book"));
 			Assert.Contains("recipe book button: 1 new (punching)", Run("rewards"));
 			Assert.Equal(1, PlayerPrefs.GetInt("RateUsPoints"));
 
 			Run("wait 4");
-			Run("click RecipeViewPopupView.PinRecipeClicked");
+			Run("press PinRecipe");
 			Run("wait 1");
 			Assert.Equal("the recipe book is closed; pinned to the palette: ChocolateCube + ChocolateCoin = Shop", Run("book"));
 		}
@@ -113,10 +113,10 @@ namespace CityBuilders.Tests
 			Boot();
 			Get<RecipeStateModel>().MarkRecipeDiscovered("002", 0);
 			Open(1, "6,18,002");
-			Run("click RecipeButtonView.RecipeViewClick");
+			Run("press RecipeButton");
 			Run("wait 1.5");
 			Run("book Villa");
-			Run("click RecipeViewPopupView.PinRecipeClicked");
+			Run("press PinRecipe");
 			Run("wait 1");
 			GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quanity = 0;
 			Run("tool SodaBubbles");
@@ -142,8 +142,8 @@ namespace CityBuilders.Tests
 			Run("wait 12");
 			Assert.Contains("daily tasks: build House 1/1, remove Road 1/1, clean 1/1", Run("rewards"));
 
-			Run("click DailyTasksButton.DailyTasksClick");
-			Run("click DailyTasksPopupActive.GiftClick");
+			Run("press DailyTasksButton");
+			Run("press GiftFull");
 			Run("wait 3");
 			Assert.Contains("popup: RewardUnboxPopupView(Clone) card: Happiness x2", Run("rewards"));
 			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: SugarDust x3 (cards left 1)", Run("card"));
@@ -152,10 +152,10 @@ namespace CityBuilders.Tests
 			Assert.Equal(8, GroundElementMenuView.Instance.GetButtonView(GroundElementType.SugarDust).quanity);
 			Assert.Contains("daily tasks: done, new tasks in 23:59", Run("rewards"));
 
-			Run("click DailyTasksButton.DailyTasksClick");
+			Run("press DailyTasksButton");
 			Run("wait 0.5");
 			Assert.Contains("New tasks in 23h:59m", Run("rewards"));
-			Run("click DailyTasksPopupDisabled.VideoClick");
+			Run("press VideoButton");
 			Run("wait 1");
 			Assert.Matches("popup: DailyTasksPopupActive\\(Clone\\) Daily tasks \\| Build x\\d \\| \\(0/\\d\\)", Run("rewards"));
 		}
@@ -199,18 +199,18 @@ namespace CityBuilders.Tests
 			Run("wait 0.5");
 			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity;
 			int free = Object.FindObjectOfType<RewardedVideoButtonView>().amount;
-			Run("click RewardedVideoButtonView.ShowRewardedAd");
+			Run("press GetFree");
 			Run("wait 1");
 			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
 			Assert.DoesNotContain("popup:", Run("rewards"));
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
 			Assert.True(Object.FindObjectOfType<RewardedVideoButtonView>().inactiveButton.gameObject.activeSelf);
-			Run("click RewardedVideoButtonView.ShowRewardedAd");
+			Run("press GetFree");
 			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
 			Run("press CloseButton");
 			Run("wait 10");
-			Run("click CityViewController.BackClick");
+			Run("press BackButton");
 			Run("wait 3");
 			Assert.InRange(PlayerPrefs.GetFloat("AdsTimerPrevious"), 165f, 170f);
 		}
@@ -222,11 +222,11 @@ namespace CityBuilders.Tests
 			PlayerPrefs.SetInt("RewardBuildingQuantity", 1);
 			PlayerPrefs.SetInt("RewardBuildingItemType", 101);
 			Open(1);
-			Run("click RewardButtonView.RewardButtonClick");
+			Run("press RewardButton");
 			Run("tap 6 18");
 			Run("wait 1");
 			Assert.Contains("popup: RateUsPopup(Clone) Enjoying your city? Rate us!", Run("rewards"));
-			Run("click RateUsPopup.RateClicked");
+			Run("press RateButton");
 			AgeGatePopupView gate = Object.FindObjectOfType<AgeGatePopupView>();
 			int[] sum = gate.GetComponentsInChildren<Text>().First(t => t.name == "Formula").text.Split('+', '=').Take(2).Select(int.Parse).ToArray();
 			Assert.Null(EngineHost.LastOpenedURL);

@@ -34,7 +34,7 @@ namespace CityBuilders.Tests
 		public void PickedDecorationGoesWhereTheSkyIsTappedCountsDownAndIsSavedWithTheCity()
 		{
 			Open();
-			Run("click DecorationSideBarView.DecorationSideBarClick");
+			Run("press DecorationButton");
 			Run("wait 1");
 			Assert.True(DecorationSideBarView.Instance.drawer.activeSelf);
 			Assert.Equal(AirElementType.BirdGreen, CityViewCommands.Get<ElementSelector>().GetSelectedAirElement());
@@ -43,11 +43,11 @@ namespace CityBuilders.Tests
 			Assert.Equal(1, Button(AirElementType.BirdRed).quanity);
 			Run("wait 2");
 			Assert.Equal(177, Decorations.Single().secondsLeft);
-			Run("click DecorationSideBarView.DecorationSideBarClick");
+			Run("press DecorationButton");
 			Run("wait 1");
 			Assert.False(DecorationSideBarView.Instance.drawer.activeSelf);
 
-			Run("click CityViewController.BackClick");
+			Run("press BackButton");
 			Run("wait 3");
 			Run("open 0");
 			Assert.Equal(AirElementType.BirdRed, Decorations.Single().airElementType);
@@ -75,7 +75,7 @@ namespace CityBuilders.Tests
 		public void LockedDecorationOffersAVideoElseTheDecorationStore()
 		{
 			Open();
-			Run("click DecorationSideBarView.DecorationSideBarClick");
+			Run("press DecorationButton");
 			Run("wait 1");
 			Run("deco CloudHeart");
 			List<string> used = new List<string>();
