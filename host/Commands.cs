@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Text;
 using TabTale;
 using TabTale.CityBuilders;
@@ -30,7 +28,7 @@ namespace CityBuildersHost
 			switch (command)
 			{
 				case "help":
-					return "wait <seconds> | click <Type>.<Method> | back | pause | resume | tree [name] | prefs | quit | " + string.Join(" | ", _more.Keys);
+					return "wait <seconds> | back | pause | resume | tree [name] | prefs | quit | " + string.Join(" | ", _more.Keys);
 				case "wait":
 					GameHost.Run(args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 1f);
 					return null;
@@ -39,8 +37,6 @@ namespace CityBuildersHost
 				case "prefs":
 					string file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 					return File.Exists(file) ? File.ReadAllText(file) : "(no prefs saved)";
-				case "click":
-					return Click(args[0]);
 				case "back":
 					StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 					root.GameRoot.GetComponent<BackButtonService>().HandleBackButton();
@@ -57,23 +53,6 @@ namespace CityBuildersHost
 				default:
 					return "unknown command: " + command;
 			}
-		}
-
-		// What a button wired to <Type>.<Method> does: calls it on the first active object that has it.
-		private static string Click(string target)
-		{
-			int dot = target.LastIndexOf('.');
-			string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-			MonoBehaviour behaviour = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => b.GetType().Name == typeName && b.isActiveAndEnabled);
-			if (behaviour == null)
-				return "no active " + typeName;
-			MethodInfo method = behaviour.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (method == null)
-				return typeName + " has no " + methodName;
-			object[] parameters = method.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)).ToArray();
-			method.Invoke(behaviour, parameters);
-			GameHost.Run(0.1f);
-			return null;
 		}
 	}
 }

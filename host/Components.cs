@@ -301,6 +301,9 @@ namespace CityBuildersHost
 				return countdown.seconds + (countdown.countdownComplete ? " complete" : "");
 			if (c is CityCamera)
 				return "zoom " + F(((CityCamera)c).Zoom);
+			CityCameraController cameraController = c as CityCameraController;
+			if (cameraController != null)
+				return cameraController.State + ", superZoomStep " + F(cameraController.superZoomStep) + ", superZoomPoint " + F(cameraController.superZoomPoint);
 			if (c is CameraCart)
 				return "at " + F(((CameraCart)c).PositionInCurve) + " slid " + F(((CameraCart)c).slideDistance);
 			if (c is AudioManager)
@@ -312,6 +315,7 @@ namespace CityBuildersHost
 		private static string PressButton(string[] args)
 		{
 			GUI.PressedByHost = string.Join(" ", args);
+			GUI.ButtonsDrawn.Clear();
 			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.isActiveAndEnabled).ToList())
 			{
 				MethodInfo onGui = Message(b, "OnGUI");
@@ -325,7 +329,7 @@ namespace CityBuildersHost
 				}
 			}
 			GUI.PressedByHost = null;
-			return "no button \"" + string.Join(" ", args) + "\" shown";
+			return "no button \"" + string.Join(" ", args) + "\" shown" + (GUI.ButtonsDrawn.Count > 0 ? "; shown: " + string.Join(" | ", GUI.ButtonsDrawn) : "");
 		}
 
 		// The message method Unity calls: declared on the component's class or on a base class (private ones too).

@@ -11,9 +11,9 @@ namespace CityBuilders.Tests
 	public class CameraTests : TestGame
 	{
 		// The city view (the first city) at that tutorial step, and the camera cart on its rail.
-		private CameraCart OpenCity(int tutorial = 4)
+		private CameraCart OpenCity(int tutorial = 4, string platform = null)
 		{
-			Boot();
+			Boot(platform);
 			TutorialStateModel state = CityViewCommands.Get<TutorialStateModel>();
 			state.CurrentTutorial = tutorial;
 			state.IsFinished = tutorial >= 4;
@@ -26,6 +26,7 @@ namespace CityBuilders.Tests
 		{
 			CameraCart cart = OpenCity();
 			Assert.IsType<MultitouchInputModule>(EventSystem.current.currentInputModule);
+			Assert.StartsWith("no button", Run("gui Start Tour"));
 			Run("pinch -300");
 			Assert.InRange(cart.PositionInCurve, 0.6f, 0.8f);
 			Vector3 far = cart.transform.position;
@@ -67,19 +68,24 @@ namespace CityBuilders.Tests
 			Assert.Equal(0f, cart.PositionInCurve);
 		}
 
+		// The editor's debug panel: the tour looks at a random tile and holds the cart until it stops.
 		[Fact]
-		public void TourCameraLooksAtARandomTileUntilTheTourStops()
+		public void InTheEditorTheTourCameraLooksAtARandomTileAndHoldsTheCartUntilTheTourStops()
 		{
-			OpenCity();
+			CameraCart cart = OpenCity(platform: "OSXEditor");
+			Assert.IsType<EditorInputModule>(EventSystem.current.currentInputModule);
 			Random.InitState(3);
 			TileView tile = Ground.Instance[Random.Range(0, Ground.Instance.Sizing.NumRows), Random.Range(0, Ground.Instance.Sizing.NumColumns)];
 			Random.InitState(3);
-			Run("click CityCameraController.ToggleTour");
+			Run("gui Start Tour");
 			TourCamera tour = Object.FindObjectOfType<TourCamera>();
 			Assert.Equal(0f, Vector3.Angle(tour.transform.forward, tile.transform.position - tour.transform.position), 1);
-			Run("click CityCameraController.ToggleTour");
+			Run("scroll -3");
+			Assert.Equal(1f, cart.PositionInCurve);
+			Run("gui Stop Tour");
 			Assert.True(tour == null);
-			Assert.Equal(CityCameraController.InteractionState.Interaction, Object.FindObjectOfType<CityCameraController>().State);
+			Run("scroll -3");
+			Assert.True(cart.PositionInCurve < 1f);
 		}
 	}
 }

@@ -7,7 +7,10 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
+        OSXEditor = 0,
+        WindowsEditor = 7,
         IPhonePlayer = 8,
+        LinuxEditor = 16,
         Android = 11
     }
 
@@ -31,9 +34,10 @@ namespace UnityEngine
             get { return true; }
         }
 
+        // True when the host runs the game as the editor's play mode (--platform OSXEditor, WindowsEditor or LinuxEditor).
         public static bool isEditor
         {
-            get { return false; }
+            get { return platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor; }
         }
 
         public static string version { get; set; } = "1.0";

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (engine components): Gizmos and immediate-mode GUI; nothing is drawn, but the host can see what
-// was (Gizmos.Drawn) and press a button (GUI.PressedByHost).
+// was (Gizmos.Drawn, GUI.ButtonsDrawn) and press a button (GUI.PressedByHost).
 using System;
 using System.Collections.Generic;
 
@@ -27,8 +27,12 @@ namespace UnityEngine
         // Host hook (not Unity API): the text of the button the player presses; the next Button drawn with it returns true once.
         public static string PressedByHost;
 
+        // Host hook (not Unity API): the text of each button drawn, for the host to read and clear.
+        public static readonly List<string> ButtonsDrawn = new List<string>();
+
         public static bool Button(Rect position, string text)
         {
+            ButtonsDrawn.Add(text);
             if (text != PressedByHost) return false;
             PressedByHost = null;
             return true;
