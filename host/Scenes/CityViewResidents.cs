@@ -96,7 +96,7 @@ namespace CityBuildersHost
 		{
 			ThoughtBubbleView bubble = root.AddComponent<ThoughtBubbleView>();
 			GameObject cloud = Scenes.Child(root, "Cloud", false);
-			cloud.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+			cloud.transform.localPosition = new Vector3(0f, 1f, 0f); // high enough over the roof to be seen past the ring from the cart's far end
 			cloud.AddComponent<SpriteRenderer>();
 			cloud.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.05f);
 			cloud.AddComponent<BubbleTrigger>();

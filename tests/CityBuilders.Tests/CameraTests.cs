@@ -52,9 +52,10 @@ namespace CityBuilders.Tests
 			Assert.Equal(1f, cart.PositionInCurve);
 		}
 
-		// Tutorial step 2: a house on the highlighted tile, upgraded to a villa, and the view zooms all the way out.
+		// Tutorial step 2: a house on the highlighted tile, upgraded to a villa, and the view zooms all the way out;
+		// step 3's bubble over the villa can then be seen and tapped from there, which ends the tutorial.
 		[Fact]
-		public void TheEndOfTutorialStepTwoZoomsTheCartOut()
+		public void TheEndOfTutorialStepTwoZoomsTheCartOutFromWhereStepThreesBubbleIsTapped()
 		{
 			CameraCart cart = OpenCity(1);
 			Run("wait 3");
@@ -66,6 +67,10 @@ namespace CityBuilders.Tests
 			Assert.Equal(1f, cart.PositionInCurve);
 			Run("wait 2");
 			Assert.Equal(0f, cart.PositionInCurve);
+			Run("wait 72");
+			Assert.StartsWith("tapped: the Villa at 6,18 asks to be cleaned", Run("bubble"));
+			Run("wait 6");
+			Assert.Equal("tutorial: finished", Run("tutorial"));
 		}
 
 		// The editor's debug panel: the tour looks at a random tile and holds the cart until it stops.
