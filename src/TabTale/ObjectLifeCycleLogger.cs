@@ -1,8 +1,9 @@
 /*
  * Logs an object's construction, Awake, Start and OnDestroy through CoreLogger, with each message
- * prefixed by the object's name and sent at the severity chosen in reportingSeverity. GetSeverity
- * turns the enum into the integer level that CoreLogger.Log takes. Log is the single path all four
- * lifecycle hooks share, so a duplicated object shows up as repeated messages.
+ * prefixed by the object's name (the construction's by the class name, as Unity allows no name read
+ * in a constructor) and sent at the severity chosen in reportingSeverity. GetSeverity turns the enum
+ * into the integer level that CoreLogger.Log takes. Log is the single path the three later hooks
+ * share, so a duplicated object shows up as repeated messages.
  */
 using System;
 using UnityEngine;
@@ -38,7 +39,8 @@ namespace TabTale
         {
             // The field initializer has already run here, so this message always uses Trace;
             // values set in the inspector are applied by Unity only after construction.
-            Log("contructor");
+            // Unity forbids reading the name here, so the class name stands in for it.
+            CoreLogger.Log(GetSeverity(reportingSeverity), 0, String.Format("object {0}: {1}", GetType().Name, "contructor"));
         }
 
         /// <summary>

@@ -84,6 +84,7 @@ namespace CityBuilders.Tests
 			Random.InitState(3);
 			Run("gui Start Tour");
 			TourCamera tour = Object.FindObjectOfType<TourCamera>();
+			Assert.True(tour.Enabled);
 			Assert.Equal(0f, Vector3.Angle(tour.transform.forward, tile.transform.position - tour.transform.position), 1);
 			Run("scroll -3");
 			Assert.Equal(1f, cart.PositionInCurve);

@@ -85,6 +85,8 @@ namespace CityBuilders.Tests
 			Run("add DrawMeshNormals Normals active=true");
 			Run("set Normals MeshFilter sharedMesh=quad");
 			Assert.Contains("4 x line (-0.5, -0.5, 0.0) (-0.5, -0.5, -0.5) RGBA(0.000, 0.000, 1.000, 1.000)", Run("gizmos Normals"));
+			Run("set Normals Transform localPosition=1,2,3");
+			Assert.Contains("4 x line (0.5, 1.5, 3.0) (0.5, 1.5, 2.5)", Run("gizmos Normals"));
 		}
 
 		[Fact]

@@ -45,6 +45,8 @@ namespace CityBuilders.Tests
 			Assert.Equal(new Vector3(10f, 0f, 5f), position);
 			Assert.Equal(Vector3.forward, orientation * Vector3.forward);
 			Assert.Equal(PathStatus.OutOfPath, path.Get(25f, out position, out orientation));
+			Assert.Equal(PathStatus.OnPath, LinearInterpolator.Create(new[] { points[1] }).Get(0f, out position, out orientation));
+			Assert.Equal(points[1].position, position);
 		}
 
 		[Fact]
@@ -55,6 +57,8 @@ namespace CityBuilders.Tests
 			Vector3 position;
 			Quaternion orientation;
 			path.Get(0f, out position, out orientation);
+			Assert.Equal(Vector3.zero, position);
+			Assert.Equal(PathStatus.OutOfPath, path.Get(-5f, out position, out orientation));
 			Assert.Equal(Vector3.zero, position);
 			path.Get(10f, out position, out orientation);
 			Assert.Equal(new Vector3(10f, 0f, 0f), position);

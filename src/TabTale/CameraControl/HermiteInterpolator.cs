@@ -32,9 +32,9 @@ namespace TabTale.CameraControl
                     _nodes[i + 1] = new Node(_sortedPath[i], orientation, _marks[i]);
                 }
 
-                _nodes[_nodes.Length - 2] = new Node(_sortedPath[_sortedPath.Length - 1], _marks[_marks.Length - 1]);
+                _nodes[_nodes.Length - 2] = new Node(_sortedPath[_sortedPath.Length - 1], orientation, _marks[_marks.Length - 1]);
                 
-                _nodes[_nodes.Length - 1] = new Node(_sortedPath[_sortedPath.Length - 1], _marks[_marks.Length - 1]);
+                _nodes[_nodes.Length - 1] = new Node(_sortedPath[_sortedPath.Length - 1], orientation, _marks[_marks.Length - 1]);
             }
 		}
         #region IPathInterpolator implementation
@@ -96,7 +96,7 @@ namespace TabTale.CameraControl
             float markNext = _nodes [nextToTMarkIndex].Mark;
 
             Node curNode = _nodes [nextMarkIndex];
-            float curT0 = (t - markCur) / (markNext - markCur);
+            float curT0 = (mark - markCur) / (markNext - markCur);
             curT0 = MathUtils.Ease(curT0, curNode.Ease.x, curNode.Ease.y);
 
             position = Interpolate(p0, p1, p2, p3, curT0);

@@ -49,13 +49,13 @@ namespace TabTale.CameraControl
 				markIndex--;
 			}
 			
-            int prevMarkIndex = markIndex - 1;
-            int nextMarkIndex = prevMarkIndex + 1;
+            int prevMarkIndex = Mathf.Max(markIndex - 1, 0);
+            int nextMarkIndex = markIndex;
             
             float nodeDistance = mark - _marks[prevMarkIndex];
             
-            Vector3 prev = _sortedPath[prevMarkIndex].position;
-            Vector3 next = _sortedPath[nextMarkIndex].position;
+            Vector3 prev = _sortedPath[prevMarkIndex].localPosition;
+            Vector3 next = _sortedPath[nextMarkIndex].localPosition;
             
             Vector3 direction = next - prev;
             Vector3 normDir = direction.normalized;

@@ -141,6 +141,10 @@ namespace TabTale.CityBuilders
 			{
 				return;
 			}
+			if (cameraCart == null)
+			{
+				return;
+			}
 			
 			CoreLogger.LogInfo(LoggerModules.InputSystem, string.Format("panning by {0}", delta.y));
 			float deltaNormalized = delta.y / Screen.height;
@@ -152,6 +156,10 @@ namespace TabTale.CityBuilders
 		
 		public float GetRotationAngle(float dx)
 		{
+			if (cameraCart == null)
+			{
+				return 0;
+			}
 			float dxn = dx/Screen.width;
 			var pointOfInterest = cameraCart.PointOfInterest;
 			var target = cameraCart.GetTarget(new Vector2(0.5f + dxn, 0.5f));
@@ -277,7 +285,7 @@ namespace TabTale.CityBuilders
 	            yield break;
 	        }
 	        tourCamera.LookAt(tile);
-	        tourCamera.enabled = true;
+	        tourCamera.Enabled = true;
 
 			float startTime = Time.time;
 			_state = InteractionState.Animating;

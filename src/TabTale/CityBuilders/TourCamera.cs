@@ -11,7 +11,7 @@ namespace TabTale.CityBuilders
         
         private Camera _camera;
         
-        private void State()
+        private void Awake()
         {
             _camera = GetComponent<Camera>();
             _camera.enabled = false;

@@ -28,7 +28,7 @@ namespace TabTale.EditorTools
 			Gizmos.color = color;
 			for(int i = 0; i < vertices.Length; i++)
 			{
-				Gizmos.DrawLine( vertices[i], vertices[i] + length * normals[i] );
+				Gizmos.DrawLine( transform.TransformPoint(vertices[i]), transform.TransformPoint(vertices[i] + length * normals[i]) );
 			}
 			Gizmos.color = oldColor;
 		}
