@@ -668,7 +668,8 @@ namespace TabTale
                 var offset = 10 * (8 - tileRow); //how many rows from the bottom
                 foreach (var r in building.GetComponentsInChildren<Renderer>(true))
                 {
-                    r.sortingOrder += offset;
+                    if (!(r is ParticleSystemRenderer)) // offset once, by the particle loop below
+                        r.sortingOrder += offset;
                 }
 
                 foreach (var r in building.GetComponentsInChildren<ParticleSystem>(true))

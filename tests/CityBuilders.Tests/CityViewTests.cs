@@ -108,6 +108,16 @@ namespace CityBuilders.Tests
 			Assert.False(CityViewController.Instance.elementSelector.IsElementSelected());
 		}
 
+		// A building's particles are drawn in its row's order, as its sprite.
+		[Fact]
+		public void SavedGeyserDrawsItsSprayInItsRowsOrder()
+		{
+			Open(ground: new[] { "5,18,012" });
+			GameObject model = Tile(5, 18).building.animatableContainer;
+			Assert.Equal(30, model.GetComponentInChildren<SpriteRenderer>(true).sortingOrder);
+			Assert.Equal(30, model.GetComponentInChildren<ParticleSystemRenderer>(true).sortingOrder);
+		}
+
 		[Fact]
 		public void LockedToolRefillsByItsMaterialsRewardAfterAVideo()
 		{

@@ -97,12 +97,16 @@ namespace CityBuilders.Tests
 			Run("add MeshRenderer Loading/Background");
 			Run("add LoadingController Loading backgroundRenderer=Loading/Background mainCanvas=Loading/Canvas loadingText=Loading/Canvas/Title dotList=Loading/Canvas/Title");
 			Run("add DoNotDestroy Loading");
+			Run("add MeshRenderer Wave");
+			Run("add ToggleWaterWave Wave");
+			ToggleWaterWave wave = Components.FindObject("Wave").GetComponent<ToggleWaterWave>();
 			Run("press Play");
 			Run("wait 0.8");
 			Assert.InRange(Components.FindObject("Loading/Canvas/Title").GetComponent<Text>().color.a, 0.1f, 0.9f);
 			Run("wait 1");
 			Assert.Equal("no such object", Run("show Loading"));
 			Assert.NotNull(GameObject.Find("Keeper"));
+			Assert.DoesNotContain(wave, ToggleWaterWave.waveList);
 		}
 	}
 }

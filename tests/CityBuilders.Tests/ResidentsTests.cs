@@ -145,6 +145,7 @@ namespace CityBuilders.Tests
 			BuildingView building = BuildingView.allBuildings.First(b => b.recipe.id == "030");
 			Assert.False(building.GetComponent<Renderer>().isVisible);
 			Assert.False(building.GetComponentInChildren<RailroadCrossing>().enabled);
+			Assert.True(building.enabled); // the building's own view keeps on
 
 			Run("drag -800");
 			Run("wait 4");

@@ -49,8 +49,8 @@ namespace TabTale.CityBuilders
                 }
                 else
                 {
-                    Behaviour behaviour = comp.GetComponent<Behaviour>();
-                    if (behaviour != null)
+                    Behaviour behaviour = comp as Behaviour;
+                    if (behaviour != null && behaviour.enabled)
                     {
                         behaviour.enabled = false;
                         disabledBehaviours.Enqueue(behaviour);

@@ -37,6 +37,7 @@ namespace TabTale.CityBuilders
         private float originalUndergroundDiffuse;
         private Color originalUndergroundColor;
         private Vector3 discoBallOriginalPosition;
+        private Material discoLightsCopy;
 
         private bool isPlaying;
 
@@ -126,6 +127,15 @@ namespace TabTale.CityBuilders
                 return;
             
             isPlaying = true;
+
+            // A Stop's restoring tweens may still run: end them, the ground back at its original, before reading it again.
+            if (Go.tweensWithTarget(this).Count > 0)
+            {
+                Go.killAllTweensWithTarget(this);
+                Go.killAllTweensWithTarget(discoBall.transform);
+                Go.killAllTweensWithTarget(discoLights.material);
+                groundDiffuse = originalGroundDiffuse;
+            }
            
             _groundDiffuse = ground.material.GetFloat("_DiffusePercent");
             _undergroundDiffuse = underground.GetFloat("_DiffusePercent");
@@ -226,7 +236,10 @@ namespace TabTale.CityBuilders
         private void ShowDiscoLights()
         {
             discoLights.gameObject.SetActive(true);
-            discoLights.material = new Material(discoLights.material);
+            Material previousCopy = discoLightsCopy;
+            discoLights.material = discoLightsCopy = new Material(discoLights.material);
+            if (previousCopy != null)
+                Destroy(previousCopy);
 
             Color startColor = discoLights.material.GetColor("_Color");
             startColor.a = 0f;

@@ -48,7 +48,7 @@ namespace TabTale.CityBuilders
             public int NumRows { get { return _longitudinalCount / 2; } }
 
             public float BufferLength { get { return _bufferLength; } }
-            public float Length { get { return (float)_longitudinalCount / 2f * (_chordLength + _bufferLength); } }
+            public float Length { get { return Mathf.Ceil(_longitudinalCount / 2f) * _chordLength + _longitudinalCount / 2 * _bufferLength; } }
 
             public float ChordLength { get { return _chordLength; } }
             public float ChordAngle { get { return _chordAngle; } }

@@ -52,6 +52,8 @@ namespace TabTale.CityBuilders
             GameObject targetPrefab = targetPrefabList[randomIndex];
             if (targetPrefab == null)
             {
+                onComplete(this);
+                interactionInProgress = false;
                 yield break;
             }
 

@@ -948,12 +948,18 @@ namespace TabTale.CityBuilders
 
                 groundScript.LowerTile(this);
                 yield return new WaitForSeconds(animDelay);
+
+                // The destroy tool may have nulled out the building during the wait.
+                if (building == null)
+                {
+                    yield break;
+                }
             }
             else
             {
                 ShowInvalidEffect();
                 GameObject.Destroy(building.gameObject);
-                building = null;
+                building = oldBuilding;
                 yield break;
             }
 
@@ -1155,7 +1161,11 @@ namespace TabTale.CityBuilders
                 yield return new WaitForSeconds(effectDuration);
             }
 
-            inConstruction = false;
+            // A scaffold started meanwhile keeps the flag until its countdown ends.
+            if (queuedSecondsLeft <= 0)
+            {
+                inConstruction = false;
+            }
 
             GameObject.Destroy(constructionEffectObj);
         }
@@ -1201,7 +1211,10 @@ namespace TabTale.CityBuilders
             yield return new WaitForSeconds(0.5f);
             GameObject.Destroy(invalidParticle);
 
-            inConstruction = false;
+            if (queuedSecondsLeft <= 0)
+            {
+                inConstruction = false;
+            }
         }
 
         public void Highlight()

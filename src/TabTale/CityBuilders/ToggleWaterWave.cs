@@ -12,6 +12,12 @@ namespace TabTale.CityBuilders
 			waveList.Add(this);
         }
 
+        protected override void OnDestroy()
+        {
+            waveList.Remove(this);
+            base.OnDestroy();
+        }
+
 		public List<Texture> textures;
 		
 		public Material mainMaterial;

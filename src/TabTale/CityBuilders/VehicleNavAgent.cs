@@ -54,7 +54,7 @@ namespace TabTale.CityBuilders
             if (distance > targetThreshold)
             {
                 float distanceThisFrame = Mathf.Min(Time.deltaTime / 6f, distance);
-                Vector3 newPos = transform.position + (targetVec - transform.position).normalized * Time.deltaTime / 6f;
+                Vector3 newPos = transform.position + (targetVec - transform.position).normalized * distanceThisFrame;
                 transform.position = newPos;
             }
             else
