@@ -179,6 +179,7 @@ public class AudioManager : MonoBehaviour {
 		// restarts it.
 		if(clipNameList.Contains(clipName)) {
 			Prioritize(clipName, source);
+			clip = source.clip;
 			source.Play();
 		}
 		else {

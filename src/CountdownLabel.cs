@@ -56,9 +56,9 @@ public class CountdownLabel : MonoBehaviour
                 SetLabel(seconds);
             }
             
-            // Keeps firing every second while at zero, and countdownComplete is only set when a
-            // subscriber exists.
-            if(seconds <= 0 && OnCountdownComplete != null)
+            // Fires once on reaching zero (again only after seconds is set), and countdownComplete
+            // is only set when a subscriber exists.
+            if(seconds <= 0 && !countdownComplete && OnCountdownComplete != null)
             {
                 OnCountdownComplete();
                 countdownComplete = true;

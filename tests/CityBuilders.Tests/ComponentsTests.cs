@@ -68,6 +68,10 @@ namespace CityBuilders.Tests
 			Run("add CountdownLabel Timer prefix=T- seconds=2");
 			Run("wait 1.1");
 			Assert.Contains("\"T-1\"", Run("show Timer"));
+			int completions = 0;
+			Components.FindObject("Timer").GetComponent<CountdownLabel>().OnCountdownComplete += () => completions++;
+			Run("wait 3");
+			Assert.Equal(1, completions); // once at zero, not every second after
 			Assert.Contains("Hat(Clone)", Run("add CreateChildOnActive Holder childPrefab=Host/Hat"));
 			Assert.DoesNotContain("Hat(Clone)", Run("active Holder off"));
 			Assert.Contains("scaled (13.333, 10.000, 1.000)", Run("add FitToCamera Backdrop orthoCamera=Main_Camera"));
@@ -77,6 +81,7 @@ namespace CityBuilders.Tests
 			Assert.Contains("Banner [inactive]", Run("add ObjectDisabler Banner"));
 			Assert.Contains("\"IAPUtil exists: False\"", Run("add GameDebugPanel DebugPanel"));
 			Assert.Contains("AudioSource select volume 0.5", Run("add AudioManager Audio PlaySound=select soundVolume=0.5"));
+			Assert.Contains("PlaySound(select) gave Audio", Run("set Audio AudioManager PlaySound=select"));
 			Run("add Animator Avatar");
 			Run("add Transform Avatar/Head");
 			Run("add AvatarController Avatar DebugCharacter=true hatPrefab=Host/Hat");

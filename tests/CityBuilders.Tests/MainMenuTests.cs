@@ -90,8 +90,12 @@ namespace CityBuilders.Tests
 			Assert.Null(Object.FindObjectOfType<AgeGatePopupView>());
 			Assert.Null(EngineHost.LastOpenedURL);
 			Run("press ForParents");
-			Run("answer " + AgeGateChoice(true));
+			string right = Object.FindObjectOfType<AgeGatePopupView>().GetComponentsInChildren<Text>().First(t => t.text == AgeGateChoice(true)).transform.parent.name;
+			Run("press " + right);
 			Assert.Contains("privacy-policy", EngineHost.LastOpenedURL);
+			EngineHost.LastOpenedURL = null;
+			Run("press " + right); // a second tap while the gate closes
+			Assert.Null(EngineHost.LastOpenedURL);
 
 			Boot();
 			Run("press MoreApps");

@@ -127,6 +127,20 @@ namespace CityBuilders.Tests
 			Assert.Contains("wish timed out", Run("life"));
 		}
 
+		// A building's wish is refused only with two others within six columns of it on the ring.
+		[Fact]
+		public void ABuildingWishIsRefusedOnlyNearTwoOthers()
+		{
+			Boot();
+			SaveFirstCityPastTheTutorial("5,10,001", "5,11,001", "5,20,001", "5,16,001");
+			Run("open 0");
+			foreach (int col in new[] { 10, 11, 20, 16 })
+				Ground.Instance[5, col].building.GetComponent<CityCareBuildingAnimationView>().AddThoughtBubble();
+			string life = Run("life");
+			Assert.Contains("the House at 5,20 asks to be cleaned", life);
+			Assert.DoesNotContain("the House at 5,16", life);
+		}
+
 		[Fact]
 		public void OffScreenResidentsVehiclesAndBuildingsPauseAndGoOnWhenSeenAgain()
 		{

@@ -61,7 +61,9 @@ namespace CityBuilders.Tests
 			Run("press FullBox");
 			Run("wait 2.5");
 			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: ZeppelinGreen x1 (cards left 1)", Run("card"));
+			Vector3 amountScale = GameObject.Find("Amount").transform.localScale;
 			Run("card");
+			Assert.Equal(amountScale, GameObject.Find("Amount").transform.localScale); // each card's amount pops to the same size
 			Assert.Equal("sent card: surprise building x1 (cards left 0); the present closed", Run("card"));
 			Assert.Equal(2, Reward.currentHappiness);
 			Assert.Equal(AirElementType.ZeppelinGreen, SkyView.Instance.allAirObjects.Single().airElementType);
@@ -182,6 +184,26 @@ namespace CityBuilders.Tests
 			Run("open 0");
 			Run("wait 4");
 			Assert.StartsWith("tutorial: step 2; bubble: \"Let's try a new tool!\"", Run("tutorial"));
+		}
+
+		// Tutorial step 3 found the villa, which is gone before the bubble is due: the bubble goes to the house built since.
+		[Fact]
+		public void TutorialStepThreeLooksAgainWhenTheBuildingItFoundIsGone()
+		{
+			Boot();
+			Get<TutorialStateModel>().CurrentTutorial = 2;
+			Get<TutorialStateModel>().GameTime = 30;
+			Get<CityStateModel>().AddCity();
+			Get<CityStateModel>().GetCity(0).ground = new List<string> { "6,18,002" };
+			Get<CityStateModel>().Save_();
+			Run("open 0");
+			Run("wait 20");
+			Run("tool Destroy");
+			Run("tap 6 18");
+			Run("tool ChocolateCube");
+			Run("tap 6 20");
+			Run("wait 20");
+			Assert.StartsWith("tapped: the House at 6,20 asks to be cleaned", Run("bubble"));
 		}
 
 		[Fact]

@@ -139,6 +139,7 @@ namespace TabTale.CityBuilders
 		}
 
 		public void AnswerClicked(Text clickedAnswerText) {
+			if (isBeingDestroyed) return;
 			if (Convert.ToInt32 (clickedAnswerText.text) == formulaAnswer) {
 				// send the reward
 				onSuccessHandler.Invoke();

@@ -55,8 +55,8 @@ namespace TabTale.CityBuilders
 					SetProgress(seconds, rvbv.videoAdTimer);
 				}
 
-				// Keeps firing every second once at zero until seconds is set again.
-				if (seconds <= 0 && OnCountdownComplete != null)
+				// Fires once on reaching zero, again only after seconds is set.
+				if (seconds <= 0 && !countdownComplete && OnCountdownComplete != null)
 				{
 					OnCountdownComplete();
 					countdownComplete = true;

@@ -195,8 +195,9 @@ namespace TabTale.CityBuilders
         {
             yield return new WaitForSeconds(delay);
 
-            // The tutorial state is read after the delay, not when the drawer opened.
-            if(tutorialStateModel.IsFinished)
+            // The tutorial state is read after the delay, not when the drawer opened; a drawer
+            // closed meanwhile keeps the Empty selection sent on close.
+            if(tutorialStateModel.IsFinished && !decorationSideBarHidden)
             {
                 // Requires at least one button view in the list.
                 airElementClickedSignal.Dispatch(allButtonViews[0].airElementType);

@@ -69,6 +69,7 @@ namespace TabTale.CityBuilders {
 
         [SerializeField]
         private Material grayscale;
+        private Material paletteResultMaterial;
 
         [SerializeField]
         private Image getFreeImage;
@@ -625,7 +626,8 @@ namespace TabTale.CityBuilders {
             RecipeViewPopupBuildingIngredientView viewResult = resultRecipeObj.GetComponent<RecipeViewPopupBuildingIngredientView>();
             viewResult.SetBuildingImage(BuildingView.GetSprite(recipe));
 
-            viewResult.building.material = isLocked ? grayscale : new Material(Shader.Find("Sprites/Default"));
+            Destroy(paletteResultMaterial);
+            viewResult.building.material = isLocked ? grayscale : (paletteResultMaterial = new Material(Shader.Find("Sprites/Default")));
 
             Vector3 origPos = recipePaletteObj.transform.localPosition;
             recipePaletteObj.transform.localPosition = recipeViewButtonObj.transform.localPosition;

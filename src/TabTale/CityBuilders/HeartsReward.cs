@@ -83,8 +83,6 @@ namespace TabTale.CityBuilders
 				.setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
 				.setEaseType(GoEaseType.SineIn)
 				.position(rewardButton.transform.position)
-				// Fade color
-				.colorProp("color", Color.clear)
 					// Callback
 					.onComplete((agt)=>{
 
@@ -95,6 +93,8 @@ namespace TabTale.CityBuilders
 				});
 
 			Go.to(heart.transform, 1.5f, config);
+			// Fade color
+			Go.to(heart.GetComponentInChildren<UnityEngine.UI.Graphic>(), 1.5f, new GoTweenConfig().setUpdateType(GoUpdateType.TimeScaleIndependentUpdate).setEaseType(GoEaseType.SineIn).colorProp("color", Color.clear));
 		}
 	}
 }

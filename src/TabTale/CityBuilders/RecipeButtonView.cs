@@ -222,8 +222,6 @@ namespace TabTale.CityBuilders
 				tutorialHand.Hide();
 				analytics.LogEvent("Tutorial", "Step_Completed", "6");
 			}            
-
-			analytics.LogEvent("Tutorial", "Step_Completed", "6");
         }
 
         //------------------

@@ -67,6 +67,7 @@ namespace TabTale.CityBuilders
 
 		private Vector3 origPresentPos;
 		private Vector3 origPresentScale;
+		private List<Vector3> origAmountScales = new List<Vector3>();
 
 		private bool isBeingDestroyed = false;
 		private bool isFlying = false;
@@ -90,6 +91,7 @@ namespace TabTale.CityBuilders
 			foreach (TextMesh tm in rewardAmountTextMeshList)
 			{
 				tm.gameObject.AddComponent<AddKerning>().bufferSize = 5;
+				origAmountScales.Add(tm.transform.localScale);
 			}
 
 			origBackgroundColor = backgroundSpriteRenderer.color;
@@ -298,6 +300,7 @@ namespace TabTale.CityBuilders
 			foreach (TextMesh tm in rewardAmountTextMeshList)
 			{
 				tm.text = "x" + currentRewardAmount;
+				tm.transform.localScale = origAmountScales[rewardAmountTextMeshList.IndexOf(tm)];
 
 				var config = new GoTweenConfig()
 					.setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
@@ -365,6 +368,7 @@ namespace TabTale.CityBuilders
 			}
 
 			isFlying = false;
+			Destroy(cardDupeObj.GetComponent<MeshRenderer>().sharedMaterial);
 			Destroy(cardDupeObj);
 		}
 

@@ -70,6 +70,7 @@ namespace TabTale.CityBuilders
 
         [SerializeField]
     	private Material grayscale;
+        private Material requestMaterial;
 
         IThoughtBubblesRequest thoughtBubbleRequest;
         public GameObject cleaningAnimationPrefab;
@@ -127,6 +128,7 @@ namespace TabTale.CityBuilders
 
 
             allThoughtBubbleRequest.Remove(thoughtBubbleRequest);
+            Destroy(this.requestMaterial);
 		}
 
         public void DestroyBubble()
@@ -292,7 +294,8 @@ namespace TabTale.CityBuilders
             
             this.residentRequestType = (ResidentRequestType)Enum.Parse(typeof(ResidentRequestType), chosenRecipe.id);
             this.requestedObject.sprite = BuildingView.GetSprite(chosenRecipe);
-            this.requestedObject.material = locked ? this.grayscale : new Material(Shader.Find("Sprites/Default"));
+            Destroy(this.requestMaterial);
+            this.requestedObject.material = locked ? this.grayscale : (this.requestMaterial = new Material(Shader.Find("Sprites/Default")));
 
             allThoughtBubbleRequest.Add(object_request);
 
@@ -465,7 +468,7 @@ namespace TabTale.CityBuilders
             }
             
             int range = 6;
-            List<int> integerSequence = this.GetIntegerSequence(newResidentColIndex, range * 2 + 1);
+            List<int> integerSequence = this.GetIntegerSequence(newResidentColIndex, range);
             int adjacentResidents = 0;
             
             foreach (int integerIndex in integerSequence)
@@ -473,12 +476,12 @@ namespace TabTale.CityBuilders
                 int index = integerIndex;
                 if (index < 0)
                 { 
-                    index += residentColIndexList.Count;
+                    index += Ground.Instance.Sizing.NumColumns;
                 }
 
-                if (index > residentColIndexList.Count - 1)
+                if (index > Ground.Instance.Sizing.NumColumns - 1)
                 {
-                    index -= residentColIndexList.Count; 
+                    index -= Ground.Instance.Sizing.NumColumns; 
                 }
 
                 if (residentColIndexList.Contains(index))

@@ -109,6 +109,7 @@ namespace TabTale.CityBuilders
                     (tutorialHand.gameObject.activeSelf) )
 			{
                 yield return new WaitForSeconds(5);
+                tile = null;
 
                 List<List<TileView>> tileRingList = Ground.Instance.tileRingList;
                 for (int i = tileRingList.Count-1; i > 0; i--)
@@ -262,7 +263,7 @@ namespace TabTale.CityBuilders
 
         private void ThoughtBubbleClicked(ThoughtBubbleView thoughtBubble)
 		{
-			if (tutorialStateModel.IsFinished)
+			if (tutorialStateModel.IsFinished || thoughtBubbleClicked)
             {
                 return;
             }
