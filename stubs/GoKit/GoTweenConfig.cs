@@ -18,7 +18,7 @@ public enum GoLoopType
 
 public enum GoUpdateType
 {
-    Update, TimeScaleIndependentUpdate, TimeScaleIndependantUpdate = TimeScaleIndependentUpdate, Unscaled = TimeScaleIndependentUpdate
+    Update, TimeScaleIndependentUpdate, Unscaled = TimeScaleIndependentUpdate
 }
 
 public enum GoTweenState

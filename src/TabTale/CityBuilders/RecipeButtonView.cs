@@ -232,7 +232,7 @@ namespace TabTale.CityBuilders
             if (Go.tweensWithTarget (t, false).Count == 0)
             {
                 GoTweenConfig pop = new GoTweenConfig();
-                pop.setUpdateType(GoUpdateType.TimeScaleIndependantUpdate);
+                pop.setUpdateType(GoUpdateType.TimeScaleIndependentUpdate);
                 pop.setEaseType(GoEaseType.ElasticPunch);
                 pop.scale(new Vector3(0.15f,0.15f,0.15f), true);
                 pop.setIterations(1, GoLoopType.PingPong);
