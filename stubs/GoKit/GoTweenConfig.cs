@@ -18,7 +18,7 @@ public enum GoLoopType
 
 public enum GoUpdateType
 {
-    Update, TimeScaleIndependentUpdate, Unscaled = TimeScaleIndependentUpdate
+    Update, TimeScaleIndependentUpdate
 }
 
 public enum GoTweenState

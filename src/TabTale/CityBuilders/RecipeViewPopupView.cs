@@ -145,7 +145,7 @@ namespace TabTale.CityBuilders
 			isBeingDestroyed = true;
 
 			GoTweenConfig config0 = new GoTweenConfig ();
-			config0.setUpdateType (GoUpdateType.Unscaled);
+			config0.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			config0.setEaseType(GoEaseType.CircOut);
 			config0.scale(Vector3.zero);
 			config0.setDelay(0.175f);
@@ -156,7 +156,7 @@ namespace TabTale.CityBuilders
 			});
 			
 			GoTweenConfig config1 = new GoTweenConfig ();
-			config1.setUpdateType (GoUpdateType.Unscaled);
+			config1.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			config1.setEaseType(GoEaseType.CircOut);
 			config1.colorProp("color", Color.clear);
 			config1.setDelay(0.175f);
@@ -203,7 +203,7 @@ namespace TabTale.CityBuilders
 
 			// Background
             GoTweenConfig config0 = new GoTweenConfig ();
-            config0.setUpdateType (GoUpdateType.Unscaled);
+            config0.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 		    config0.setEaseType(GoEaseType.CircOut);
 			config0.scale(Vector3.one);
 			config0.setDelay(0.05f);
@@ -215,7 +215,7 @@ namespace TabTale.CityBuilders
 
 			// Fade
 			GoTweenConfig config1 = new GoTweenConfig ();
-            config1.setUpdateType (GoUpdateType.Unscaled);
+            config1.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			config1.setEaseType(GoEaseType.CircOut);
 			config1.colorProp("color", this.originalFadeColor);
 			config1.setDelay(0.05f);
@@ -258,7 +258,7 @@ namespace TabTale.CityBuilders
 			if(!initializationOnly)
 			{
 				GoTweenConfig config = new GoTweenConfig ();
-				config.setUpdateType (GoUpdateType.Unscaled);
+				config.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 				config.floatProp("fillAmount", System.Convert.ToSingle((float)discoveredCount / (float)allRecipes.Count));
 
 				Go.to (discoveredFill, 2.0f, config);
@@ -430,7 +430,7 @@ namespace TabTale.CityBuilders
 			this.scrollTransform.anchoredPosition = anchoredPosition;
 
 			GoTweenConfig config = new GoTweenConfig ();
-			config.setUpdateType (GoUpdateType.Unscaled);
+			config.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			config.setEaseType(GoEaseType.CircOut);
 			config.vector2Prop("anchoredPosition", originalAnchoredPosition);
 		
@@ -442,13 +442,13 @@ namespace TabTale.CityBuilders
 			Image closeImage = closeButton.GetComponent<Image> ();
 
 			GoTweenConfig closeConfig = new GoTweenConfig ();
-			closeConfig.setUpdateType (GoUpdateType.Unscaled);
+			closeConfig.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			closeConfig.colorProp("color", new Color(closeImage.color.r, closeImage.color.g, closeImage.color.b, 0));
 
 			Go.from (closeImage, 1, closeConfig);
 
 			GoTweenConfig handleConfig = new GoTweenConfig ();
-			handleConfig.setUpdateType (GoUpdateType.Unscaled);
+			handleConfig.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			handleConfig.colorProp("color", new Color(scrollHandle.color.r, scrollHandle.color.g, scrollHandle.color.b, 0));
 
 			Go.from (scrollHandle, 1, handleConfig);
@@ -458,7 +458,7 @@ namespace TabTale.CityBuilders
 			Go.killAllTweensWithTarget (pinRecipeButton.transform);
 
 			GoTweenConfig configPin = new GoTweenConfig ();
-			configPin.setUpdateType (GoUpdateType.Unscaled);
+			configPin.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 			configPin.setIterations(-1, GoLoopType.PingPong);
 			configPin.scale (0.1f, true);
 			
@@ -607,7 +607,7 @@ namespace TabTale.CityBuilders
 					Go.killAllTweensWithTarget (button.transform);
 					
 					GoTweenConfig config = new GoTweenConfig ();
-					config.setUpdateType (GoUpdateType.Unscaled);
+					config.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 					config.setEaseType(GoEaseType.CircOut);
 					config.scale (Vector3.one);
 					config.setIterations (1, GoLoopType.PingPong);
@@ -1002,7 +1002,7 @@ namespace TabTale.CityBuilders
 			if(Go.tweensWithTarget(t, false).Count == 0)
 			{
 				GoTweenConfig config = new GoTweenConfig();
-				config.setUpdateType (GoUpdateType.Unscaled);
+				config.setUpdateType (GoUpdateType.TimeScaleIndependentUpdate);
 				config.setEaseType(GoEaseType.ElasticOut);
 				config.scale(new Vector3(0.15f, 0.15f, 0.15f), true);
 				config.setIterations(1, GoLoopType.PingPong);
