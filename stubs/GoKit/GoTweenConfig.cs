@@ -13,7 +13,7 @@ public enum GoEaseType
 
 public enum GoLoopType
 {
-    RestartFromBeginning, PingPong, Pingpong = PingPong
+    RestartFromBeginning, PingPong
 }
 
 public enum GoUpdateType

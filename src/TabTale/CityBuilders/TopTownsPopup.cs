@@ -272,7 +272,7 @@ namespace TabTale.CityBuilders {
 				GoTweenConfig tween = new GoTweenConfig ()
 					.setEaseType (GoEaseType.PunchIn)
 					.scale (new Vector3 (0.15f, 0.15f, 0.15f), true)
-					.setIterations (1, GoLoopType.Pingpong);
+					.setIterations (1, GoLoopType.PingPong);
 				
 				Go.to (t, 0.5f, tween);
 			}
