@@ -31,12 +31,11 @@ namespace CityBuildersHost
 		{
 			foreach (ResidentView.Identity identity in Enum.GetValues(typeof(ResidentView.Identity)))
 			{
-				ResidentView.Identity who = identity;
-				Scenes.Prefab("Prefabs/Residents/Character" + who, root => Resident(root, who));
-				Scenes.Prefab(Interaction + who, root =>
+				Scenes.Prefab("Prefabs/Residents/Character" + identity, root => Resident(root, identity));
+				Scenes.Prefab(Interaction + identity, root =>
 				{
 					root.AddComponent<HumanBuildingInteractionView>().animationDuration = 3f;
-					Scenes.Add<Animator>(root, who + "Inside", false);
+					Scenes.Add<Animator>(root, identity + "Inside", false);
 				});
 			}
 			foreach (string name in Vehicles)

@@ -130,11 +130,10 @@ namespace CityBuildersHost
 		{
 			foreach (AirElementType type in Decorations)
 			{
-				AirElementType kind = type;
-				Scenes.Prefab("Prefabs/AirObjects/" + kind, root =>
+				Scenes.Prefab("Prefabs/AirObjects/" + type, root =>
 				{
-					root.AddComponent<AirObjectView>().airElementType = kind;
-					if (kind.ToString().StartsWith("Airplane"))
+					root.AddComponent<AirObjectView>().airElementType = type;
+					if (type.ToString().StartsWith("Airplane"))
 						root.AddComponent<Airplane>();
 					root.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.2f, 0.05f);
 					root.AddComponent<AirObjectTrigger>();
