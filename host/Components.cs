@@ -167,7 +167,7 @@ namespace CityBuildersHost
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
 			if (element != null && typeof(Object).IsAssignableFrom(element))
 			{
-				IList list = type.IsArray ? (IList)Array.CreateInstance(element, text.Split(',').Length) : (IList)Activator.CreateInstance(type);
+				IList list = type.IsArray ? Array.CreateInstance(element, text.Split(',').Length) : (IList)Activator.CreateInstance(type);
 				string[] names = text.Split(',');
 				for (int i = 0; i < names.Length; i++)
 				{
@@ -184,7 +184,7 @@ namespace CityBuildersHost
 				GameObject go = FindObject(text) ?? Resources.Load<GameObject>(text);
 				if (go == null || type == typeof(GameObject))
 					return go;
-				return type == typeof(Transform) ? go.transform : (object)go.GetComponent(type);
+				return type == typeof(Transform) ? go.transform : go.GetComponent(type);
 			}
 			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 		}

@@ -411,7 +411,7 @@ namespace CityBuildersHost
 			if (!_names.TryGetValue(thing, out name))
 			{
 				ResidentView resident = thing as ResidentView;
-				name = (resident != null ? resident.identity.ToString() : ((Component)thing).name.Replace("(Clone)", "").Replace("Vehicle", "")) + " #" + (_names.Count + 1);
+				name = (resident != null ? resident.identity.ToString() : thing.name.Replace("(Clone)", "").Replace("Vehicle", "")) + " #" + (_names.Count + 1);
 				_names[thing] = name;
 			}
 			return name;

@@ -266,7 +266,7 @@ namespace CityBuildersHost
 			closeButton.onClick.AddListener(() => close());
 			CityPrefabs.Set(popup, "fade", fade);
 			CityPrefabs.Set(popup, "background", rectFields ? (object)background.GetComponent<RectTransform>() : background);
-			CityPrefabs.Set(popup, "closeButton", rectFields ? (object)closeButton.GetComponent<RectTransform>() : closeButton.transform);
+			CityPrefabs.Set(popup, "closeButton", rectFields ? closeButton.GetComponent<RectTransform>() : closeButton.transform);
 			return background;
 		}
 
