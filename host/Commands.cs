@@ -12,23 +12,23 @@ namespace CityBuildersHost
 	// The host's commands, one a line: what a player does, and what the player sees.
 	public static class Commands
 	{
-		private static readonly Dictionary<string, Func<string[], string>> _more = new Dictionary<string, Func<string[], string>>();
+		private static readonly Dictionary<string, Func<string[], string>> _added = new Dictionary<string, Func<string[], string>>();
 
 		// A command that a scene's part of the host adds (tap, drag, ...).
 		public static void Add(string name, Func<string[], string> run)
 		{
-			_more[name] = run;
+			_added[name] = run;
 		}
 
 		public static string Run(string command, string[] args)
 		{
-			Func<string[], string> more;
-			if (_more.TryGetValue(command, out more))
-				return more(args);
+			Func<string[], string> added;
+			if (_added.TryGetValue(command, out added))
+				return added(args);
 			switch (command)
 			{
 				case "help":
-					return "wait <seconds> | back | pause | resume | tree [name] | prefs | quit | " + string.Join(" | ", _more.Keys);
+					return "wait <seconds> | back | pause | resume | tree [name] | prefs | quit | " + string.Join(" | ", _added.Keys);
 				case "wait":
 					GameHost.Run(args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 1f);
 					return null;

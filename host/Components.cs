@@ -157,10 +157,10 @@ namespace CityBuildersHost
 				return Enum.Parse(type, text, true);
 			if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
 			{
-				float[] f = text.Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+				float[] numbers = text.Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 				if (type == typeof(Vector2))
-					return new Vector2(f[0], f[1]);
-				return type == typeof(Vector3) ? (object)new Vector3(f[0], f[1], f[2]) : new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
+					return new Vector2(numbers[0], numbers[1]);
+				return type == typeof(Vector3) ? (object)new Vector3(numbers[0], numbers[1], numbers[2]) : new Color(numbers[0], numbers[1], numbers[2], numbers.Length > 3 ? numbers[3] : 1f);
 			}
 			if (type == typeof(Mesh))
 				return Quad();
@@ -485,7 +485,7 @@ namespace CityBuildersHost
 				refused += message.StartsWith("ModelSyncService: server refused") ? 1 : 0;
 			};
 			EngineHost.Logged += count;
-			bool log = EngineHost.LogToConsole;
+			bool logToConsole = EngineHost.LogToConsole;
 			EngineHost.LogToConsole = false;
 			GameObject go = new GameObject("UploadConfig");
 			try
@@ -496,7 +496,7 @@ namespace CityBuildersHost
 			finally
 			{
 				EngineHost.Logged -= count;
-				EngineHost.LogToConsole = log;
+				EngineHost.LogToConsole = logToConsole;
 				Object.Destroy(go);
 			}
 			ConfigServer server = ConfigServer.Instance;

@@ -18,7 +18,7 @@ namespace CityBuildersHost
 		public const int TopTownButtons = 4;
 		public const int TopTownScreenshots = 6;
 
-		private static readonly Color32[] Light =
+		private static readonly Color32[] LightColors =
 		{
 			new Color32(160, 225, 130, 255), new Color32(170, 215, 240, 255), new Color32(240, 200, 150, 255), new Color32(200, 240, 160, 255),
 			new Color32(220, 220, 220, 255), new Color32(250, 200, 220, 255), new Color32(230, 230, 150, 255), new Color32(190, 180, 240, 255)
@@ -55,7 +55,7 @@ namespace CityBuildersHost
 			{
 				controller.cityButtonLocations[i] = (RectTransform)Child(cities, "City" + i).transform;
 				controller.cityButtonLocations[i].localPosition = new Vector3(-500 + 333 * (i % 4), i < 4 ? 140 : -300, 0);
-				Color32 light = Light[i];
+				Color32 light = LightColors[i];
 				controller.cityColors[i] = new CitySelectController.CityColors
 				{
 					light = light,

@@ -194,7 +194,7 @@ namespace CityBuildersHost
 			GameHost.Run(0.1f);
 			string result = "tapped: " + wish;
 			foreach (TileView tile in empty.Where(t => t.building != null || t.queuedRecipe != null))
-				result += "; building " + CityLifeWatch.A((tile.queuedRecipe ?? tile.building.recipe).name) + " at " + tile.rowIndex + "," + tile.colIndex;
+				result += "; building " + CityLifeWatch.WithArticle((tile.queuedRecipe ?? tile.building.recipe).name) + " at " + tile.rowIndex + "," + tile.colIndex;
 			GameObject palette = GameObject.Find("RecipePalette");
 			if (asksForBuilding && palette != null && !result.Contains("; building"))
 			{
@@ -343,7 +343,7 @@ namespace CityBuildersHost
 			else
 			{
 				Recipe recipe = CityViewCommands.Get<RecipeManager>().RecipeForResidentRequestType(bubble.residentRequestType);
-				wish = A(recipe == null ? bubble.residentRequestType.ToString() : recipe.name) + (bubble.requestedObject.sharedMaterial != null && bubble.requestedObject.sharedMaterial.name == "Grayscale" ? " (locked)" : "");
+				wish = WithArticle(recipe == null ? bubble.residentRequestType.ToString() : recipe.name) + (bubble.requestedObject.sharedMaterial != null && bubble.requestedObject.sharedMaterial.name == "Grayscale" ? " (locked)" : "");
 			}
 			return Owner(bubble) + " wishes for " + wish;
 		}
@@ -417,7 +417,7 @@ namespace CityBuildersHost
 			return name;
 		}
 
-		public static string A(string name)
+		public static string WithArticle(string name)
 		{
 			return ("AEIOU".IndexOf(name[0]) >= 0 ? "an " : "a ") + name;
 		}

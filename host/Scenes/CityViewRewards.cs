@@ -277,8 +277,8 @@ namespace CityBuildersHost
 			DailyTasksPopupActive popup = root.AddComponent<DailyTasksPopupActive>();
 			GameObject background = PopupFrame(popup, "Daily tasks", popup.CloseClick, true);
 			string[] lists = { "backgroundImageList", "taskImageList", "amountTextList", "progressTextList", "progressFillList", "checkObjList" };
-			Dictionary<string, System.Collections.IList> rows = lists.ToDictionary(l => l, l => (System.Collections.IList)Activator.CreateInstance(typeof(DailyTasksPopupActive)
-				.GetField(l, BindingFlags.Instance | BindingFlags.NonPublic).FieldType));
+			Dictionary<string, System.Collections.IList> rows = lists.ToDictionary(field => field, field => (System.Collections.IList)Activator.CreateInstance(typeof(DailyTasksPopupActive)
+				.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).FieldType));
 			for (int i = 0; i < 3; i++)
 			{
 				Image row = Scenes.Add<Image>(background, "Task" + i);
@@ -294,8 +294,8 @@ namespace CityBuildersHost
 				rows["progressFillList"].Add(Scenes.Add<Image>(row.gameObject, "ProgressFill"));
 				rows["checkObjList"].Add(CityPrefabs.Inactive(row.gameObject, "Check"));
 			}
-			foreach (string l in lists)
-				CityPrefabs.Set(popup, l, rows[l]);
+			foreach (string field in lists)
+				CityPrefabs.Set(popup, field, rows[field]);
 			GameObject recipe = Scenes.Child(((Image)rows["backgroundImageList"][0]).gameObject, "ShowRecipe");
 			recipe.AddComponent<Button>().onClick.AddListener(popup.RecipeClick);
 			CityPrefabs.Set(popup, "recipeButtonRootObj", recipe);
