@@ -263,7 +263,7 @@ namespace CityBuildersHost
 				Describe(sb, child, depth + 1);
 		}
 
-		private static string F(float f)
+		private static string Number(float f)
 		{
 			return f.ToString("0.###", CultureInfo.InvariantCulture);
 		}
@@ -277,17 +277,17 @@ namespace CityBuildersHost
 				return "\"" + ((TextMesh)c).text + "\"";
 			AudioSource audio = c as AudioSource;
 			if (audio != null)
-				return (audio.clip != null ? audio.clip.name : "-") + (audio.isPlaying ? " playing" : "") + (audio.loop ? " loop" : "") + " volume " + F(audio.volume);
+				return (audio.clip != null ? audio.clip.name : "-") + (audio.isPlaying ? " playing" : "") + (audio.loop ? " loop" : "") + " volume " + Number(audio.volume);
 			Camera camera = c as Camera;
 			if (camera != null)
-				return (camera.enabled ? "" : "off, ") + "field of view " + F(camera.fieldOfView) + " (" + F(camera.GetHorizontalFoV()) + " across)"
-					+ (camera.orthographic ? ", orthographic size " + F(camera.orthographicSize) : "") + (camera.targetTexture != null ? ", renders into a texture" : "");
+				return (camera.enabled ? "" : "off, ") + "field of view " + Number(camera.fieldOfView) + " (" + Number(camera.GetHorizontalFoV()) + " across)"
+					+ (camera.orthographic ? ", orthographic size " + Number(camera.orthographicSize) : "") + (camera.targetTexture != null ? ", renders into a texture" : "");
 			SkinnedMeshRenderer skinned = c as SkinnedMeshRenderer;
 			if (skinned != null)
 				return "bones " + string.Join(",", skinned.bones.Select(b => b == null ? "none" : b.parent != null ? b.parent.name + "/" + b.name : b.name));
 			Renderer renderer = c as Renderer;
 			if (renderer != null && renderer.sharedMaterial != null)
-				return renderer.sharedMaterial.color.ColorToHex() + (renderer.sharedMaterial.HasProperty("_Alpha") ? " _Alpha " + F(renderer.sharedMaterial.GetFloat("_Alpha")) : "");
+				return renderer.sharedMaterial.color.ColorToHex() + (renderer.sharedMaterial.HasProperty("_Alpha") ? " _Alpha " + Number(renderer.sharedMaterial.GetFloat("_Alpha")) : "");
 			MeshFilter filter = c as MeshFilter;
 			if (filter != null)
 				return filter.sharedMesh == null ? "no mesh" : filter.sharedMesh.name + " of " + filter.sharedMesh.vertexCount + " vertices";
@@ -300,14 +300,14 @@ namespace CityBuildersHost
 			if (countdown != null)
 				return countdown.seconds + (countdown.countdownComplete ? " complete" : "");
 			if (c is CityCamera)
-				return "zoom " + F(((CityCamera)c).Zoom);
+				return "zoom " + Number(((CityCamera)c).Zoom);
 			CityCameraController cameraController = c as CityCameraController;
 			if (cameraController != null)
-				return cameraController.State + ", superZoomStep " + F(cameraController.superZoomStep) + ", superZoomPoint " + F(cameraController.superZoomPoint);
+				return cameraController.State + ", superZoomStep " + Number(cameraController.superZoomStep) + ", superZoomPoint " + Number(cameraController.superZoomPoint);
 			if (c is CameraCart)
-				return "at " + F(((CameraCart)c).PositionInCurve) + " slid " + F(((CameraCart)c).slideDistance);
+				return "at " + Number(((CameraCart)c).PositionInCurve) + " slid " + Number(((CameraCart)c).slideDistance);
 			if (c is AudioManager)
-				return "music " + F(((AudioManager)c).musicVolume) + " sound " + F(((AudioManager)c).soundVolume);
+				return "music " + Number(((AudioManager)c).musicVolume) + " sound " + Number(((AudioManager)c).soundVolume);
 			return null;
 		}
 
@@ -370,7 +370,7 @@ namespace CityBuildersHost
 		private static string CameraStatus()
 		{
 			CameraCart cart = Object.FindObjectOfType<CameraCart>();
-			return cart == null ? "no camera cart" : "cart at " + F(cart.PositionInCurve) + " slid " + F(cart.slideDistance);
+			return cart == null ? "no camera cart" : "cart at " + Number(cart.PositionInCurve) + " slid " + Number(cart.slideDistance);
 		}
 
 		private static Touch Finger(int id, Vector2 position, TouchPhase phase)

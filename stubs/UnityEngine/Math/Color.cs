@@ -49,7 +49,7 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Color && Equals((Color)other); }
         public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
         public override string ToString() { return ToString("F3"); }
-        public string ToString(string format) { return "RGBA(" + Mathf.F(r, format) + ", " + Mathf.F(g, format) + ", " + Mathf.F(b, format) + ", " + Mathf.F(a, format) + ")"; }
+        public string ToString(string format) { return "RGBA(" + Mathf.Format(r, format) + ", " + Mathf.Format(g, format) + ", " + Mathf.Format(b, format) + ", " + Mathf.Format(a, format) + ")"; }
     }
 
     public struct Color32 : IEquatable<Color32>

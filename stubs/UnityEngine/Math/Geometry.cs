@@ -49,7 +49,7 @@ namespace UnityEngine
             return enter > 0f;
         }
 
-        public override string ToString() { return "(normal:" + m_Normal + ", distance:" + Mathf.F(m_Distance, null) + ")"; }
+        public override string ToString() { return "(normal:" + m_Normal + ", distance:" + Mathf.Format(m_Distance, null) + ")"; }
     }
 
     public struct Bounds : IEquatable<Bounds>
@@ -160,7 +160,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return "(x:" + Mathf.F(x, "F2") + ", y:" + Mathf.F(y, "F2") + ", width:" + Mathf.F(width, "F2") + ", height:" + Mathf.F(height, "F2") + ")";
+            return "(x:" + Mathf.Format(x, "F2") + ", y:" + Mathf.Format(y, "F2") + ", width:" + Mathf.Format(width, "F2") + ", height:" + Mathf.Format(height, "F2") + ")";
         }
     }
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
     public static class Mathf
     {
         internal const float kEpsilon = 1e-5f;
-        internal static string F(float f, string format) { return f.ToString(format ?? "F1", System.Globalization.CultureInfo.InvariantCulture); }
+        internal static string Format(float f, string format) { return f.ToString(format ?? "F1", System.Globalization.CultureInfo.InvariantCulture); }
 
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;

@@ -176,7 +176,7 @@ namespace UnityEngine
         public override string ToString()
         {
             string s = "";
-            for (int r = 0; r < 4; r++) s += Mathf.F(this[r, 0], "F5") + "\t" + Mathf.F(this[r, 1], "F5") + "\t" + Mathf.F(this[r, 2], "F5") + "\t" + Mathf.F(this[r, 3], "F5") + "\n";
+            for (int r = 0; r < 4; r++) s += Mathf.Format(this[r, 0], "F5") + "\t" + Mathf.Format(this[r, 1], "F5") + "\t" + Mathf.Format(this[r, 2], "F5") + "\t" + Mathf.Format(this[r, 3], "F5") + "\n";
             return s;
         }
     }

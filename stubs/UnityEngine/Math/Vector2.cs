@@ -79,6 +79,6 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Vector2 && Equals((Vector2)other); }
         public override int GetHashCode() { return HashCode.Combine(x, y); }
         public override string ToString() { return ToString(null); }
-        public string ToString(string format) { return "(" + Mathf.F(x, format) + ", " + Mathf.F(y, format) + ")"; }
+        public string ToString(string format) { return "(" + Mathf.Format(x, format) + ", " + Mathf.Format(y, format) + ")"; }
     }
 }
