@@ -122,8 +122,7 @@ internal class GoTweenProperty
 
     static float DeltaAngle(float from, float to)
     {
-        float d = ((to - from) % 360f + 540f) % 360f - 180f;
-        return d;
+        return ((to - from) % 360f + 540f) % 360f - 180f;
     }
 
     static object Add(object a, object b)
