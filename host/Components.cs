@@ -32,7 +32,7 @@ namespace CityBuildersHost
 		});
 
 		private static readonly StringBuilder _heard = new StringBuilder();
-		private static object _listenedContext;
+		private static object _listenedBinder;
 
 		public static void Register()
 		{
@@ -441,9 +441,9 @@ namespace CityBuildersHost
 		{
 			IInjectionBinder binder = Binder();
 			INotificationService service = binder.GetInstance<INotificationService>();
-			if (_listenedContext != binder)
+			if (_listenedBinder != binder)
 			{
-				_listenedContext = binder;
+				_listenedBinder = binder;
 				binder.GetInstance<NotificationClickedSignal>().AddListener(n => _heard.AppendLine("NotificationClickedSignal: " + n.id + " \"" + n.title + "\" \"" + n.text + "\""));
 				binder.GetInstance<NotificationsReceivedSignal>().AddListener(list => _heard.AppendLine("NotificationsReceivedSignal: " + string.Join(", ", list.Select(n => n.id + " \"" + n.title + "\""))));
 			}
