@@ -21,12 +21,12 @@ namespace TabTale.Analytics
 		/// <param name="eventParams"></param>
 		public static void LogEvent(this IAnalyticsService _this, string eventName, bool timed, params string[] eventParams)
         {
-            var everythingList = eventParams.PairsFromList();
+            var pairs = eventParams.PairsFromList();
             // ToDictionary throws on a repeated key or a null key. Example:
             // "level","3","mode","hard" becomes {level: "3", mode: "hard"}, with each value boxed
             // as object.
-            var gg = everythingList.ToDictionary(p => p.Key, p => (object)p.Value);
-            _this.LogEvent(eventName, gg, timed);
+            var parameters = pairs.ToDictionary(p => p.Key, p => (object)p.Value);
+            _this.LogEvent(eventName, parameters, timed);
         }
 		
 		/// <summary>Logs an analytics event with a list of parameters.</summary>
@@ -45,11 +45,11 @@ namespace TabTale.Analytics
 		/// <summary>Logs the ending of a previously started analytics event with an optional list of parameters.</summary>
         public static void LogEventEnd(this IAnalyticsService _this, string eventName, params string[] eventParams)
         {
-            var everythingList = eventParams.PairsFromList();
-            var gg = everythingList.ToDictionary(p => p.Key, p => (object)p.Value);
+            var pairs = eventParams.PairsFromList();
+            var parameters = pairs.ToDictionary(p => p.Key, p => (object)p.Value);
             // Pairs the parameters the same way as LogEvent, but hands them to EndLogEvent
             // instead.
-            _this.EndLogEvent(eventName, gg);
+            _this.EndLogEvent(eventName, parameters);
         }
     }
     #endregion
