@@ -47,28 +47,28 @@ namespace TabTale
         /// Converts the severity enumeration to its equivalent integer
         /// for the <see cref="CoreLogger"/>.
         /// </summary>
-        private static int GetSeverity(ReportingSeverity _this)
+        private static int GetSeverity(ReportingSeverity severity)
         {
             // Levels climb in steps of 100 in enum order, from Trace at 100 to Critical at 700; an
             // unknown value falls back to 100.
-            switch (_this)
+            switch (severity)
             {
                 case ReportingSeverity.Trace:
-                    return 100;
+                    return CoreLogger.Trace;
                 case ReportingSeverity.Info:
-                    return 200;
+                    return CoreLogger.Info;
                 case ReportingSeverity.Debug:
-                    return 300;
+                    return CoreLogger.Debug;
                 case ReportingSeverity.Notice:
-                    return 400;
+                    return CoreLogger.Notice;
                 case ReportingSeverity.Warning:
-                    return 500;
+                    return CoreLogger.Warning;
                 case ReportingSeverity.Error:
-                    return 600;
+                    return CoreLogger.Error;
                 case ReportingSeverity.Critical:
-                    return 700;
+                    return CoreLogger.Critical;
                 default:
-                    return 100;
+                    return CoreLogger.Trace;
             }
         }
 
