@@ -193,25 +193,25 @@ namespace TabTale
                         var nBottom = GetNeighbor(BuildingConnection.Bottom);
                         var nLeft = GetNeighbor(BuildingConnection.Left);
 
-                        if (nTop.recipeID != "-999" && connectedTop)
+                        if (nTop.recipeID != Recipe.BAD_RECIPE_ID && connectedTop)
                         {
                             nTop.building.connectedBottom = false;
                             nTop.building.RefreshBuilding();
                         }
 
-                        if (nRight.recipeID != "-999" && connectedRight)
+                        if (nRight.recipeID != Recipe.BAD_RECIPE_ID && connectedRight)
                         {
                             nRight.building.connectedLeft = false;
                             nRight.building.RefreshBuilding();
                         }
 
-                        if (nBottom.recipeID != "-999" && connectedBottom)
+                        if (nBottom.recipeID != Recipe.BAD_RECIPE_ID && connectedBottom)
                         {
                             nBottom.building.connectedTop = false;
                             nBottom.building.RefreshBuilding();
                         }
 
-                        if (nLeft.recipeID != "-999" && connectedLeft)
+                        if (nLeft.recipeID != Recipe.BAD_RECIPE_ID && connectedLeft)
                         {
                             nLeft.building.connectedRight = false;
                             nLeft.building.RefreshBuilding();
@@ -300,7 +300,7 @@ namespace TabTale
             public Neighbor GetNeighbor(BuildingConnection connection)
             {
                 List<List<Neighbor>> neighborGrid = parentTile.GetNeighborGrid(3);
-                Neighbor neighborAtPosition = new Neighbor(null, "-999");
+                Neighbor neighborAtPosition = new Neighbor(null, Recipe.BAD_RECIPE_ID);
                 if (neighborGrid != null)
                 {
                     if (connection == BuildingConnection.Top)
