@@ -672,9 +672,9 @@ namespace TabTale
                         r.sortingOrder += offset;
                 }
 
-                foreach (var r in building.GetComponentsInChildren<ParticleSystem>(true))
+                foreach (var particles in building.GetComponentsInChildren<ParticleSystem>(true))
                 {
-                    r.GetComponent<Renderer>().sortingOrder += offset;
+                    particles.GetComponent<Renderer>().sortingOrder += offset;
                 }
             }
             #endregion
