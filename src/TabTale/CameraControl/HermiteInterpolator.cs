@@ -112,9 +112,9 @@ namespace TabTale.CameraControl
         }
         #endregion
 
-        public static HermiteInterpolator Create(Transform[] transforms, OrientationMode orienationMode = OrientationMode.Node)
+        public static HermiteInterpolator Create(Transform[] transforms, OrientationMode orientationMode = OrientationMode.Node)
         {
-            var interpolator = new HermiteInterpolator(transforms, orienationMode);
+            var interpolator = new HermiteInterpolator(transforms, orientationMode);
             return interpolator;
         }
 
