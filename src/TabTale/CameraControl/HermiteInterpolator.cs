@@ -114,8 +114,7 @@ namespace TabTale.CameraControl
 
         public static HermiteInterpolator Create(Transform[] transforms, OrientationMode orientationMode = OrientationMode.Node)
         {
-            var interpolator = new HermiteInterpolator(transforms, orientationMode);
-            return interpolator;
+            return new HermiteInterpolator(transforms, orientationMode);
         }
 
         #region private methods

@@ -71,8 +71,7 @@ namespace TabTale.CameraControl
 		
         public static LinearInterpolator Create(Transform[] transforms)
         {
-            var interpolator = new LinearInterpolator(transforms);
-            return interpolator;
+            return new LinearInterpolator(transforms);
         }
 
     }
