@@ -30,7 +30,7 @@ public class AvatarController : MonoBehaviour
 	    {
 			// The temporary instance only supplies renderers, meshes, materials and bone names;
 			// the copies made from it outlive it.
-			GameObject thisHat = Instantiate(hatPrefab) as GameObject;
+			GameObject thisHat = Instantiate(hatPrefab);
 			List<GameObject> attached = AddItem(thisHat, gameObject);
 			if (attached != null && attached.Count > 0) {
 				accessoriesList.AddRange(attached);

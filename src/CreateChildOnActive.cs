@@ -22,7 +22,7 @@ public class CreateChildOnActive : MonoBehaviour
 	{
 		// In OnEnable, instantiate the container prefab and get a reference to the instance
 		if (null != childPrefab) {
-			child = Instantiate (childPrefab) as GameObject;
+			child = Instantiate (childPrefab);
 			if (null != child) {
 				// Parent it to this object
 				child.transform.parent = transform;

@@ -70,7 +70,7 @@ namespace TabTale
             IEnumerable<T> configs = model.GetAllConfigs();
             foreach (T config in configs)
             {
-                this.StartCoroutine(modelSyncService.UploadConfig(config as IConfigData));
+                this.StartCoroutine(modelSyncService.UploadConfig(config));
             }
         }
     }
