@@ -109,10 +109,10 @@ namespace TabTale
             {
                 case Shape.Sphere:
                     // The whole collection shares one color, and pos is enumerated once.
-                    foreach(Vector3 g in pos) DrawSphere(g);
+                    foreach(Vector3 point in pos) DrawSphere(point);
                     break;
                 case Shape.Cube:
-                    foreach (Vector3 g in pos) DrawCube(g);
+                    foreach (Vector3 point in pos) DrawCube(point);
                     break;
             }
             Gizmos.color = save;

@@ -15,9 +15,9 @@ namespace TabTale
         {
             Vector3 sum = Vector3.zero;
             int count = 0;
-            foreach (var vector3 in _this)
+            foreach (var point in _this)
             {
-                sum += vector3;
+                sum += point;
                 count++;
             }
             return sum / count;
