@@ -198,15 +198,15 @@ namespace TabTale
         {
             if (_pinchTarget1 != null)
             {
-                // Despite its name, center is the vector from the first finger to the second, and
-                // only its length is used.
-                Vector2 center = state.Pointers[1].position - state.Pointers[0].position;
+                // current is the vector from the first finger to the second, and only its length
+                // is used.
+                Vector2 current = state.Pointers[1].position - state.Pointers[0].position;
                 Vector2 last = _lastPinchState.Pointers[1].position - _lastPinchState.Pointers[0].position;
 
                 // The value is positive when the fingers spread. Example: 300 pixels apart last
                 // frame and 340 now gives a diff of 40, and with factor 1024, scrollDelta.y ≈
                 // 0.039.
-                float diff = center.magnitude - last.magnitude;
+                float diff = current.magnitude - last.magnitude;
                 var pointerEventData = new PointerEventData(eventSystem);
                 pointerEventData.scrollDelta = new Vector2(0, diff / factor);
 
