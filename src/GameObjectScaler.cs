@@ -25,8 +25,8 @@ public class GameObjectScaler : MonoBehaviour {
 				// Example: a 1366x768 canvas against a 1024x768 reference gives factors of about
 				// 1.334 and 1, a non-uniform scale.
 				float widthFactor  = width / canvasScaler.referenceResolution.x;
-				float heightfactor = height / canvasScaler.referenceResolution.y;
-				gameObject.transform.localScale = new Vector3(widthFactor, heightfactor, 1);
+				float heightFactor = height / canvasScaler.referenceResolution.y;
+				gameObject.transform.localScale = new Vector3(widthFactor, heightFactor, 1);
 			}
 		}
 	}
