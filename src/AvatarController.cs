@@ -113,14 +113,14 @@ public class AvatarController : MonoBehaviour
 	}
 	    
 	// search by bone name
-	Transform FindChildByName(string thisName, Transform thisGObj) {
+	Transform FindChildByName(string thisName, Transform thisTransform) {
 		// Depth-first search that checks the given transform before its children; with duplicate
 		// names the first match in child order wins.
-		if (thisGObj.name == thisName) {
-			return thisGObj.transform;
+		if (thisTransform.name == thisName) {
+			return thisTransform.transform;
 		}
 		Transform result;
-		foreach (Transform childT in thisGObj) {
+		foreach (Transform childT in thisTransform) {
 			result = FindChildByName(thisName, childT);
 			if (result) {
 				return result;
