@@ -4,8 +4,7 @@ public static class ColorExtensions
 {
     public static string ColorToHex(this Color color)
     {
-        string ret = "#" + ((int)(color.r * 255)).ToString("X2") + ((int)(color.g * 255)).ToString("X2") +
+        return "#" + ((int)(color.r * 255)).ToString("X2") + ((int)(color.g * 255)).ToString("X2") +
                         ((int)(color.b * 255)).ToString("X2") + ((int)(color.a * 255)).ToString("X2");
-        return ret;
     }
 }
