@@ -112,10 +112,9 @@ namespace TabTale.CameraControl
         }
         #endregion
 
-        public static HermiteInterpolator Create(Transform[] transforms, OrientationMode orienationMode = OrientationMode.Node)
+        public static HermiteInterpolator Create(Transform[] transforms, OrientationMode orientationMode = OrientationMode.Node)
         {
-            var interpolator = new HermiteInterpolator(transforms, orienationMode);
-            return interpolator;
+            return new HermiteInterpolator(transforms, orientationMode);
         }
 
         #region private methods
