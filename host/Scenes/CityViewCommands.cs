@@ -148,7 +148,7 @@ namespace CityBuildersHost
 			if (city.restoreMaterialsSecondsLeft > 0)
 				sb.Append("tools restock in ").Append(TimeSpan.FromSeconds(city.restoreMaterialsSecondsLeft)).Append('\n');
 			if (all && DecorationSideBarView.Instance != null)
-				sb.Append("decorations: ").Append(string.Join(", ", DecorationSideBarView.Instance.allButtonViews.Select(b => b.airElementType + " " + b.quanity)))
+				sb.Append("decorations: ").Append(string.Join(", ", DecorationSideBarView.Instance.allButtonViews.Select(b => b.airElementType + " " + b.quantity)))
 					.Append("; in the sky: ").Append(SkyView.Instance == null ? 0 : SkyView.Instance.allAirObjects.Count).Append('\n');
 			List<string> built = tiles.Select(Describe).Where(d => d != null).ToList();
 			sb.Append("buildings (").Append(built.Count).Append("): ").Append(string.Join("; ", built)).Append('\n');
@@ -183,7 +183,7 @@ namespace CityBuildersHost
 		private static string Tools()
 		{
 			ElementSelector selector = CityViewController.Instance.elementSelector;
-			return "tools: " + string.Join(", ", GroundElementMenuView.Instance.allButtonViews.Select(b => b.elementType + " " + (b.quanity < 0 ? "unlimited" : b.quanity.ToString())
+			return "tools: " + string.Join(", ", GroundElementMenuView.Instance.allButtonViews.Select(b => b.elementType + " " + (b.quantity < 0 ? "unlimited" : b.quantity.ToString())
 				+ (b.getFreeBanner.gameObject.activeSelf ? " (locked: free video)" : b.lockedBadge.gameObject.activeSelf ? " (locked)" : b.countdownBG.gameObject.activeSelf ? " (locked: restock " + b.countdownText.text + ")" : "")))
 				+ "; selected: " + (selector.IsElementSelected() ? selector.GetSelectedElement().ToString() : "none");
 		}

@@ -265,7 +265,7 @@ namespace CityBuildersHost
 
 		private static string ButtonState(AirElementMenuButtonView b)
 		{
-			string state = b.getFreeBanner.gameObject.activeSelf ? "video" : b.lockedBadge.gameObject.activeSelf ? "locked" : b.quanity < 0 ? "free" : b.quanity.ToString();
+			string state = b.getFreeBanner.gameObject.activeSelf ? "video" : b.lockedBadge.gameObject.activeSelf ? "locked" : b.quantity < 0 ? "free" : b.quantity.ToString();
 			return b.airElementType + " " + state;
 		}
 

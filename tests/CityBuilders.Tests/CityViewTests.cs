@@ -93,17 +93,17 @@ namespace CityBuilders.Tests
 			Run("tap 4 18");
 			Run("wait 10.2");
 			Assert.Equal("002", Built(4, 18));
-			Assert.Equal(8, Tool(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal(8, Tool(GroundElementType.ChocolateCube).quantity);
 
 			Run("tool PinkJuice");
 			Run("tap 4 18");
 			Assert.NotNull(Tile(4, 18).transform.Find("invalidParticle"));
 			Assert.Equal("002", Built(4, 18));
-			Assert.Equal(10, Tool(GroundElementType.PinkJuice).quanity);
+			Assert.Equal(10, Tool(GroundElementType.PinkJuice).quantity);
 
 			Run("tool SodaBubbles");
 			Run("tap 5 18");
-			Assert.Equal(0, Tool(GroundElementType.SodaBubbles).quanity);
+			Assert.Equal(0, Tool(GroundElementType.SodaBubbles).quantity);
 			Assert.True(Tool(GroundElementType.SodaBubbles).getFreeBanner.gameObject.activeSelf);
 			Assert.False(CityViewController.Instance.elementSelector.IsElementSelected());
 		}
@@ -124,7 +124,7 @@ namespace CityBuilders.Tests
 			Open(tools: new List<int> { 5, 10, 10, 10, 10, 0, 5, 5 });
 			Run("tool SodaBubbles");
 			Run("wait 1.5");
-			Assert.Equal(3, Tool(GroundElementType.SodaBubbles).quanity);
+			Assert.Equal(3, Tool(GroundElementType.SodaBubbles).quantity);
 			Assert.False(Tool(GroundElementType.SodaBubbles).getFreeBanner.gameObject.activeSelf);
 			Assert.Equal(GroundElementType.SodaBubbles, CityViewController.Instance.elementSelector.GetSelectedElement());
 		}
@@ -137,7 +137,7 @@ namespace CityBuilders.Tests
 			Run("tap 3 18");
 			Run("wait 1");
 			Assert.Null(Built(3, 18));
-			Assert.Equal(0, Tool(GroundElementType.Destroy).quanity);
+			Assert.Equal(0, Tool(GroundElementType.Destroy).quantity);
 
 			Run("tap 4 20");
 			Run("tap 4 20");
@@ -146,11 +146,11 @@ namespace CityBuilders.Tests
 			Run("press PickaxePopupView(Clone) videoButton");
 			Run("wait 1");
 			Assert.Null(Object.FindObjectOfType<PickaxePopupView>());
-			Assert.Equal(5, Tool(GroundElementType.Destroy).quanity);
+			Assert.Equal(5, Tool(GroundElementType.Destroy).quantity);
 			Run("tap 4 20");
 			Run("wait 1");
 			Assert.Null(Built(4, 20));
-			Assert.Equal(4, Tool(GroundElementType.Destroy).quanity);
+			Assert.Equal(4, Tool(GroundElementType.Destroy).quantity);
 		}
 
 		[Fact]
@@ -240,7 +240,7 @@ namespace CityBuilders.Tests
 				Assert.Equal("300", Built(4, 18));
 				Assert.Equal("002", Tile(4, 18).queuedRecipe.id);
 				Assert.Equal("001", Built(4, 19));
-				Assert.Equal(9, Tool(GroundElementType.ChocolateCube).quanity);
+				Assert.Equal(9, Tool(GroundElementType.ChocolateCube).quantity);
 				Assert.Single(SkyView.Instance.allAirObjects);
 				Run("pause");
 				Boot();
@@ -260,7 +260,7 @@ namespace CityBuilders.Tests
 
 			PlayerPrefs.SetString(TabTale.CityBuilders.GlobalObject.kRestoreMaterialsTimeKey, DateTime.Now.AddSeconds(-1).ToBinary().ToString());
 			Run("wait 0.1");
-			Assert.Equal(5, Tool(GroundElementType.SodaBubbles).quanity);
+			Assert.Equal(5, Tool(GroundElementType.SodaBubbles).quantity);
 			Assert.False(PlayerPrefs.HasKey(TabTale.CityBuilders.GlobalObject.kRestoreMaterialsTimeKey));
 			Assert.Equal(0, CityViewController.Instance.restoreMaterialsSecondsLeft);
 		}

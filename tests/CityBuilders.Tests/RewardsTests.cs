@@ -120,9 +120,9 @@ namespace CityBuilders.Tests
 			Run("book Villa");
 			Run("press PinRecipe");
 			Run("wait 1");
-			GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quanity = 0;
+			GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quantity = 0;
 			Run("tool SodaBubbles");
-			Assert.True(GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quanity > 0);
+			Assert.True(GroundElementMenuView.Instance.GetButtonView(GroundElementType.SodaBubbles).quantity > 0);
 		}
 
 		[Fact]
@@ -151,7 +151,7 @@ namespace CityBuilders.Tests
 			Assert.Equal("sent card: Happiness x2 (cards left 2); now card: SugarDust x3 (cards left 1)", Run("card"));
 			Run("card");
 			Run("card");
-			Assert.Equal(8, GroundElementMenuView.Instance.GetButtonView(GroundElementType.SugarDust).quanity);
+			Assert.Equal(8, GroundElementMenuView.Instance.GetButtonView(GroundElementType.SugarDust).quantity);
 			Assert.Contains("daily tasks: done, new tasks in 23:59", Run("rewards"));
 
 			Run("press DailyTasksButton");
@@ -219,17 +219,17 @@ namespace CityBuilders.Tests
 			Run("wait 1");
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
-			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity;
+			int houses = GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quantity;
 			int free = Object.FindObjectOfType<RewardedVideoButtonView>().amount;
 			Run("press GetFree");
 			Run("wait 1");
-			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quantity);
 			Assert.DoesNotContain("popup:", Run("rewards"));
 			StorePopupView.ShowResourcesStore();
 			Run("wait 0.5");
 			Assert.True(Object.FindObjectOfType<RewardedVideoButtonView>().inactiveButton.gameObject.activeSelf);
 			Run("press GetFree");
-			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quanity);
+			Assert.Equal(houses + free, GroundElementMenuView.Instance.GetButtonView(GroundElementType.ChocolateCube).quantity);
 			Run("press CloseButton");
 			Run("wait 10");
 			Run("press BackButton");

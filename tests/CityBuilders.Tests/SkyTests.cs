@@ -40,7 +40,7 @@ namespace CityBuilders.Tests
 			Assert.Equal(AirElementType.BirdGreen, CityViewCommands.Get<ElementSelector>().GetSelectedAirElement());
 			Run("deco BirdRed");
 			Assert.Equal("placed BirdRed (-0.04,0.65) 179s", Run("tapsky 500 600"));
-			Assert.Equal(1, Button(AirElementType.BirdRed).quanity);
+			Assert.Equal(1, Button(AirElementType.BirdRed).quantity);
 			Run("wait 2");
 			Assert.Equal(177, Decorations.Single().secondsLeft);
 			Run("press DecorationButton");
@@ -52,7 +52,7 @@ namespace CityBuilders.Tests
 			Run("open 0");
 			Assert.Equal(AirElementType.BirdRed, Decorations.Single().airElementType);
 			Assert.Equal(-0.04f, Decorations.Single().transform.localPosition.x, 2);
-			Assert.Equal(1, Button(AirElementType.BirdRed).quanity);
+			Assert.Equal(1, Button(AirElementType.BirdRed).quantity);
 		}
 
 		[Fact]

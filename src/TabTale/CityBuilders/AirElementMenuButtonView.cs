@@ -69,7 +69,7 @@ namespace TabTale.CityBuilders
 		[Inject]
 		public IAPPurchaseDoneSignal iapPurchaseDoneSignal {get;set;}
 		
-		public int quanity {get;set;}
+		public int quantity {get;set;}
 		
 		protected override void OnRegister()
 		{
@@ -121,7 +121,7 @@ namespace TabTale.CityBuilders
 		
 		public void UpdateLockStatus(bool withRewardAnimation=false)
 		{
-			if (quanity == -1) 
+			if (quantity == -1) 
 			{
 				quantityBadge.gameObject.SetActive(false);
 				getFreeBanner.gameObject.SetActive(false);
@@ -134,14 +134,14 @@ namespace TabTale.CityBuilders
 			if (billingService.IsPurchased(decoPackId) || billingService.IsPurchased(fullVersionId))
 			{	
 				// bonus!!
-				quanity = -1;
+				quantity = -1;
 				quantityBadge.gameObject.SetActive(false);
 				Unlock();
 			}		
 			else
 			{
 				// determine if it's locked
-				if(quanity > 0)
+				if(quantity > 0)
 				{
 					// it has
 					Unlock();
@@ -168,7 +168,7 @@ namespace TabTale.CityBuilders
 			}
 			else
 			{
-				quantityLabel.text = quanity.ToString ();
+				quantityLabel.text = quantity.ToString ();
 			}
 		}
 
@@ -176,18 +176,18 @@ namespace TabTale.CityBuilders
 		{
 			int currentlyDisplayedQuantity = 0;
 			quantityLabel.text = currentlyDisplayedQuantity.ToString ();
-			while (currentlyDisplayedQuantity < quanity)
+			while (currentlyDisplayedQuantity < quantity)
 			{
 				currentlyDisplayedQuantity += 1;
 				quantityLabel.text = currentlyDisplayedQuantity.ToString ();
-				yield return new WaitForSeconds (1f / Convert.ToSingle (quanity));
+				yield return new WaitForSeconds (1f / Convert.ToSingle (quantity));
 			}
 		}
 		
 		public void ButtonClick()
 		{
 			PlaySound("UI/generic_button_click");
-			if (quanity == 0)
+			if (quantity == 0)
 			{
 				// toggle off
 				airElementClickedSignal.Dispatch(AirElementType.Empty);
@@ -259,10 +259,10 @@ namespace TabTale.CityBuilders
 		
 		private void OnAirElementConsumed(AirElementType type) {
 			if (type == airElementType) {
-				if (quanity == -1) return;
-				quanity -= 1;
-				if (quanity <= 0) {
-					quanity = 0;
+				if (quantity == -1) return;
+				quantity -= 1;
+				if (quantity <= 0) {
+					quantity = 0;
 					quantityBadge.gameObject.SetActive (false);
 					// go into locked mode
 					airElementClickedSignal.Dispatch(AirElementType.Empty);
@@ -281,7 +281,7 @@ namespace TabTale.CityBuilders
 			GameElementData lastReward = GlobalObject.lastCachedReward;
 			if(lastReward.key == airElementType.ToString()) {
 				if (success) {
-					quanity += lastReward.value;
+					quantity += lastReward.value;
 					UpdateLockStatus(true);
 					CityViewController.Instance.ShowFireworks();
 					analytics.LogEvent("RV_Unlock_Decorations", new string[]{"Amount_Unlocks", lastReward.value.ToString()});
@@ -290,7 +290,7 @@ namespace TabTale.CityBuilders
 		}
 
 		private void RewardedAdReady(bool isAdReady) {
-			if (quanity == 0) {
+			if (quantity == 0) {
 				Lock();
 			}
 		}

@@ -126,18 +126,18 @@ namespace TabTale.CityBuilders
         public List<int> SerializeElementQuantities()
         {
             return new List<int>{
-                GetButtonView(AirElementType.BirdGreen).quanity,
-                GetButtonView(AirElementType.BirdRed).quanity,
-                GetButtonView(AirElementType.CloudSpiral).quanity,
-                GetButtonView(AirElementType.CloudHeart).quanity,
-                GetButtonView(AirElementType.Rainbow).quanity,
-                GetButtonView(AirElementType.AirBalloonYellow).quanity,
-                GetButtonView(AirElementType.AirBalloonPink).quanity,
-                GetButtonView(AirElementType.ZeppelinGreen).quanity,
-                GetButtonView(AirElementType.ZeppelinPink).quanity,
-                GetButtonView(AirElementType.AirplaneOrange).quanity,
-                GetButtonView(AirElementType.AirplaneWhite).quanity,
-                GetButtonView(AirElementType.AirplanePink).quanity
+                GetButtonView(AirElementType.BirdGreen).quantity,
+                GetButtonView(AirElementType.BirdRed).quantity,
+                GetButtonView(AirElementType.CloudSpiral).quantity,
+                GetButtonView(AirElementType.CloudHeart).quantity,
+                GetButtonView(AirElementType.Rainbow).quantity,
+                GetButtonView(AirElementType.AirBalloonYellow).quantity,
+                GetButtonView(AirElementType.AirBalloonPink).quantity,
+                GetButtonView(AirElementType.ZeppelinGreen).quantity,
+                GetButtonView(AirElementType.ZeppelinPink).quantity,
+                GetButtonView(AirElementType.AirplaneOrange).quantity,
+                GetButtonView(AirElementType.AirplaneWhite).quantity,
+                GetButtonView(AirElementType.AirplanePink).quantity
             };
         }
 
@@ -146,18 +146,18 @@ namespace TabTale.CityBuilders
         /// </summary>
         public void DeserializeElementQuantities(List<int> quantities)
         {
-            GetButtonView(AirElementType.BirdGreen).quanity = quantities[0];
-            GetButtonView(AirElementType.BirdRed).quanity = quantities[1];
-            GetButtonView(AirElementType.CloudSpiral).quanity = quantities[2];
-            GetButtonView(AirElementType.CloudHeart).quanity = quantities[3];            
-            GetButtonView(AirElementType.Rainbow).quanity = quantities[4];
-            GetButtonView(AirElementType.AirBalloonYellow).quanity = quantities[5];
-            GetButtonView(AirElementType.AirBalloonPink).quanity = quantities[6];
-            GetButtonView(AirElementType.ZeppelinGreen).quanity = quantities[7];
-            GetButtonView(AirElementType.ZeppelinPink).quanity = quantities[8];
-            GetButtonView(AirElementType.AirplaneOrange).quanity = quantities[9];
-            GetButtonView(AirElementType.AirplaneWhite).quanity = quantities[10];
-            GetButtonView(AirElementType.AirplanePink).quanity = quantities[11];
+            GetButtonView(AirElementType.BirdGreen).quantity = quantities[0];
+            GetButtonView(AirElementType.BirdRed).quantity = quantities[1];
+            GetButtonView(AirElementType.CloudSpiral).quantity = quantities[2];
+            GetButtonView(AirElementType.CloudHeart).quantity = quantities[3];            
+            GetButtonView(AirElementType.Rainbow).quantity = quantities[4];
+            GetButtonView(AirElementType.AirBalloonYellow).quantity = quantities[5];
+            GetButtonView(AirElementType.AirBalloonPink).quantity = quantities[6];
+            GetButtonView(AirElementType.ZeppelinGreen).quantity = quantities[7];
+            GetButtonView(AirElementType.ZeppelinPink).quantity = quantities[8];
+            GetButtonView(AirElementType.AirplaneOrange).quantity = quantities[9];
+            GetButtonView(AirElementType.AirplaneWhite).quantity = quantities[10];
+            GetButtonView(AirElementType.AirplanePink).quantity = quantities[11];
 
             // Every button refreshes its lock state after the counts change.
             foreach(AirElementMenuButtonView view in allButtonViews)

@@ -85,7 +85,7 @@ namespace TabTale.CityBuilders
         /// Remaining uses: -1 is unlimited, 0 is locked and a positive value is shown in the
         /// quantity badge.
         /// </summary>
-        public int quanity { get ; set ; }
+        public int quantity { get ; set ; }
 
         public GroundElementType elementType;
 
@@ -188,7 +188,7 @@ namespace TabTale.CityBuilders
         {
             // An unlimited button already has every badge hidden, so the purchase check is
             // skipped.
-            if (quanity == -1)
+            if (quantity == -1)
             {
                 countdownBG.gameObject.SetActive(false);
                 getFreeBanner.gameObject.SetActive(false);
@@ -204,11 +204,11 @@ namespace TabTale.CityBuilders
             // on, because -1 returns early on later calls.
             if (billingService.IsPurchased(fullVersionIAPid) || billingService.IsPurchased(moneyIAPid))
             {
-                quanity = -1;
+                quantity = -1;
                 Unlock();
                 quantityBadge.gameObject.SetActive(false);
             }
-            else if (quanity > 0)
+            else if (quantity > 0)
             {
                 Unlock();
                 UpdateQuantityText(withRewardAnimation);
@@ -240,14 +240,14 @@ namespace TabTale.CityBuilders
             }
             else
             {
-                quantityLabel.text = quanity.ToString();
+                quantityLabel.text = quantity.ToString();
             }
 
         }
 
         /// <summary>
-        /// Counts the label up from 0 to quanity over about one second in total. Example: with
-        /// quanity 5 it waits 0.2 seconds per step. With 0 or less the loop never runs and the
+        /// Counts the label up from 0 to quantity over about one second in total. Example: with
+        /// quantity 5 it waits 0.2 seconds per step. With 0 or less the loop never runs and the
         /// label stays "0".
         /// </summary>
         IEnumerator QuantityRewardAnimation()
@@ -255,12 +255,12 @@ namespace TabTale.CityBuilders
             int currentlyDisplayedQuantity = 0;
             quantityLabel.text = currentlyDisplayedQuantity.ToString();
 
-            while (currentlyDisplayedQuantity < quanity)
+            while (currentlyDisplayedQuantity < quantity)
             {
                 currentlyDisplayedQuantity++;
                 quantityLabel.text = currentlyDisplayedQuantity.ToString();
 
-                yield return new WaitForSeconds(1f / Convert.ToSingle(quanity));
+                yield return new WaitForSeconds(1f / Convert.ToSingle(quantity));
             }
         }
 
@@ -270,7 +270,7 @@ namespace TabTale.CityBuilders
 
             // Only an exact 0 takes the refill path; -1 (unlimited) and positive counts fall
             // through to selecting the tool.
-            if (quanity == 0)
+            if (quantity == 0)
             {
                 //deselect button
                 elementClickedSignal.Dispatch(GroundElementType.Empty);
@@ -394,14 +394,14 @@ namespace TabTale.CityBuilders
             if (type == elementType)
             {
                 // Unlimited buttons are never decremented.
-                if (quanity == -1) return; //-1 means we have unlimited quantity
+                if (quantity == -1) return; //-1 means we have unlimited quantity
 
-                --quanity;
-                if (quanity <= 0)
+                --quantity;
+                if (quantity <= 0)
                 {
                     // Clamped so a count that was already 0 cannot go negative and fail
                     // buttonClick's exact-zero check.
-                    quanity = 0;
+                    quantity = 0;
                     // Deselects the tool because it can no longer be placed.
                     elementClickedSignal.Dispatch(GroundElementType.Empty);
                     Lock();
@@ -433,7 +433,7 @@ namespace TabTale.CityBuilders
             // successful ad, takes the reward.
             if (lastCachedReward.key == elementType.ToString() && success)
             {
-                quanity += lastCachedReward.value;
+                quantity += lastCachedReward.value;
                 // UpdateLockStatus with the animation flag unlocks the button and counts the badge
                 // up to the new total.
                 UpdateLockStatus(true);
@@ -446,7 +446,7 @@ namespace TabTale.CityBuilders
         {
             // Redraws locked buttons when ad availability changes; the flag is ignored because
             // Lock queries the ad service itself.
-            if (quanity == 0)
+            if (quantity == 0)
             {
                 Lock();
             }

@@ -146,27 +146,27 @@ namespace TabTale.CityBuilders {
         public List<int> SerializeElementQuantities()
         {
             return new List<int> {
-                GetButtonView(GroundElementType.Destroy).quanity,
-                GetButtonView(GroundElementType.ChocolateCube).quanity,
-                GetButtonView(GroundElementType.Candy).quanity,
-                GetButtonView(GroundElementType.PinkJuice).quanity,
-                GetButtonView(GroundElementType.SourStrip).quanity,
-                GetButtonView(GroundElementType.SodaBubbles).quanity,
-                GetButtonView(GroundElementType.ChocolateCoin).quanity,
-                GetButtonView(GroundElementType.SugarDust).quanity
+                GetButtonView(GroundElementType.Destroy).quantity,
+                GetButtonView(GroundElementType.ChocolateCube).quantity,
+                GetButtonView(GroundElementType.Candy).quantity,
+                GetButtonView(GroundElementType.PinkJuice).quantity,
+                GetButtonView(GroundElementType.SourStrip).quantity,
+                GetButtonView(GroundElementType.SodaBubbles).quantity,
+                GetButtonView(GroundElementType.ChocolateCoin).quantity,
+                GetButtonView(GroundElementType.SugarDust).quantity
             };
         }
 
         public void DeserializeElementQuantities(List<int> quantities)
         {
-            GetButtonView(GroundElementType.Destroy).quanity = quantities[0];
-            GetButtonView(GroundElementType.ChocolateCube).quanity = quantities[1];
-            GetButtonView(GroundElementType.Candy).quanity = quantities[2];
-            GetButtonView(GroundElementType.PinkJuice).quanity = quantities[3];
-            GetButtonView(GroundElementType.SourStrip).quanity = quantities[4];
-            GetButtonView(GroundElementType.SodaBubbles).quanity = quantities[5];
-            GetButtonView(GroundElementType.ChocolateCoin).quanity = quantities[6];
-            GetButtonView(GroundElementType.SugarDust).quanity = quantities[7];
+            GetButtonView(GroundElementType.Destroy).quantity = quantities[0];
+            GetButtonView(GroundElementType.ChocolateCube).quantity = quantities[1];
+            GetButtonView(GroundElementType.Candy).quantity = quantities[2];
+            GetButtonView(GroundElementType.PinkJuice).quantity = quantities[3];
+            GetButtonView(GroundElementType.SourStrip).quantity = quantities[4];
+            GetButtonView(GroundElementType.SodaBubbles).quantity = quantities[5];
+            GetButtonView(GroundElementType.ChocolateCoin).quantity = quantities[6];
+            GetButtonView(GroundElementType.SugarDust).quantity = quantities[7];
 
             foreach (GroundElementMenuButtonView buttonView in allButtonViews) {
                 buttonView.UpdateLockStatus(false);

@@ -73,7 +73,7 @@ namespace TabTale.CityBuilders
                 {
                     if (buttonView.elementType == GroundElementType.Destroy)
                     {
-                        pickaxeAmount = buttonView.quanity;
+                        pickaxeAmount = buttonView.quantity;
                     }
                 }
 

@@ -353,7 +353,7 @@ namespace TabTale.CityBuilders
 			else if (ElementSelector.IntersectsWithGround(flyingRewardItemType))
 			{
 				GroundElementMenuButtonView gembv = GroundElementMenuView.Instance.GetButtonView(ElementSelector.ConvertToGround(flyingRewardItemType));
-				gembv.quanity += flyingRewardAmount;
+				gembv.quantity += flyingRewardAmount;
 				gembv.UpdateLockStatus(false);
 			}
 			else if (ElementSelector.IntersectsWithAir(flyingRewardItemType))
