@@ -291,18 +291,18 @@ namespace TabTale.CityBuilders
                         rewardAmount = matConfigData.reward;
                     }
 
-                    GameElementData d = new GameElementData(GameElementType.Item, elementType.ToString(), rewardAmount);
+                    GameElementData rewardData = new GameElementData(GameElementType.Item, elementType.ToString(), rewardAmount);
                     // Cached globally so that RewardedAdClosed, which every button receives, can
                     // tell by key which material the finished ad was for.
-                    GlobalObject.lastCachedReward = d;
+                    GlobalObject.lastCachedReward = rewardData;
                 
                     if (GlobalObject.fakeRewardedAds)
                     {
-                        GlobalObject.ShowFakeRewardedAd(d);
+                        GlobalObject.ShowFakeRewardedAd(rewardData);
                     }
                     else
                     {
-                        requestRewardedAdsSignal.Dispatch(d);
+                        requestRewardedAdsSignal.Dispatch(rewardData);
                     }
                     
                     analytics.LogEvent("Locked_Item_Clicked_with_watch_free_banner", "Tool", elementType.ToString());
