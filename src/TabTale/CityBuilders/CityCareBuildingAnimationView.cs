@@ -435,13 +435,13 @@ namespace TabTale.CityBuilders
 		/// </summary>
 		void PlaySound(string path, float timeToPlay = 0f)
 		{
-			List<string> path2 = new List<string>();
-			path2.Add (path);
+			List<string> soundPath = new List<string>();
+			soundPath.Add (path);
 
 			if (timeToPlay > 0f) {
-				soundManager.PlayTimedSound (path2, SoundLayer.Main, timeToPlay);
+				soundManager.PlayTimedSound (soundPath, SoundLayer.Main, timeToPlay);
 			} else {
-				soundManager.PlaySound (path2, SoundLayer.Main, false);
+				soundManager.PlaySound (soundPath, SoundLayer.Main, false);
 			}
 		}
 		#endregion

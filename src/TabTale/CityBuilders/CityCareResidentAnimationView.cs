@@ -327,9 +327,9 @@ namespace TabTale.CityBuilders
 		#region Sounds
 		void PlaySound(string path)
 		{
-			List<string> path2 = new List<string>();
-			path2.Add (path);
-			soundManager.PlaySound (path2, SoundLayer.Main, false);
+			List<string> soundPath = new List<string>();
+			soundPath.Add (path);
+			soundManager.PlaySound (soundPath, SoundLayer.Main, false);
 		}
 		#endregion
 

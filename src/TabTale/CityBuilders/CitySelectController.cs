@@ -782,9 +782,9 @@ namespace TabTale.CityBuilders
 
 		void PlaySound(string path)
 		{
-            List<string> cancel = new List<string>();
-            cancel.Add(path);
-            soundManager.PlaySound(cancel, SoundLayer.Main, false);
+            List<string> soundPath = new List<string>();
+            soundPath.Add(path);
+            soundManager.PlaySound(soundPath, SoundLayer.Main, false);
 		}
 
 		private void UpdateStoreButton()

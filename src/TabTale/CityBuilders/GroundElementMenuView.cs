@@ -425,9 +425,9 @@ namespace TabTale.CityBuilders {
 
         private void PlaySound(string path)
         {
-            List<string> l = new List<string>();
-            l.Add(path);
-            soundManager.PlaySound(l, SoundLayer.Main, false);
+            List<string> soundPath = new List<string>();
+            soundPath.Add(path);
+            soundManager.PlaySound(soundPath, SoundLayer.Main, false);
         }
 
         // called by the UI
