@@ -196,13 +196,13 @@ namespace TabTale.CityBuilders
 
 		public void SubscribeToBackButtonEvent()
 		{
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().AddListener(this);
 		}
 		
 		public void UnSubscribeFromBackButtonEvent()
 		{	
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().RemoveListener(this);
 		}
 
@@ -219,7 +219,7 @@ namespace TabTale.CityBuilders
 			}
 			
 			//Perform default back button action
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().DefaultBackButtonAction();
 			
 			return true;
