@@ -505,7 +505,7 @@ namespace TabTale.CityBuilders
 				DeactivateTrash();
 			}
 
-			bool free = (index < 2);
+			bool free = (index < FREE_CITIES);
 			analytics.LogEvent("City_Deletion",
 				"Deletion", index + "_" + (free ?  "free_city" : "paid_city"));
 		}
