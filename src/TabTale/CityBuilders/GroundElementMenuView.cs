@@ -199,12 +199,12 @@ namespace TabTale.CityBuilders {
             // shift all the buttons
             int i = 1;
             while(i < allButtonViews.Count) {
-                GroundElementMenuButtonView gembv = allButtonViews[allButtonViews.Count - i - 1];
+                GroundElementMenuButtonView buttonView = allButtonViews[allButtonViews.Count - i - 1];
                 GoTweenConfig shiftConfig = new GoTweenConfig()
                     .setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
                     .localPosition(new Vector3(i * 2f + 65f, 0, 0), true)
                     .scale(new Vector3(.95f, 1, 1), false);
-                Go.to(gembv.transform, .5f, shiftConfig);
+                Go.to(buttonView.transform, .5f, shiftConfig);
                 
                 
                 i++;
@@ -251,12 +251,12 @@ namespace TabTale.CityBuilders {
 
             int i = 1;
             while(i < allButtonViews.Count) {
-                GroundElementMenuButtonView gembv = allButtonViews[allButtonViews.Count - i - 1];
+                GroundElementMenuButtonView buttonView = allButtonViews[allButtonViews.Count - i - 1];
                 GoTweenConfig shiftConfig = new GoTweenConfig()
                     .setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
                     .localPosition(new Vector3(-i * 2f - 65f, 0, 0), true)
                     .scale(Vector3.one, false);
-                Go.to(gembv.transform, .5f, shiftConfig);
+                Go.to(buttonView.transform, .5f, shiftConfig);
                 
                 
                 i++;
