@@ -642,14 +642,14 @@ namespace TabTale.CityBuilders {
             isPaletteAnimating = false;
         }
 
-        private void AddToIngredientBox(Sprite s, int ingredientCount = 0, int specialFlag = -1)
+        private void AddToIngredientBox(Sprite icon, int ingredientCount = 0, int ingredientIndex = -1)
         {
             GameObject buildingObj = Instantiate(recipeViewPopupBuildingIngredientPrefab);
             buildingObj.transform.SetParent(formulaIngredientsObj.transform);
             buildingObj.transform.localPosition = new Vector3(buildingObj.transform.localPosition.x, buildingObj.transform.localPosition.y, 0);
             buildingObj.transform.localScale = Vector3.one;
             RecipeViewPopupBuildingIngredientView view = buildingObj.GetComponent<RecipeViewPopupBuildingIngredientView>();
-            view.SetIconImage(s);
+            view.SetIconImage(icon);
             view.HideGround();
 
             // Different ground pattern colors in some cases
@@ -665,14 +665,14 @@ namespace TabTale.CityBuilders {
             // (n = 0 -> n%4=0 -> light) == (n=1 -> ? dark : light)
             // (n = 2 -> n%4=2 -> dark ) != (n=3 -> ? dark : light)
 
-            if(s != mysterySprite &&  specialFlag != -1){ 
+            if(icon != mysterySprite &&  ingredientIndex != -1){ 
                 Dictionary<string, Color32> colors = cityStateManager.cityStateModel.GetColorData(CityViewController.Instance.cityIndex);
                 if (ingredientCount % 2 == 0)
                 {
-                    view.grid.color = (specialFlag + 1) % 4 < 2 ? (Color)colors["light"] : (Color)colors["dark"];
+                    view.grid.color = (ingredientIndex + 1) % 4 < 2 ? (Color)colors["light"] : (Color)colors["dark"];
                 }
                 else {
-                    view.grid.color = (specialFlag % 2 == 0) ? (Color)colors["light"] : (Color)colors["dark"];
+                    view.grid.color = (ingredientIndex % 2 == 0) ? (Color)colors["light"] : (Color)colors["dark"];
                 }
                 view.grid.gameObject.SetActive(true);
             }
