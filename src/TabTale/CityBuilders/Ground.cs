@@ -702,9 +702,9 @@ namespace TabTale.CityBuilders
                             GameObject tile = Instantiate(tilePrefab) as GameObject;
                             tile.transform.SetParent(_groundTiles.transform, false);
                             TileView tv = tile.GetComponent<TileView>();
-                            int numRows = tileRingList.Count - 1;
-                            int numCols = tileRingList[tileRingList.Count - 1].Count;
-                            tv.Initialize(numRows, numCols, c, c - 1, c - w, c - w - 1);
+                            int rowIndex = tileRingList.Count - 1;
+                            int colIndex = tileRingList[tileRingList.Count - 1].Count;
+                            tv.Initialize(rowIndex, colIndex, c, c - 1, c - w, c - w - 1);
                             tileRingList[tileRingList.Count - 1].Add(tv);
                             PositionTile(tv, vertices);
                         }                        
