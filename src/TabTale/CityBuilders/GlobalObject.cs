@@ -211,10 +211,10 @@ namespace TabTale.CityBuilders
                 // compared whole so Substring cannot throw.
                 string CPUname = SystemInfo.processorType ?? string.Empty;
                 string ARM = "ARMv6";
-                string cmpare_cpu = CPUname.Length >= 5 ? CPUname.Substring(0, 5) : CPUname;
+                string cpuPrefix = CPUname.Length >= 5 ? CPUname.Substring(0, 5) : CPUname;
 
 
-                if (cmpare_cpu.Equals(ARM))
+                if (cpuPrefix.Equals(ARM))
                 {
                     QualitySettings.SetQualityLevel(0, true);                                   // ARMv6 devices will have lowest quality
                 }
