@@ -156,12 +156,12 @@ namespace TabTale.CityBuilders
         /// </summary>
         private static bool isFirstLaunch = true;
 
-        private void HandleOnResumeEvent(AppLifeCycleResumeState rs)
+        private void HandleOnResumeEvent(AppLifeCycleResumeState resumeState)
         {
             //report to PS that app is ready so that game popups / dialogs will not be shown when interrupting
             PSDKMgr.Instance.AppIsReady();
 
-            if (!isFirstLaunch && rs == AppLifeCycleResumeState.ALCRS_RESTART_APP)
+            if (!isFirstLaunch && resumeState == AppLifeCycleResumeState.ALCRS_RESTART_APP)
             {
                 //make sure app is base scene, only then IAP - since it's possiable we are processing in CitySelect
                 StartCoroutine(RestartApp()); 
