@@ -249,13 +249,13 @@ namespace TabTale.CityBuilders
             UpdateStoreButton();
         }
 
-        private void HandleSceneLoaded(string obj)
+        private void HandleSceneLoaded(string sceneName)
         {
-            if (obj == "CitySelect")
+            if (sceneName == "CitySelect")
             {
                 StartCoroutine(HandleSceneLoadedHelperRoutine());
             }
-            else if (obj == "CityView")
+            else if (sceneName == "CityView")
             {
                 Destroy(savedRootObj);
             }
