@@ -183,11 +183,11 @@ namespace TabTale.CityBuilders
 
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                GameObject ageGatePrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
-                ageGatePrefab.transform.SetParent(GameObject.Find("PopupCanvas").transform);
-                ageGatePrefab.transform.localScale = Vector3.one;
-                ageGatePrefab.transform.localPosition = Vector3.zero;
-                ageGatePrefab.GetComponent<AgeGatePopupView>().onSuccessHandler = OpenMoreApps;
+                GameObject ageGatePopup = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
+                ageGatePopup.transform.SetParent(GameObject.Find("PopupCanvas").transform);
+                ageGatePopup.transform.localScale = Vector3.one;
+                ageGatePopup.transform.localPosition = Vector3.zero;
+                ageGatePopup.GetComponent<AgeGatePopupView>().onSuccessHandler = OpenMoreApps;
             }
             else
             {
@@ -210,11 +210,11 @@ namespace TabTale.CityBuilders
 
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                GameObject ageGatePrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
-                ageGatePrefab.transform.SetParent(GameObject.Find("PopupCanvas").transform);
-                ageGatePrefab.transform.localScale = Vector3.one;
-                ageGatePrefab.transform.localPosition = Vector3.zero;
-                ageGatePrefab.GetComponent<AgeGatePopupView>().onSuccessHandler = OpenPrivacyPolicy;
+                GameObject ageGatePopup = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
+                ageGatePopup.transform.SetParent(GameObject.Find("PopupCanvas").transform);
+                ageGatePopup.transform.localScale = Vector3.one;
+                ageGatePopup.transform.localPosition = Vector3.zero;
+                ageGatePopup.GetComponent<AgeGatePopupView>().onSuccessHandler = OpenPrivacyPolicy;
             }
             else
             {
