@@ -59,9 +59,9 @@ namespace TabTale.CityBuilders
             loadingText.color = new Color(loadingText.color.r, loadingText.color.g, loadingText.color.b, 0);
             hintText.color = new Color(hintText.color.r, hintText.color.g, hintText.color.b, 0);
             mangnifyingImage.color = new Color(1, 1, 1, 0);
-            foreach (var i in dotList)
+            foreach (var dot in dotList)
             {
-                i.color = new Color(i.color.r, i.color.g, i.color.b, 0);
+                dot.color = new Color(dot.color.r, dot.color.g, dot.color.b, 0);
             }
         }
 
@@ -154,10 +154,10 @@ namespace TabTale.CityBuilders
             Go.to(hintText, 0.5f, hintTweenConfig);
 
             // Dots
-            foreach (var i in dotList)
+            foreach (var dot in dotList)
             {
-                var dotTweenConfig = new GoTweenConfig().setUpdateType(GoUpdateType.TimeScaleIndependentUpdate).colorProp("color", new Color(i.color.r, i.color.g, i.color.b, 1), false).setDelay(0.25f);
-                Go.to(i, 0.5f, dotTweenConfig);
+                var dotTweenConfig = new GoTweenConfig().setUpdateType(GoUpdateType.TimeScaleIndependentUpdate).colorProp("color", new Color(dot.color.r, dot.color.g, dot.color.b, 1), false).setDelay(0.25f);
+                Go.to(dot, 0.5f, dotTweenConfig);
             }
             
             var currentTime = 0f;
@@ -211,10 +211,10 @@ namespace TabTale.CityBuilders
             Go.to(hintText, 0.5f, hintTweenConfig);
 
             // Dots
-            foreach (var i in dotList)
+            foreach (var dot in dotList)
             {
-                var dotTweenConfig = new GoTweenConfig().setUpdateType(GoUpdateType.TimeScaleIndependentUpdate).colorProp("color", new Color(i.color.r, i.color.g, i.color.b, 0), false);
-                Go.to(i, 0.5f, dotTweenConfig);
+                var dotTweenConfig = new GoTweenConfig().setUpdateType(GoUpdateType.TimeScaleIndependentUpdate).colorProp("color", new Color(dot.color.r, dot.color.g, dot.color.b, 0), false);
+                Go.to(dot, 0.5f, dotTweenConfig);
             }
             
             currentTime = 0f;
