@@ -13,7 +13,7 @@ namespace TabTale.CityBuilders
 			if (loadingViewPrefab == null)
 				return;
 			
-			GameObject newLoadingViewGO = GameObject.Instantiate(loadingViewPrefab) as GameObject;
+			GameObject.Instantiate(loadingViewPrefab);
 		}
 	}
 }
