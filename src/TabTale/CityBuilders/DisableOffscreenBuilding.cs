@@ -82,9 +82,9 @@ namespace TabTale.CityBuilders
 
         private bool isVisible()
         {
-            Renderer camRenderer = GetComponent<SpriteRenderer>();
-            if (camRenderer != null)
-                return camRenderer.isVisible;
+            Renderer spriteRenderer = GetComponent<SpriteRenderer>();
+            if (spriteRenderer != null)
+                return spriteRenderer.isVisible;
             return true;
         }
 

@@ -63,9 +63,9 @@ namespace TabTale.CityBuilders
 
 		private bool isVisible()
 		{
-			Renderer camRenderer = this.GetComponent<SpriteRenderer>();
-			if (camRenderer != null)
-				return camRenderer.isVisible;
+			Renderer spriteRenderer = this.GetComponent<SpriteRenderer>();
+			if (spriteRenderer != null)
+				return spriteRenderer.isVisible;
 				
 			return true;
 		}
