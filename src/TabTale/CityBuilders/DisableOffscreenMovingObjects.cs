@@ -55,9 +55,9 @@ namespace TabTale.CityBuilders
 		{
 			while (disabledBehaviours.Count > 0)
 			{
-				Behaviour beh = disabledBehaviours.Dequeue();
-				if (beh != null)
-					beh.enabled = true;
+				Behaviour behaviour = disabledBehaviours.Dequeue();
+				if (behaviour != null)
+					behaviour.enabled = true;
 			}
 		}
 
