@@ -138,7 +138,7 @@ namespace TabTale.CityBuilders
                     PlaySound("UI/icon_present_drop_on_floor");
                 }
 
-                else if (t >= maxHeight && !threeQuarterBounce)
+                else if (t >= 0.75f && !threeQuarterBounce)
                 {
                     threeQuarterBounce = true;
                     PlaySound("UI/icon_present_drop_on_floor");
