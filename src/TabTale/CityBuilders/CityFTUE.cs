@@ -32,7 +32,7 @@ namespace TabTale.CityBuilders
 		private int candyCount = 0;
 		private int sourStripCount = 0;
 
-		private bool candySourceStripShown = false;
+		private bool candySourStripShown = false;
 		private bool othersShown = false;
 
 		private bool ftueStarted = false;
@@ -135,7 +135,7 @@ namespace TabTale.CityBuilders
 		private void UpdateStatus()
 		{
 			// Chocolate has been built
-			if (chocolateCount >= 2 && !candySourceStripShown)
+			if (chocolateCount >= 2 && !candySourStripShown)
 			{
 				for (int i = 0; i < elements.Length; i++)
 				{
@@ -146,7 +146,7 @@ namespace TabTale.CityBuilders
 				}
 
 				elementMenuView.SetButtonLimit(2);
-				candySourceStripShown = true;
+				candySourStripShown = true;
 			}
 
 			// Candy and sour strips have been built
