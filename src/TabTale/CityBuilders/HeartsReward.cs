@@ -76,8 +76,6 @@ namespace TabTale.CityBuilders
 
 			heartRect.anchoredPosition = proportionalPosition;
 
-			Vector3 rewardButtonPos = heart.transform.position;
-
 			// Time-scale independent, so hearts still move while the game is paused.
 			GoTweenConfig config = new GoTweenConfig()
 				.setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
