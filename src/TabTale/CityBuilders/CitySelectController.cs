@@ -196,13 +196,13 @@ namespace TabTale.CityBuilders
 
 		public void SubscribeToBackButtonEvent()
 		{
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().AddListener(this);
 		}
 		
 		public void UnSubscribeFromBackButtonEvent()
 		{	
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().RemoveListener(this);
 		}
 
@@ -219,7 +219,7 @@ namespace TabTale.CityBuilders
 			}
 			
 			//Perform default back button action
-			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>() as StrangeRoot;
+			StrangeRoot root = GameApplication.Instance.ModuleContainer.Get<StrangeRoot>();
 			root.GameRoot.GetComponent<IBackButtonService>().DefaultBackButtonAction();
 			
 			return true;
@@ -505,7 +505,7 @@ namespace TabTale.CityBuilders
 				DeactivateTrash();
 			}
 
-			bool free = (index < 2);
+			bool free = (index < FREE_CITIES);
 			analytics.LogEvent("City_Deletion",
 				"Deletion", index + "_" + (free ?  "free_city" : "paid_city"));
 		}
@@ -782,9 +782,9 @@ namespace TabTale.CityBuilders
 
 		void PlaySound(string path)
 		{
-            List<string> cancel = new List<string>();
-            cancel.Add(path);
-            soundManager.PlaySound(cancel, SoundLayer.Main, false);
+            List<string> soundPath = new List<string>();
+            soundPath.Add(path);
+            soundManager.PlaySound(soundPath, SoundLayer.Main, false);
 		}
 
 		private void UpdateStoreButton()

@@ -55,17 +55,17 @@ namespace TabTale.CityBuilders
 		{
 			while (disabledBehaviours.Count > 0)
 			{
-				Behaviour beh = disabledBehaviours.Dequeue();
-				if (beh != null)
-					beh.enabled = true;
+				Behaviour behaviour = disabledBehaviours.Dequeue();
+				if (behaviour != null)
+					behaviour.enabled = true;
 			}
 		}
 
 		private bool isVisible()
 		{
-			Renderer camRenderer = this.GetComponent<SpriteRenderer>();
-			if (camRenderer != null)
-				return camRenderer.isVisible;
+			Renderer spriteRenderer = this.GetComponent<SpriteRenderer>();
+			if (spriteRenderer != null)
+				return spriteRenderer.isVisible;
 				
 			return true;
 		}

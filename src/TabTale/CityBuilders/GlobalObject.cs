@@ -156,12 +156,12 @@ namespace TabTale.CityBuilders
         /// </summary>
         private static bool isFirstLaunch = true;
 
-        private void HandleOnResumeEvent(AppLifeCycleResumeState rs)
+        private void HandleOnResumeEvent(AppLifeCycleResumeState resumeState)
         {
             //report to PS that app is ready so that game popups / dialogs will not be shown when interrupting
             PSDKMgr.Instance.AppIsReady();
 
-            if (!isFirstLaunch && rs == AppLifeCycleResumeState.ALCRS_RESTART_APP)
+            if (!isFirstLaunch && resumeState == AppLifeCycleResumeState.ALCRS_RESTART_APP)
             {
                 //make sure app is base scene, only then IAP - since it's possiable we are processing in CitySelect
                 StartCoroutine(RestartApp()); 
@@ -211,10 +211,10 @@ namespace TabTale.CityBuilders
                 // compared whole so Substring cannot throw.
                 string CPUname = SystemInfo.processorType ?? string.Empty;
                 string ARM = "ARMv6";
-                string cmpare_cpu = CPUname.Length >= 5 ? CPUname.Substring(0, 5) : CPUname;
+                string cpuPrefix = CPUname.Length >= 5 ? CPUname.Substring(0, 5) : CPUname;
 
 
-                if (cmpare_cpu.Equals(ARM))
+                if (cpuPrefix.Equals(ARM))
                 {
                     QualitySettings.SetQualityLevel(0, true);                                   // ARMv6 devices will have lowest quality
                 }

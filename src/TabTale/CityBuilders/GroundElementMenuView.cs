@@ -146,27 +146,27 @@ namespace TabTale.CityBuilders {
         public List<int> SerializeElementQuantities()
         {
             return new List<int> {
-                GetButtonView(GroundElementType.Destroy).quanity,
-                GetButtonView(GroundElementType.ChocolateCube).quanity,
-                GetButtonView(GroundElementType.Candy).quanity,
-                GetButtonView(GroundElementType.PinkJuice).quanity,
-                GetButtonView(GroundElementType.SourStrip).quanity,
-                GetButtonView(GroundElementType.SodaBubbles).quanity,
-                GetButtonView(GroundElementType.ChocolateCoin).quanity,
-                GetButtonView(GroundElementType.SugarDust).quanity
+                GetButtonView(GroundElementType.Destroy).quantity,
+                GetButtonView(GroundElementType.ChocolateCube).quantity,
+                GetButtonView(GroundElementType.Candy).quantity,
+                GetButtonView(GroundElementType.PinkJuice).quantity,
+                GetButtonView(GroundElementType.SourStrip).quantity,
+                GetButtonView(GroundElementType.SodaBubbles).quantity,
+                GetButtonView(GroundElementType.ChocolateCoin).quantity,
+                GetButtonView(GroundElementType.SugarDust).quantity
             };
         }
 
         public void DeserializeElementQuantities(List<int> quantities)
         {
-            GetButtonView(GroundElementType.Destroy).quanity = quantities[0];
-            GetButtonView(GroundElementType.ChocolateCube).quanity = quantities[1];
-            GetButtonView(GroundElementType.Candy).quanity = quantities[2];
-            GetButtonView(GroundElementType.PinkJuice).quanity = quantities[3];
-            GetButtonView(GroundElementType.SourStrip).quanity = quantities[4];
-            GetButtonView(GroundElementType.SodaBubbles).quanity = quantities[5];
-            GetButtonView(GroundElementType.ChocolateCoin).quanity = quantities[6];
-            GetButtonView(GroundElementType.SugarDust).quanity = quantities[7];
+            GetButtonView(GroundElementType.Destroy).quantity = quantities[0];
+            GetButtonView(GroundElementType.ChocolateCube).quantity = quantities[1];
+            GetButtonView(GroundElementType.Candy).quantity = quantities[2];
+            GetButtonView(GroundElementType.PinkJuice).quantity = quantities[3];
+            GetButtonView(GroundElementType.SourStrip).quantity = quantities[4];
+            GetButtonView(GroundElementType.SodaBubbles).quantity = quantities[5];
+            GetButtonView(GroundElementType.ChocolateCoin).quantity = quantities[6];
+            GetButtonView(GroundElementType.SugarDust).quantity = quantities[7];
 
             foreach (GroundElementMenuButtonView buttonView in allButtonViews) {
                 buttonView.UpdateLockStatus(false);
@@ -199,12 +199,12 @@ namespace TabTale.CityBuilders {
             // shift all the buttons
             int i = 1;
             while(i < allButtonViews.Count) {
-                GroundElementMenuButtonView gembv = allButtonViews[allButtonViews.Count - i - 1];
+                GroundElementMenuButtonView buttonView = allButtonViews[allButtonViews.Count - i - 1];
                 GoTweenConfig shiftConfig = new GoTweenConfig()
                     .setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
                     .localPosition(new Vector3(i * 2f + 65f, 0, 0), true)
                     .scale(new Vector3(.95f, 1, 1), false);
-                Go.to(gembv.transform, .5f, shiftConfig);
+                Go.to(buttonView.transform, .5f, shiftConfig);
                 
                 
                 i++;
@@ -251,12 +251,12 @@ namespace TabTale.CityBuilders {
 
             int i = 1;
             while(i < allButtonViews.Count) {
-                GroundElementMenuButtonView gembv = allButtonViews[allButtonViews.Count - i - 1];
+                GroundElementMenuButtonView buttonView = allButtonViews[allButtonViews.Count - i - 1];
                 GoTweenConfig shiftConfig = new GoTweenConfig()
                     .setUpdateType(GoUpdateType.TimeScaleIndependentUpdate)
                     .localPosition(new Vector3(-i * 2f - 65f, 0, 0), true)
                     .scale(Vector3.one, false);
-                Go.to(gembv.transform, .5f, shiftConfig);
+                Go.to(buttonView.transform, .5f, shiftConfig);
                 
                 
                 i++;
@@ -425,9 +425,9 @@ namespace TabTale.CityBuilders {
 
         private void PlaySound(string path)
         {
-            List<string> l = new List<string>();
-            l.Add(path);
-            soundManager.PlaySound(l, SoundLayer.Main, false);
+            List<string> soundPath = new List<string>();
+            soundPath.Add(path);
+            soundManager.PlaySound(soundPath, SoundLayer.Main, false);
         }
 
         // called by the UI
@@ -642,14 +642,14 @@ namespace TabTale.CityBuilders {
             isPaletteAnimating = false;
         }
 
-        private void AddToIngredientBox(Sprite s, int ingredientCount = 0, int specialFlag = -1)
+        private void AddToIngredientBox(Sprite icon, int ingredientCount = 0, int ingredientIndex = -1)
         {
             GameObject buildingObj = Instantiate(recipeViewPopupBuildingIngredientPrefab);
             buildingObj.transform.SetParent(formulaIngredientsObj.transform);
             buildingObj.transform.localPosition = new Vector3(buildingObj.transform.localPosition.x, buildingObj.transform.localPosition.y, 0);
             buildingObj.transform.localScale = Vector3.one;
             RecipeViewPopupBuildingIngredientView view = buildingObj.GetComponent<RecipeViewPopupBuildingIngredientView>();
-            view.SetIconImage(s);
+            view.SetIconImage(icon);
             view.HideGround();
 
             // Different ground pattern colors in some cases
@@ -665,14 +665,14 @@ namespace TabTale.CityBuilders {
             // (n = 0 -> n%4=0 -> light) == (n=1 -> ? dark : light)
             // (n = 2 -> n%4=2 -> dark ) != (n=3 -> ? dark : light)
 
-            if(s != mysterySprite &&  specialFlag != -1){ 
+            if(icon != mysterySprite &&  ingredientIndex != -1){ 
                 Dictionary<string, Color32> colors = cityStateManager.cityStateModel.GetColorData(CityViewController.Instance.cityIndex);
                 if (ingredientCount % 2 == 0)
                 {
-                    view.grid.color = (specialFlag + 1) % 4 < 2 ? (Color)colors["light"] : (Color)colors["dark"];
+                    view.grid.color = (ingredientIndex + 1) % 4 < 2 ? (Color)colors["light"] : (Color)colors["dark"];
                 }
                 else {
-                    view.grid.color = (specialFlag % 2 == 0) ? (Color)colors["light"] : (Color)colors["dark"];
+                    view.grid.color = (ingredientIndex % 2 == 0) ? (Color)colors["light"] : (Color)colors["dark"];
                 }
                 view.grid.gameObject.SetActive(true);
             }
