@@ -28,10 +28,10 @@ namespace TabTale.CityBuilders
 		public RewardClickedSignal rewardClickedSignal { get; set; }
 
 		[Inject]
-		public AirElementConsumedSignl airElementConsumedSignl { get; set; }
+		public AirElementConsumedSignal airElementConsumedSignal { get; set; }
 
 		[Inject]
-		public AirElementConsumedOnLoadSignl airElementConsumedOnLoadSignl { get; set; }
+		public AirElementConsumedOnLoadSignal airElementConsumedOnLoadSignal { get; set; }
 		
 		[Inject]
 		public RequestRewardedAdsSignal requestRewardedAdsSignal { get; set; }
@@ -78,8 +78,8 @@ namespace TabTale.CityBuilders
 			elementClickedSignal.AddListener(OnElementClicked);
 			airElementClickedSignal.AddListener(OnAirElementClicked);
 			rewardClickedSignal.AddListener(OnRewardClicked);
-			airElementConsumedSignl.AddListener (OnAirElementConsumed);
-			airElementConsumedOnLoadSignl.AddListener (OnAirElementConsumed);
+			airElementConsumedSignal.AddListener (OnAirElementConsumed);
+			airElementConsumedOnLoadSignal.AddListener (OnAirElementConsumed);
 			rewardedAdClosedSignal.AddListener(RewardedAdClosed);
 			rewardedAdReadySignal.AddListener (RewardedAdReady);
 			iapPurchaseDoneSignal.AddListener(HandleOnPurchasedEvent);
@@ -92,8 +92,8 @@ namespace TabTale.CityBuilders
 			elementClickedSignal.RemoveListener(OnElementClicked);
 			airElementClickedSignal.RemoveListener(OnAirElementClicked);
 			rewardClickedSignal.RemoveListener(OnRewardClicked);
-			airElementConsumedSignl.RemoveListener (OnAirElementConsumed);
-			airElementConsumedOnLoadSignl.RemoveListener (OnAirElementConsumed);
+			airElementConsumedSignal.RemoveListener (OnAirElementConsumed);
+			airElementConsumedOnLoadSignal.RemoveListener (OnAirElementConsumed);
 			rewardedAdClosedSignal.RemoveListener(RewardedAdClosed);
 			rewardedAdReadySignal.RemoveListener (RewardedAdReady);
 			iapPurchaseDoneSignal.RemoveListener(HandleOnPurchasedEvent);

@@ -43,7 +43,7 @@ namespace TabTale.CityBuilders
         public ThoughtBubbleClickedSignal thoughtBubbleClickedSignal { get; set; }
 
         [Inject]
-        public ElementConsumedSignl elementConsumedSignl { get; set; }
+        public ElementConsumedSignal elementConsumedSignal { get; set; }
 
         [Inject]
         public RequestRewardedAdsSignal requestRewardedAdsSignal { get; set; }
@@ -118,7 +118,7 @@ namespace TabTale.CityBuilders
             elementClickedSignal.AddListener(OnElementClicked);
             airElementClickedSignal.AddListener(OnAirElementClicked);
             rewardClickedSignal.AddListener(OnRewardClicked);
-            elementConsumedSignl.AddListener(OnElementConsumed);
+            elementConsumedSignal.AddListener(OnElementConsumed);
             rewardedAdClosedSignal.AddListener(RewardedAdClosed);
             rewardedAdReadySignal.AddListener(RewardedAdReady);
             iapPurchaseDoneSignal.AddListener(HandleOnPurchasedEvent);
@@ -132,7 +132,7 @@ namespace TabTale.CityBuilders
             elementClickedSignal.RemoveListener(OnElementClicked);
             airElementClickedSignal.RemoveListener(OnAirElementClicked);
             rewardClickedSignal.RemoveListener(OnRewardClicked);
-            elementConsumedSignl.RemoveListener(OnElementConsumed);
+            elementConsumedSignal.RemoveListener(OnElementConsumed);
             rewardedAdClosedSignal.RemoveListener(RewardedAdClosed);
             rewardedAdReadySignal.RemoveListener(RewardedAdReady);
             iapPurchaseDoneSignal.RemoveListener(HandleOnPurchasedEvent);

@@ -28,9 +28,9 @@ namespace TabTale.CityBuilders
     public class AirElementClickedSignal : Signal<AirElementType> { }
     public class RewardClickedSignal : Signal<RewardItemType> { }
     public class AirElementDrawerClickedSignal : Signal<bool> { }                   // drawer is now open
-    public class ElementConsumedSignl : Signal<GroundElementType> { }
-    public class AirElementConsumedSignl : Signal<AirElementType> { }
-    public class AirElementConsumedOnLoadSignl : Signal<AirElementType> { }
+    public class ElementConsumedSignal : Signal<GroundElementType> { }
+    public class AirElementConsumedSignal : Signal<AirElementType> { }
+    public class AirElementConsumedOnLoadSignal : Signal<AirElementType> { }
     public class RewardConsumedSignal : Signal<RewardItemType> { }
     public class RewardReadySignal : Signal<RewardItemType> { }
     public class RecipeDiscoveredSignal : Signal<Recipe> { }

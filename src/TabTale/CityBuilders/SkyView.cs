@@ -36,10 +36,10 @@ namespace TabTale.CityBuilders
 		public AirElementClickedSignal airElementClickedSignal { get; set; }
 
 		[Inject]
-		public AirElementConsumedSignl airElementConsumedSignl { get; set; }
+		public AirElementConsumedSignal airElementConsumedSignal { get; set; }
 
 		[Inject]
-		public AirElementConsumedOnLoadSignl airElementConsumedOnLoadSignl { get; set; }
+		public AirElementConsumedOnLoadSignal airElementConsumedOnLoadSignal { get; set; }
 
 		[Inject]
 		public RewardClickedSignal rewardClickedSignal { get; set; }
@@ -277,11 +277,11 @@ namespace TabTale.CityBuilders
 
 				if (!loadingScene)
 				{
-					airElementConsumedSignl.Dispatch(airElementType);
+					airElementConsumedSignal.Dispatch(airElementType);
 				}
 				else
 				{
-					airElementConsumedOnLoadSignl.Dispatch(airElementType);
+					airElementConsumedOnLoadSignal.Dispatch(airElementType);
 				}
 
 				StartCoroutine(CapAirObjects(airObjectView));

@@ -80,7 +80,7 @@ namespace TabTale.CityBuilders
         [Inject]
         public DestroyedBuildingSignal         destroyedBuildingSignal { get; set; }
         [Inject]
-        public ElementConsumedSignl            elementConsumedSignl { get; set; }
+        public ElementConsumedSignal           elementConsumedSignal { get; set; }
         [Inject]
         public RecipeManager                   recipeManager { get; set; }
         [Inject]
@@ -387,7 +387,7 @@ namespace TabTale.CityBuilders
             PlaySound("UI/remove_item");
 
             destroyedBuildingSignal.Dispatch(building);
-            elementConsumedSignl.Dispatch(GroundElementType.Destroy);
+            elementConsumedSignal.Dispatch(GroundElementType.Destroy);
 
             if (queuedRecipe != null)
             {
@@ -409,7 +409,7 @@ namespace TabTale.CityBuilders
             PlaySound("UI/remove_item");
 
             destroyedBuildingSignal.Dispatch(specialBuildingMainTile.building);
-            elementConsumedSignl.Dispatch(GroundElementType.Destroy);
+            elementConsumedSignal.Dispatch(GroundElementType.Destroy);
 
             if (specialBuildingMainTile.queuedRecipe != null)
             {
@@ -788,7 +788,7 @@ namespace TabTale.CityBuilders
                     {
                         if (newBuilding.recipe.group == Recipe.RecipeGroup.Scaffolds1)
                         {
-                            elementConsumedSignl.Dispatch(elementSelector.GetSelectedElement());
+                            elementConsumedSignal.Dispatch(elementSelector.GetSelectedElement());
                         }
 
                         if (newRecipe.tileAnimation == TileAnimation.Lower)
