@@ -184,7 +184,7 @@ namespace CityBuildersHost
 			if (n < 1 || n > bubbles.Count)
 				return bubbles.Count == 0 ? "no wish bubbles" : "no such bubble; " + bubbles.Count + " shown";
 			string wish = CityLifeWatch.Describe(bubbles[n - 1]);
-			bool asksForBuilding = bubbles[n - 1].thoughtBubbleType == ThoughtBubbleView.ThoughBubbleType.ResidentRequest && bubbles[n - 1].residentRequestType != ThoughtBubbleView.ResidentRequestType.Umbrella;
+			bool asksForBuilding = bubbles[n - 1].thoughtBubbleType == ThoughtBubbleView.ThoughtBubbleType.ResidentRequest && bubbles[n - 1].residentRequestType != ThoughtBubbleView.ResidentRequestType.Umbrella;
 			string unreachable = Reach(bubbles[n - 1], out point);
 			if (unreachable != null)
 				return "bubble " + n + unreachable;
@@ -337,7 +337,7 @@ namespace CityBuildersHost
 		public static string Describe(ThoughtBubbleView bubble)
 		{
 			string wish;
-			if (bubble.thoughtBubbleType == ThoughtBubbleView.ThoughBubbleType.BuildingRequest)
+			if (bubble.thoughtBubbleType == ThoughtBubbleView.ThoughtBubbleType.BuildingRequest)
 				return Owner(bubble) + (bubble.buildingRequestType == ThoughtBubbleView.BuildingRequestType.CleanBuilding ? " asks to be cleaned" : " asks to be trimmed");
 			if (bubble.residentRequestType == ThoughtBubbleView.ResidentRequestType.Umbrella)
 				wish = "an umbrella";

@@ -273,7 +273,7 @@ namespace TabTale.CityBuilders
 		/// </summary>
 		private void OnThoughtBubbleFulfilled(ThoughtBubbleView thoughtBubble)
 		{
-			if (thoughtBubble == null || thoughtBubble.thoughtBubbleType != ThoughtBubbleView.ThoughBubbleType.ResidentRequest)
+			if (thoughtBubble == null || thoughtBubble.thoughtBubbleType != ThoughtBubbleView.ThoughtBubbleType.ResidentRequest)
 			{
 				return;
 			}

@@ -205,7 +205,7 @@ namespace TabTale.CityBuilders
 			}
 
 			ThoughtBubbleTask task = ThoughtBubbleTask.Help;
-			if (thoughtBubble.thoughtBubbleType == ThoughtBubbleView.ThoughBubbleType.BuildingRequest)
+			if (thoughtBubble.thoughtBubbleType == ThoughtBubbleView.ThoughtBubbleType.BuildingRequest)
 			{
 				task = thoughtBubble.buildingRequestType == ThoughtBubbleView.BuildingRequestType.CleanBuilding ? ThoughtBubbleTask.Clean : ThoughtBubbleTask.Trim;
 			}

@@ -10,7 +10,7 @@ namespace TabTale.CityBuilders
     {
         const int timeoutInSeconds = 20;
 
-        public enum ThoughBubbleType
+        public enum ThoughtBubbleType
         {
             ResidentRequest,
             BuildingRequest
@@ -75,7 +75,7 @@ namespace TabTale.CityBuilders
         IThoughtBubblesRequest thoughtBubbleRequest;
         public GameObject cleaningAnimationPrefab;
         public GameObject TrimTreeAnimationPrefab;
-        public ThoughBubbleType thoughtBubbleType;
+        public ThoughtBubbleType thoughtBubbleType;
         public ResidentRequestType residentRequestType;
         public BuildingRequestType buildingRequestType;
         private int startTimestamp;
@@ -107,7 +107,7 @@ namespace TabTale.CityBuilders
 
             ThoughtBubbleView.numberOfBubbles++;
 
-            this.thoughtBubbleType = ThoughBubbleType.ResidentRequest;
+            this.thoughtBubbleType = ThoughtBubbleType.ResidentRequest;
             this.startTimestamp = this.GetCurrentTimestamp();
 
             this.StartCoroutine(this.TimeoutLoop());
@@ -144,7 +144,7 @@ namespace TabTale.CityBuilders
 
         void Update()
         {
-            if (thoughtBubbleType == ThoughBubbleType.ResidentRequest)
+            if (thoughtBubbleType == ThoughtBubbleType.ResidentRequest)
             {
                 this.gameObject.transform.rotation = Quaternion.identity;
 				this.gameObject.transform.localEulerAngles = new Vector3(this.gameObject.transform.localEulerAngles.x, this.gameObject.transform.localEulerAngles.y, 0);
@@ -165,7 +165,7 @@ namespace TabTale.CityBuilders
 
         void OnNewBuildingConstructed(BuildingView building)
         {
-            if (thoughtBubbleType == ThoughBubbleType.ResidentRequest && building.recipe != null &&
+            if (thoughtBubbleType == ThoughtBubbleType.ResidentRequest && building.recipe != null &&
                 building.recipe.id != null && Convert.ToInt32(building.recipe.id) == (int)residentRequestType)
             {
                 this.thoughtBubbleFulfilledSignal.Dispatch(this);
@@ -197,7 +197,7 @@ namespace TabTale.CityBuilders
             IThoughtBubblesRequest object_request = residentView.GetComponent<CityCareResidentAnimationView>();
             thoughtBubbleRequest = object_request;
 
-            this.thoughtBubbleType = ThoughBubbleType.ResidentRequest;
+            this.thoughtBubbleType = ThoughtBubbleType.ResidentRequest;
             this.residentRequestType = ResidentRequestType.Umbrella;
             requestedObject.sprite = umbrellaSprite;
 
@@ -229,7 +229,7 @@ namespace TabTale.CityBuilders
 
             thoughtBubbleRequest = object_request;
 
-            this.thoughtBubbleType = ThoughBubbleType.ResidentRequest;
+            this.thoughtBubbleType = ThoughtBubbleType.ResidentRequest;
 
 
             TileView currentTile = residentView.GetCurrentTile();
@@ -318,7 +318,7 @@ namespace TabTale.CityBuilders
            
             this.thoughtBubbleRequest = object_request;
 
-            this.thoughtBubbleType = ThoughBubbleType.BuildingRequest;
+            this.thoughtBubbleType = ThoughtBubbleType.BuildingRequest;
 
             bool needsRepairs = this.recipeManager.RecipeMatchesRequestType(buildingView.recipe, ThoughtBubbleView.BuildingRequestType.CleanBuilding);
             bool needsTrimmingTrees = this.recipeManager.RecipeMatchesRequestType(buildingView.recipe, ThoughtBubbleView.BuildingRequestType.TrimTree);
@@ -511,7 +511,7 @@ namespace TabTale.CityBuilders
 
 		private void OnRainStop(bool immediately)
 		{
-			if (this.thoughtBubbleType == ThoughBubbleType.ResidentRequest && this.residentRequestType == ResidentRequestType.Umbrella)
+			if (this.thoughtBubbleType == ThoughtBubbleType.ResidentRequest && this.residentRequestType == ResidentRequestType.Umbrella)
 			{
 				this.thoughtBubbleTimeoutSignal.Dispatch(this);
 			}
