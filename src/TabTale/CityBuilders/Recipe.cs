@@ -171,7 +171,7 @@ namespace TabTale.CityBuilders
             
             foreach (string val in objectList) {
                 if (!string.IsNullOrEmpty(val)) {
-                    stringList.Add( (string) val);
+                    stringList.Add(val);
                 }
             }
 

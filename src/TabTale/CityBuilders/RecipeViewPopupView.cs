@@ -259,7 +259,7 @@ namespace TabTale.CityBuilders
 			{
 				GoTweenConfig config = new GoTweenConfig ();
 				config.setUpdateType (GoUpdateType.Unscaled);
-				config.floatProp("fillAmount", System.Convert.ToSingle((float)discoveredCount / (float)allRecipes.Count));
+				config.floatProp("fillAmount", (float)discoveredCount / allRecipes.Count);
 
 				Go.to (discoveredFill, 2.0f, config);
 			}

@@ -470,7 +470,7 @@ namespace TabTale.CityBuilders
                 {
                     if (building.recipe != null && building.recipe.group == Recipe.RecipeGroup.Junk1)
                     {
-                        float amount = (float) generalParameterConfigModel.GetFloat("HappinessAmountJunk", 1);
+                        float amount = generalParameterConfigModel.GetFloat("HappinessAmountJunk", 1);
                         AddPartialHappiness(amount);
                     }
 

@@ -100,7 +100,7 @@ namespace TabTale.CityBuilders
 		{
             yield return new WaitForSeconds(5);
 
-            float delay = System.Convert.ToSingle(generalParameterConfigModel.GetInt("TutorialStep3Delay", 60));
+            float delay = generalParameterConfigModel.GetInt("TutorialStep3Delay", 60);
 
 			TileView tile = null;
             while ( (tile == null) ||

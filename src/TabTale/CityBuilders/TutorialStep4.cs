@@ -85,7 +85,7 @@ namespace TabTale.CityBuilders
         {
             yield return new WaitForSeconds(5);
 
-            float delay = System.Convert.ToSingle(generalParameterConfigModel.GetInt("TutorialStep4Delay", 120));
+            float delay = generalParameterConfigModel.GetInt("TutorialStep4Delay", 120);
 
             while ( (tutorialStateModel.GameTime < delay) ||
                     (rewardButton.tutorialInProgress) ||
