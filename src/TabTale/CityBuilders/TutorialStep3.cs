@@ -250,11 +250,11 @@ namespace TabTale.CityBuilders
 
         private bool IsMajorityOfTileVisible(TileView tile)
         {
-            float H = Camera.main.pixelWidth;
-            float W = Camera.main.pixelHeight;
-            float edgeX = 0.3f * H;
+            float screenWidth = Camera.main.pixelWidth;
+            float screenHeight = Camera.main.pixelHeight;
+            float edgeX = 0.3f * screenWidth;
             float min_allowed_X = edgeX;
-            float max_allowed_X = (float)H - edgeX;
+            float max_allowed_X = screenWidth - edgeX;
             
             Vector3 center = Camera.main.WorldToScreenPoint(tile.transform.position);
             
