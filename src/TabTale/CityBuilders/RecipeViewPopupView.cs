@@ -144,24 +144,24 @@ namespace TabTale.CityBuilders
 
 			isBeingDestroyed = true;
 
-			GoTweenConfig config0 = new GoTweenConfig ();
-			config0.setUpdateType (GoUpdateType.Unscaled);
-			config0.setEaseType(GoEaseType.CircOut);
-			config0.scale(Vector3.zero);
-			config0.setDelay(0.175f);
+			GoTweenConfig backgroundConfig = new GoTweenConfig ();
+			backgroundConfig.setUpdateType (GoUpdateType.Unscaled);
+			backgroundConfig.setEaseType(GoEaseType.CircOut);
+			backgroundConfig.scale(Vector3.zero);
+			backgroundConfig.setDelay(0.175f);
 			
-			Go.to (this.background.transform, 0.2f, config0).setOnCompleteHandler((obj) =>
+			Go.to (this.background.transform, 0.2f, backgroundConfig).setOnCompleteHandler((obj) =>
 			                                                                      {
 				Destroy(this.gameObject);
 			});
 			
-			GoTweenConfig config1 = new GoTweenConfig ();
-			config1.setUpdateType (GoUpdateType.Unscaled);
-			config1.setEaseType(GoEaseType.CircOut);
-			config1.colorProp("color", Color.clear);
-			config1.setDelay(0.175f);
+			GoTweenConfig fadeConfig = new GoTweenConfig ();
+			fadeConfig.setUpdateType (GoUpdateType.Unscaled);
+			fadeConfig.setEaseType(GoEaseType.CircOut);
+			fadeConfig.colorProp("color", Color.clear);
+			fadeConfig.setDelay(0.175f);
 			
-			Go.to (this.fade, 0.2f, config1);
+			Go.to (this.fade, 0.2f, fadeConfig);
 		}
 
 		protected override void Awake()
@@ -202,25 +202,25 @@ namespace TabTale.CityBuilders
 			base.Start ();
 
 			// Background
-            GoTweenConfig config0 = new GoTweenConfig ();
-            config0.setUpdateType (GoUpdateType.Unscaled);
-		    config0.setEaseType(GoEaseType.CircOut);
-			config0.scale(Vector3.one);
-			config0.setDelay(0.05f);
+            GoTweenConfig backgroundConfig = new GoTweenConfig ();
+            backgroundConfig.setUpdateType (GoUpdateType.Unscaled);
+		    backgroundConfig.setEaseType(GoEaseType.CircOut);
+			backgroundConfig.scale(Vector3.one);
+			backgroundConfig.setDelay(0.05f);
 			
-			Go.to (this.background.transform, 0.2f, config0).setOnCompleteHandler((obj) =>
+			Go.to (this.background.transform, 0.2f, backgroundConfig).setOnCompleteHandler((obj) =>
 			                                                                      {
 				this.StartCoroutine(this.SetupScrollContent());
 			});
 
 			// Fade
-			GoTweenConfig config1 = new GoTweenConfig ();
-            config1.setUpdateType (GoUpdateType.Unscaled);
-			config1.setEaseType(GoEaseType.CircOut);
-			config1.colorProp("color", this.originalFadeColor);
-			config1.setDelay(0.05f);
+			GoTweenConfig fadeConfig = new GoTweenConfig ();
+            fadeConfig.setUpdateType (GoUpdateType.Unscaled);
+			fadeConfig.setEaseType(GoEaseType.CircOut);
+			fadeConfig.colorProp("color", this.originalFadeColor);
+			fadeConfig.setDelay(0.05f);
 
-			Go.to (this.fade, 0.2f, config1);
+			Go.to (this.fade, 0.2f, fadeConfig);
 
 			PlaySound ( "UI/popup_open" );
 		}
@@ -719,7 +719,7 @@ namespace TabTale.CityBuilders
 
 		}
 
-		private void AddToIngredientBox(GroundElementType type, int ingredientCount = 0, int specialFlag = -1)
+		private void AddToIngredientBox(GroundElementType type, int ingredientCount = 0, int ingredientIndex = -1)
 		{
 			GameObject newBuilding = GameObject.Instantiate (recipeViewPopupBuildingIngredientPrefab) as GameObject;
 			
@@ -730,10 +730,10 @@ namespace TabTale.CityBuilders
 			RecipeViewPopupBuildingIngredientView script = newBuilding.GetComponent<RecipeViewPopupBuildingIngredientView> ();
 			script.SetIconImage (GetSprite(type));
 			script.HideGround ();
-            if (specialFlag != -1)
+            if (ingredientIndex != -1)
             {
                 Dictionary<string, Color32> colorDict= cityStateManager.cityStateModel.GetColorData(CityViewController.Instance.cityIndex);
-                script.grid.color = ((specialFlag+1) % 4 < 2) ? colorDict["light"] : colorDict["dark"];
+                script.grid.color = ((ingredientIndex+1) % 4 < 2) ? colorDict["light"] : colorDict["dark"];
                 script.grid.gameObject.SetActive(true);
             }
 		}
