@@ -242,8 +242,8 @@ namespace TabTale.CityBuilders
 		{
 			if (isRevealable && !revealedCardExists)
 			{
-				int c = Convert.ToInt32(cardCounterTextMesh.text);
-				if (c > 0)
+				int cardsLeft = Convert.ToInt32(cardCounterTextMesh.text);
+				if (cardsLeft > 0)
 				{
 					StartCoroutine(RevealRoutine());
 				}

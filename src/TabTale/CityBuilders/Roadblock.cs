@@ -18,7 +18,7 @@ namespace TabTale.CityBuilders
 			buildingSwitch = GetComponent<BuildingSwitch>();
 			anim = GetComponent<Animation>();
 			buildingSwitch.SwitchOn();
-			StartCoroutine(Test());
+			StartCoroutine(BarrierLoop());
 		}
 
 		void On()
@@ -47,7 +47,7 @@ namespace TabTale.CityBuilders
 		const float TIME_TO_PASS = 2;
 		const float TIME_TO_RESET = 0.4f;
 
-		IEnumerator Test()
+		IEnumerator BarrierLoop()
 		{
 			while(true)
 			{

@@ -73,9 +73,9 @@ namespace TabTale.CityBuilders
 			get
 			{
 				List<AirObjectView> airObjects = new List<AirObjectView>();
-				foreach (List<AirObjectView> airObjectsOfTypeA in airObjectsByType.Values)
+				foreach (List<AirObjectView> airObjectsOfType in airObjectsByType.Values)
 				{
-					foreach (AirObjectView airObject in airObjectsOfTypeA)
+					foreach (AirObjectView airObject in airObjectsOfType)
 					{
 						airObjects.Add(airObject);
 					}
@@ -348,10 +348,10 @@ namespace TabTale.CityBuilders
 			GameObject prefabObj = prefab as GameObject;
 			if (prefabObj != null)
 			{
-				GameObject o = (GameObject)GameObject.Instantiate(prefabObj);
-				if (o != null)
+				GameObject airObjectInstance = (GameObject)GameObject.Instantiate(prefabObj);
+				if (airObjectInstance != null)
 				{
-					airObject = o.GetComponent<AirObjectView>();
+					airObject = airObjectInstance.GetComponent<AirObjectView>();
 				}
 			}
 
