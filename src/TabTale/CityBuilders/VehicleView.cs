@@ -133,17 +133,17 @@ namespace TabTale.CityBuilders
 
 		public static void CreateVehicle (VehicleType vt, BuildingView bv)
 		{
-			int n = 0;
+			int prefabIndex = 0;
 			string vehiclePrefabName = string.Empty;
 			if (vt == VehicleType.TRAIN) {
-				n = UnityEngine.Random.Range (0, trainPrefabNames.Count);
-				vehiclePrefabName = trainPrefabNames [n];
+				prefabIndex = UnityEngine.Random.Range (0, trainPrefabNames.Count);
+				vehiclePrefabName = trainPrefabNames [prefabIndex];
 			} else if (vt == VehicleType.BOAT) {
-				n = UnityEngine.Random.Range (0, boatPrefabNames.Count);
-				vehiclePrefabName = boatPrefabNames [n];
+				prefabIndex = UnityEngine.Random.Range (0, boatPrefabNames.Count);
+				vehiclePrefabName = boatPrefabNames [prefabIndex];
 			} else if (vt == VehicleType.CAR) {
-				n = UnityEngine.Random.Range (0, carPrefabNames.Count);
-				vehiclePrefabName = carPrefabNames [n];
+				prefabIndex = UnityEngine.Random.Range (0, carPrefabNames.Count);
+				vehiclePrefabName = carPrefabNames [prefabIndex];
 
 				List<TileView> neighborTiles;
 				List<GroundDirection> neighborDirections;
@@ -388,9 +388,9 @@ namespace TabTale.CityBuilders
 			}
 
 			if (turn == TurnType.STRAIGHT) {
-				float railroadwaitPositionTolerance = 0.18f;
+				float railroadWaitPositionTolerance = 0.18f;
 				if (vehicleDirection == GroundDirection.LEFT) {
-					railroadwaitPositionTolerance = 0.30f;
+					railroadWaitPositionTolerance = 0.30f;
 				}
 
 				// wait for railroad to move to place first, otherwise we may overlap train car with railroad rails
@@ -398,7 +398,7 @@ namespace TabTale.CityBuilders
 					roadblockTile.building != null &&
 					roadblockTile.building.recipe.id == "030") {
 					navAgent.enabled = true;
-					while (roadblockTile != null && (roadblockTile.building != null && roadblockTile.building.recipe.id == "030" && (navAgent.GetDistanceFromTarget () > railroadwaitPositionTolerance || navAgent.targetVecQueue != null && navAgent.targetVecQueue.Count > 1))) {
+					while (roadblockTile != null && (roadblockTile.building != null && roadblockTile.building.recipe.id == "030" && (navAgent.GetDistanceFromTarget () > railroadWaitPositionTolerance || navAgent.targetVecQueue != null && navAgent.targetVecQueue.Count > 1))) {
 						yield return null;
 					}
 					navAgent.enabled = false;
@@ -456,19 +456,19 @@ namespace TabTale.CityBuilders
 						rootTrans.localEulerAngles = originalRootTransLocalEulerAngles;
 						rootTrans.localPosition = originalRootTransLocalPosition;
 
-						GoTweenConfig tweenConfig0 = new GoTweenConfig ().setIterations (1).setDelay (0f).localPosition (new Vector3 (0f, 0.08f, 0f), true);
-						Go.to (rootTrans, 1.2f, tweenConfig0);
+						GoTweenConfig riseConfig = new GoTweenConfig ().setIterations (1).setDelay (0f).localPosition (new Vector3 (0f, 0.08f, 0f), true);
+						Go.to (rootTrans, 1.2f, riseConfig);
 
-						GoTweenConfig tweenConfig1 = new GoTweenConfig ().setIterations (2, GoLoopType.PingPong).setEaseType (GoEaseType.QuadOut).setDelay (0f).localEulerAngles (new Vector3 (0f, 0f, 15f), true);
-						Go.to (rootTrans, 0.6f, tweenConfig1);
+						GoTweenConfig tiltUpConfig = new GoTweenConfig ().setIterations (2, GoLoopType.PingPong).setEaseType (GoEaseType.QuadOut).setDelay (0f).localEulerAngles (new Vector3 (0f, 0f, 15f), true);
+						Go.to (rootTrans, 0.6f, tiltUpConfig);
 						yield return new WaitForSeconds (1.5f);
 
 						yield return null;
-						GoTweenConfig tweenConfig2 = new GoTweenConfig ().setIterations (1).setDelay (0f).localPosition (new Vector3 (0f, -0.08f, 0f), true);
-						Go.to (rootTrans, 1.2f, tweenConfig2);
+						GoTweenConfig sinkConfig = new GoTweenConfig ().setIterations (1).setDelay (0f).localPosition (new Vector3 (0f, -0.08f, 0f), true);
+						Go.to (rootTrans, 1.2f, sinkConfig);
 
-						GoTweenConfig tweenConfig3 = new GoTweenConfig ().setIterations (2, GoLoopType.PingPong).setEaseType (GoEaseType.QuadOut).setDelay (0f).localEulerAngles (new Vector3 (0f, 0f, -15f), true);
-						Go.to (rootTrans, 0.6f, tweenConfig3);
+						GoTweenConfig tiltDownConfig = new GoTweenConfig ().setIterations (2, GoLoopType.PingPong).setEaseType (GoEaseType.QuadOut).setDelay (0f).localEulerAngles (new Vector3 (0f, 0f, -15f), true);
+						Go.to (rootTrans, 0.6f, tiltDownConfig);
 
 						yield return new WaitForSeconds (1.2f);
 
