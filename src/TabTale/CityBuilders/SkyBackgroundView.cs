@@ -87,20 +87,20 @@ namespace TabTale.CityBuilders
 				float t = Mathf.Clamp01(timeElapsed / duration);
 				Lerp(t, startTopColor, startBottomColor, startLightColor, endTopColor, endBottomColor, endLightColor);
 
-				Color c = stars.color;
+				Color starsColor = stars.color;
 				if (dayNight == DayNight.Night)
 				{
-					float f = t;
-					if (f > c.a)
-						c.a = f;
+					float alpha = t;
+					if (alpha > starsColor.a)
+						starsColor.a = alpha;
 				}
 				else
 				{
-					float f = 1 - t;
-					if (f < c.a)
-						c.a = f;
+					float alpha = 1 - t;
+					if (alpha < starsColor.a)
+						starsColor.a = alpha;
 				}
-				stars.color = c;
+				stars.color = starsColor;
 
 				if (t >= 1)
 				{

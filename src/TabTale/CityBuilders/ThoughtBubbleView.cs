@@ -495,18 +495,18 @@ namespace TabTale.CityBuilders
 
         private List<int> GetIntegerSequence(int centerInt, int halfTotalLength)
         {
-            List<int> temp = new List<int>();
+            List<int> sequence = new List<int>();
             for(int i = halfTotalLength; i > 0; i--)
             {
-                temp.Add(centerInt - i);
+                sequence.Add(centerInt - i);
             }
-            temp.Add(centerInt);
+            sequence.Add(centerInt);
             for(int i = 1; i <= halfTotalLength; i++)
             {
-                temp.Add(centerInt + i);
+                sequence.Add(centerInt + i);
             }
 
-            return temp;
+            return sequence;
         }
 
 		private void OnRainStop(bool immediately)

@@ -1271,32 +1271,32 @@ namespace TabTale.CityBuilders
                 return;
             }
             float amount = 0.0f;
-            string str = generalParameterConfigModel.GetString("HappinessAmountNewBuilding", "[0.2, 0.4, 0.6, 0.8, 1.0]");
-            IList iList = Json.Deserialize(str) as IList;
+            string amountsJson = generalParameterConfigModel.GetString("HappinessAmountNewBuilding", "[0.2, 0.4, 0.6, 0.8, 1.0]");
+            IList amounts = Json.Deserialize(amountsJson) as IList;
 
-            Recipe.RecipeGroup g = bv.recipe.group;
-            if (g == Recipe.RecipeGroup.Group1)
+            Recipe.RecipeGroup group = bv.recipe.group;
+            if (group == Recipe.RecipeGroup.Group1)
             {
-                amount = Convert.ToSingle(iList[0]);
+                amount = Convert.ToSingle(amounts[0]);
             }
-            else if (g == Recipe.RecipeGroup.Group2)
+            else if (group == Recipe.RecipeGroup.Group2)
             {
-                amount = Convert.ToSingle(iList[1]);
-
-            }
-            else if (g == Recipe.RecipeGroup.Group3)
-            {
-                amount = Convert.ToSingle(iList[2]);
+                amount = Convert.ToSingle(amounts[1]);
 
             }
-            else if (g == Recipe.RecipeGroup.Group4)
+            else if (group == Recipe.RecipeGroup.Group3)
             {
-                amount = Convert.ToSingle(iList[3]);
+                amount = Convert.ToSingle(amounts[2]);
 
             }
-            else if (g == Recipe.RecipeGroup.Group5)
+            else if (group == Recipe.RecipeGroup.Group4)
             {
-                amount = Convert.ToSingle(iList[4]);
+                amount = Convert.ToSingle(amounts[3]);
+
+            }
+            else if (group == Recipe.RecipeGroup.Group5)
+            {
+                amount = Convert.ToSingle(amounts[4]);
 
             }
             else
