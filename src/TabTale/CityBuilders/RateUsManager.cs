@@ -15,7 +15,7 @@ namespace TabTale.CityBuilders
 		{
 		}
 
-		public void AddSatisfactionPoints(int p, bool forceInitial = false)
+		public void AddSatisfactionPoints(int points, bool forceInitial = false)
 		{
             bool showRateUs = false; 
 			if(PlayerPrefs.GetInt(kHasInitialBeenForced) == 0)
@@ -28,7 +28,7 @@ namespace TabTale.CityBuilders
 				PlayerPrefs.SetInt(kHasInitialBeenForced,1);
 				PlayerPrefs.Save();
 			}
-			for(int i = 0; i < p; i++)
+			for(int i = 0; i < points; i++)
 			{
 				if(SmallSatisfactionPointReached()) 
 				{

@@ -43,12 +43,12 @@ namespace TabTale.CityBuilders
 
 			go.transform.localPosition = Vector3.zero;
 
-			RewardedVideoPopup rv = go.GetComponent<RewardedVideoPopup>();
+			RewardedVideoPopup popup = go.GetComponent<RewardedVideoPopup>();
 
 			// Runs right after Instantiate, so it relies on injection having finished by then.
-			rv.ShowAd(ged);
+			popup.ShowAd(ged);
 
-			return rv;
+			return popup;
 		}
 
 		protected override void Awake()

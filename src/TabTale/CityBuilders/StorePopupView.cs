@@ -85,8 +85,8 @@ namespace TabTale.CityBuilders
 			go.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 			go.transform.localScale = Vector3.one;
 			go.transform.localPosition = Vector3.zero;
-			var so = go.GetComponent<StorePopupView>();
-			so.shouldShowAdOnClose = showAdOnClose;
+			var storePopup = go.GetComponent<StorePopupView>();
+			storePopup.shouldShowAdOnClose = showAdOnClose;
 
 			if (Application.platform == RuntimePlatform.IPhonePlayer)
 			{
@@ -101,7 +101,7 @@ namespace TabTale.CityBuilders
 				}
 			}
 
-			return so;
+			return storePopup;
 		}
 
 		protected override void Awake()

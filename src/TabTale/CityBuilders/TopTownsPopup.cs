@@ -307,11 +307,11 @@ namespace TabTale.CityBuilders {
         }
 
         List<int> RetrieveTopTown() {
-            string st = PlayerPrefs.GetString("TopTownRank", "[0,1,2,3,4,5]");
-            IList output = SSJson.Decode(st) as IList;
+            string rankJson = PlayerPrefs.GetString("TopTownRank", "[0,1,2,3,4,5]");
+            IList output = SSJson.Decode(rankJson) as IList;
             List<int> result = new List<int>();
-            foreach (int r in output) {
-                result.Add(r);
+            foreach (int cityId in output) {
+                result.Add(cityId);
             }
             return result;
         }
