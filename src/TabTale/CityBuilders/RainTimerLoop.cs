@@ -36,7 +36,7 @@ namespace TabTale.CityBuilders
 			}
 		}
 
-		IEnumerator StopRaining(int duration = 15) 
+		IEnumerator StopRaining(int duration = RainTimer.rainDuration) 
 		{
 			yield return new WaitForSeconds(duration);
 			rainStopSignal.Dispatch(false);
