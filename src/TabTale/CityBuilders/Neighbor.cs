@@ -26,7 +26,7 @@ namespace TabTale.CityBuilders
 				List<Neighbor> row = new List<Neighbor>();
 				for (int j = 0; j < dimension; j++)
 				{
-					Neighbor n = new Neighbor(null, "-999");
+					Neighbor n = new Neighbor(null, Recipe.BAD_RECIPE_ID);
 					row.Add(n);
 				}
 				ret.Add(row);

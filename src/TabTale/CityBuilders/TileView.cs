@@ -343,7 +343,7 @@ namespace TabTale.CityBuilders
                 {
                     for (int i = 0; i < dimension; i++)
                     {
-                        Neighbor neighbor = new Neighbor(null, "-999");
+                        Neighbor neighbor = new Neighbor(null, Recipe.BAD_RECIPE_ID);
                         rowList.Add(neighbor);
                     }
                     neighborGrid.Insert(0, rowList);
@@ -372,7 +372,7 @@ namespace TabTale.CityBuilders
                     }
                     else
                     {
-                        Neighbor neighbor = new Neighbor(tileView, "-999");
+                        Neighbor neighbor = new Neighbor(tileView, Recipe.BAD_RECIPE_ID);
                         rowList.Insert(0, neighbor);
                     }
                 }
@@ -989,7 +989,7 @@ namespace TabTale.CityBuilders
 
                 foreach (Neighbor neighbor in neighborGrid)
                 {
-                    if (neighbor != null && neighbor.recipeID != "-999" && neighbor.tile.specialBuildingMainTile == null)
+                    if (neighbor != null && neighbor.recipeID != Recipe.BAD_RECIPE_ID && neighbor.tile.specialBuildingMainTile == null)
                     {
                         validNeighbors.Add(neighbor);
                         recipes.Add(neighbor.building.recipe);
