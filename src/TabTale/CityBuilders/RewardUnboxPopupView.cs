@@ -352,9 +352,9 @@ namespace TabTale.CityBuilders
 			}
 			else if (ElementSelector.IntersectsWithGround(flyingRewardItemType))
 			{
-				GroundElementMenuButtonView gembv = GroundElementMenuView.Instance.GetButtonView(ElementSelector.ConvertToGround(flyingRewardItemType));
-				gembv.quantity += flyingRewardAmount;
-				gembv.UpdateLockStatus(false);
+				GroundElementMenuButtonView buttonView = GroundElementMenuView.Instance.GetButtonView(ElementSelector.ConvertToGround(flyingRewardItemType));
+				buttonView.quantity += flyingRewardAmount;
+				buttonView.UpdateLockStatus(false);
 			}
 			else if (ElementSelector.IntersectsWithAir(flyingRewardItemType))
 			{
@@ -489,8 +489,8 @@ namespace TabTale.CityBuilders
 				cardFrontMesh.material.mainTexture = currentRewardItemType == RewardItemType.Destroy ? destroyCardSprite.texture : materialCardSprite.texture;
 
 				
-				GroundElementMenuButtonView gembv = GroundElementMenuView.Instance.GetButtonView(ElementSelector.ConvertToGround(currentRewardItemType));
-				currentDestPos = gembv.transform.position + new Vector3(0.0f, -10.0f, 0.0f);
+				GroundElementMenuButtonView buttonView = GroundElementMenuView.Instance.GetButtonView(ElementSelector.ConvertToGround(currentRewardItemType));
+				currentDestPos = buttonView.transform.position + new Vector3(0.0f, -10.0f, 0.0f);
 			}
 			else if (ElementSelector.IntersectsWithAir(currentRewardItemType))
 			{
