@@ -30,7 +30,7 @@ namespace TabTale.CityBuilders
 
         private void AddBanner() {
             if (bannerPrefab != null) {
-                GameObject bannerGameObject = GameObject.Instantiate(bannerPrefab) as GameObject;
+                GameObject bannerGameObject = GameObject.Instantiate(bannerPrefab);
 
                 if (bannerGameObject != null) {
                     // The banner is parented first so that the scale and position below are

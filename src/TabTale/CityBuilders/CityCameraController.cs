@@ -277,7 +277,7 @@ namespace TabTale.CityBuilders
 			
 			var oldState = _state;
 			
-	        var tourCameraObject = (GameObject)GameObject.Instantiate(tourCameraPrefab);
+	        var tourCameraObject = GameObject.Instantiate(tourCameraPrefab);
 	        	
 	        var tourCamera = tourCameraObject.GetComponent<TourCamera>();
 	        if (tourCamera == null)

@@ -115,7 +115,7 @@ namespace TabTale.CityBuilders
 			if (thoughtBubble == null)
 			{
 				GameObject thoughtBubblePrefab = Resources.Load(thoughtBubblePrefabPath) as GameObject;
-				GameObject thoughtBubbleGO = GameObject.Instantiate(thoughtBubblePrefab) as GameObject;
+				GameObject thoughtBubbleGO = GameObject.Instantiate(thoughtBubblePrefab);
 
 				if(thoughtBubbleGO != null)
 				{
@@ -151,7 +151,7 @@ namespace TabTale.CityBuilders
 			// nothing.
 			if(recipeManager.RecipeMatchesRequestType(building.recipe, ThoughtBubbleView.BuildingRequestType.CleanBuilding))
 			{
-				badStuff = GameObject.Instantiate(Resources.Load(cityCareBuildingDirt) as GameObject) as GameObject;
+				badStuff = GameObject.Instantiate(Resources.Load(cityCareBuildingDirt) as GameObject);
 				analytics.LogEvent("Building_Wish_Impression", 
 					"Impression", ThoughtBubbleView.BuildingRequestType.CleanBuilding.ToString());
 			}
@@ -159,11 +159,11 @@ namespace TabTale.CityBuilders
 			{
 				if(building.recipe.id == "009")
 				{
-					badStuff = GameObject.Instantiate(Resources.Load(cityCareOvergrownFlower) as GameObject) as GameObject;
+					badStuff = GameObject.Instantiate(Resources.Load(cityCareOvergrownFlower) as GameObject);
 				}
 				else if(building.recipe.id == "010")
 				{
-					badStuff = GameObject.Instantiate(Resources.Load(cityCareOvergrownForest) as GameObject) as GameObject;
+					badStuff = GameObject.Instantiate(Resources.Load(cityCareOvergrownForest) as GameObject);
 				}
 				analytics.LogEvent("Building_Wish_Impression", 
 					"Impression", ThoughtBubbleView.BuildingRequestType.TrimTree.ToString());
@@ -288,7 +288,7 @@ namespace TabTale.CityBuilders
 				int randomIndex = Random.Range(0, cityCareBuildingCleaningPrefabs.Count);
 				GameObject randomCleaningPrefab = cityCareBuildingCleaningPrefabs[randomIndex];
 
-				randomCleaningObject = GameObject.Instantiate(randomCleaningPrefab) as GameObject;
+				randomCleaningObject = GameObject.Instantiate(randomCleaningPrefab);
 				randomCleaningObject.transform.parent = this.transform;
 				randomCleaningObject.transform.localScale = Vector3.one;
 				randomCleaningObject.transform.localPosition = Vector3.zero;
@@ -301,7 +301,7 @@ namespace TabTale.CityBuilders
 			}
 
 			// setup and start emitter
-			GameObject emitter = GameObject.Instantiate(cityCareBuildingCleaningEmitter) as GameObject;
+			GameObject emitter = GameObject.Instantiate(cityCareBuildingCleaningEmitter);
 			emitter.transform.parent = this.transform;
 			emitter.transform.localScale = Vector3.one;
 			// This fixed local offset places the cleaning emitter relative to the building's
@@ -366,7 +366,7 @@ namespace TabTale.CityBuilders
 			int randomIndex = Random.Range(0, cityCareTreeTrimmingPrefabs.Count);
 			GameObject randomTrimmingPrefab = cityCareTreeTrimmingPrefabs[randomIndex];
 
-			GameObject randomTrimmingObject = GameObject.Instantiate(randomTrimmingPrefab) as GameObject;
+			GameObject randomTrimmingObject = GameObject.Instantiate(randomTrimmingPrefab);
 			randomTrimmingObject.transform.parent = this.transform;
 			randomTrimmingObject.transform.localScale = Vector3.one;
 			randomTrimmingObject.transform.localPosition = Vector3.zero;
@@ -390,7 +390,7 @@ namespace TabTale.CityBuilders
 			}
 
 			// setup and start emitter
-			GameObject emitter = GameObject.Instantiate(cityCareTreeTrimmingEmitter) as GameObject;
+			GameObject emitter = GameObject.Instantiate(cityCareTreeTrimmingEmitter);
 			emitter.transform.parent = this.transform;
 			emitter.transform.localScale = Vector3.one;
 			// This offset is lower than the cleaning emitter's (0.095 against 0.254 on y).

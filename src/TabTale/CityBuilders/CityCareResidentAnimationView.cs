@@ -132,7 +132,7 @@ namespace TabTale.CityBuilders
 			if (thoughtBubble == null)
 			{
 				GameObject thoughtBubblePrefab = Resources.Load(thoughtBubblePrefabPath) as GameObject;
-				GameObject thoughtBubbleGO = GameObject.Instantiate(thoughtBubblePrefab) as GameObject;
+				GameObject thoughtBubbleGO = GameObject.Instantiate(thoughtBubblePrefab);
 
 				if(thoughtBubbleGO != null)
 				{

@@ -274,7 +274,7 @@ namespace TabTale.CityBuilders
 
 			if(Application.platform == RuntimePlatform.IPhonePlayer)
 			{
-				GameObject popupCanvasObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView")) as GameObject;
+				GameObject popupCanvasObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
 				popupCanvasObj.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 				popupCanvasObj.transform.localScale = Vector3.one;
 				popupCanvasObj.transform.localPosition = Vector3.zero;
@@ -307,7 +307,7 @@ namespace TabTale.CityBuilders
 
 			PlaySound("UI/generic_button_click");
 
-			GameObject topTownsObj = GameObject.Instantiate(topTownPrefab) as GameObject;
+			GameObject topTownsObj = GameObject.Instantiate(topTownPrefab);
 			if(topTownsObj != null)
 			{
 				topTownsObj.transform.parent = uiContainer;
@@ -327,7 +327,7 @@ namespace TabTale.CityBuilders
 
 			if(Application.platform == RuntimePlatform.IPhonePlayer)
 			{
-				GameObject popupCanvasObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView")) as GameObject;
+				GameObject popupCanvasObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
 				popupCanvasObj.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 				popupCanvasObj.transform.localScale = Vector3.one;
 				popupCanvasObj.transform.localPosition = Vector3.zero;
@@ -699,7 +699,7 @@ namespace TabTale.CityBuilders
 		
 		private IEnumerator AppendButtonToScrollView(int cityIndex, int cityLevel, float duration, float delay)
 		{
-			GameObject cityButton = Instantiate(chooseCityButtonPrefab) as GameObject;
+			GameObject cityButton = Instantiate(chooseCityButtonPrefab);
 			// determine parent region
 			cityButton.transform.SetParent(cityButtonLocations[cityIndex]);
 			cityButton.transform.localPosition = Vector3.zero;

@@ -338,7 +338,7 @@ namespace TabTale.CityBuilders
 
 		private GameObject CreatePopup(string path)
 		{
-			GameObject popupObj = (GameObject)Instantiate(Resources.Load<GameObject>(path));
+			GameObject popupObj = Instantiate(Resources.Load<GameObject>(path));
 			popupObj.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 			popupObj.transform.localScale = Vector3.one;
 			popupObj.transform.localPosition = Vector3.zero;

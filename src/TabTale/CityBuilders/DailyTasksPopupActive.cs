@@ -263,7 +263,7 @@ namespace TabTale.CityBuilders {
 			PlaySound("UI/present_open");
 			isBeingDestroyed = true;
 			
-			GameObject fireworksObj = (GameObject)GameObject.Instantiate(fireworksPrefab);
+			GameObject fireworksObj = GameObject.Instantiate(fireworksPrefab);
 			ParticleSystem ps = fireworksObj.GetComponent<ParticleSystem>();
 			
 			float baseTime = Time.realtimeSinceStartup;

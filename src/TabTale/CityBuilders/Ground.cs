@@ -699,7 +699,7 @@ namespace TabTale.CityBuilders
                     {
                         if(!ignoreTiles)
                         {
-                            GameObject tile = Instantiate(tilePrefab) as GameObject;
+                            GameObject tile = Instantiate(tilePrefab);
                             tile.transform.SetParent(_groundTiles.transform, false);
                             TileView tv = tile.GetComponent<TileView>();
                             int rowIndex = tileRingList.Count - 1;

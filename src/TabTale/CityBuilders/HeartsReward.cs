@@ -50,7 +50,7 @@ namespace TabTale.CityBuilders
 
 		private void AddHeart()
 		{
-			GameObject heart = Instantiate(heartObject) as GameObject;
+			GameObject heart = Instantiate(heartObject);
 			if (heart == null)
 				Debug.LogError("heart is null");
 

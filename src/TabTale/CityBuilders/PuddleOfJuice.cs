@@ -35,7 +35,7 @@ namespace TabTale.CityBuilders
 				// cycle in five.
 				if (UnityEngine.Random.Range(0f, 1f) < chanceOfWave)
 				{
-					waterWave = Instantiate(waterWavePrefab) as GameObject;
+					waterWave = Instantiate(waterWavePrefab);
 					waterWave.transform.parent = transform;
 					waterWave.transform.localScale = Vector3.one;
 					waterWave.transform.localPosition = Vector3.zero;

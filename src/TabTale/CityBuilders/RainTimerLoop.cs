@@ -49,7 +49,7 @@ namespace TabTale.CityBuilders
 			GameObject rainEmitterPrefab = Resources.Load(rainEmitterPrefabName) as GameObject;
 			if(rainEmitterPrefab != null)
 			{
-				GameObject rainObj = Instantiate(rainEmitterPrefab) as GameObject;
+				GameObject rainObj = Instantiate(rainEmitterPrefab);
 				if(rainObj != null)
 				{
 					rainObj.name = "RainEmitter";

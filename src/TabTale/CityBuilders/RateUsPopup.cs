@@ -142,7 +142,7 @@ namespace TabTale.CityBuilders
 			PlaySound("UI/generic_button_click");
 			if(Application.platform == RuntimePlatform.IPhonePlayer)
 			{
-				GameObject ageGatePrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView")) as GameObject;
+				GameObject ageGatePrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
 				ageGatePrefab.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 				ageGatePrefab.transform.localScale = Vector3.one;
 				ageGatePrefab.transform.localPosition = Vector3.zero;

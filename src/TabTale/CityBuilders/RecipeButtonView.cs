@@ -203,7 +203,7 @@ namespace TabTale.CityBuilders
             PlaySound("UI/generic_button_click");
 
             // instantiate and attach
-			GameObject recipeView = Instantiate (recipeViewPopupPrefab) as GameObject;
+			GameObject recipeView = Instantiate (recipeViewPopupPrefab);
 			recipeView.transform.SetParent(GameObject.Find("PopupCanvas").transform, false);
 
             // pass the stack of recipes

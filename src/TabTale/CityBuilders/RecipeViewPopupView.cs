@@ -370,7 +370,7 @@ namespace TabTale.CityBuilders
 				if (recipes == null || recipes.Count == 0)
 					continue;
 				
-				GameObject nameContent = GameObject.Instantiate (groupContent) as GameObject;
+				GameObject nameContent = GameObject.Instantiate (groupContent);
 				nameContent.transform.SetParent (scrollContent);
 				nameContent.transform.localPosition = new Vector3 (nameContent.transform.localPosition.x, nameContent.transform.localPosition.y, 0);
 				nameContent.transform.localScale = Vector3.one;
@@ -385,14 +385,14 @@ namespace TabTale.CityBuilders
 				nameGrid.padding = new RectOffset (0, 0, 0, -20);
 				nameGrid.childAlignment = TextAnchor.LowerLeft;
 
-				GameObject nameObj = GameObject.Instantiate (recipeViewPopupGroupNamePrefab) as GameObject;
+				GameObject nameObj = GameObject.Instantiate (recipeViewPopupGroupNamePrefab);
 				nameObj.transform.SetParent (nameContent.transform);
 				nameObj.transform.localPosition = new Vector3 (nameObj.transform.localPosition.x, nameObj.transform.localPosition.y, 0);
 				nameObj.transform.localScale = Vector3.one;
 				nameObj.SetActive (true);
 				nameObj.GetComponentInChildren<Text> ().text = recipeGroupNameDict.ContainsKey(group) ? recipeGroupNameDict [group] : string.Empty;
 
-                GameObject content = GameObject.Instantiate (groupContent) as GameObject;
+                GameObject content = GameObject.Instantiate (groupContent);
                 content.transform.SetParent (scrollContent);
                 content.transform.localPosition = new Vector3 (content.transform.localPosition.x, content.transform.localPosition.y, 0);
                 content.transform.localScale = Vector3.one;
@@ -405,7 +405,7 @@ namespace TabTale.CityBuilders
 				}
 			}
 
-			GameObject spacerContent = GameObject.Instantiate (groupContent) as GameObject;
+			GameObject spacerContent = GameObject.Instantiate (groupContent);
 			spacerContent.transform.SetParent (scrollContent);
 			spacerContent.transform.localPosition = new Vector3 (spacerContent.transform.localPosition.x, spacerContent.transform.localPosition.y, 0);
 			spacerContent.transform.localScale = Vector3.one;
@@ -415,7 +415,7 @@ namespace TabTale.CityBuilders
 			spacerGrid.padding.bottom = 0;
 			spacerGrid.cellSize = new Vector2 (spacerGrid.cellSize.x, 80);
 
-			GameObject spacerObj = GameObject.Instantiate (recipeViewPopupSpacerPrefab) as GameObject;
+			GameObject spacerObj = GameObject.Instantiate (recipeViewPopupSpacerPrefab);
 			spacerObj.transform.SetParent (spacerContent.transform);
 			spacerObj.transform.localPosition = new Vector3 (spacerObj.transform.localPosition.x, spacerObj.transform.localPosition.y, 0);
 			spacerObj.transform.localScale = Vector3.one;
@@ -565,7 +565,7 @@ namespace TabTale.CityBuilders
 
 		private RecipeViewPopupBuildingButtonView AddBuildingButton(Recipe recipe, Transform parent)
 		{
-			GameObject newBuildingButton = GameObject.Instantiate (recipeViewPopupBuildingButtonPrefab) as GameObject;
+			GameObject newBuildingButton = GameObject.Instantiate (recipeViewPopupBuildingButtonPrefab);
 			
 			newBuildingButton.transform.SetParent (parent);
 			newBuildingButton.transform.localPosition = new Vector3 (newBuildingButton.transform.localPosition.x, newBuildingButton.transform.localPosition.y, 0);
@@ -711,7 +711,7 @@ namespace TabTale.CityBuilders
 
 		private void AddToIngredientBox(GameObject sign)
 		{
-			GameObject newSign = GameObject.Instantiate (sign) as GameObject;
+			GameObject newSign = GameObject.Instantiate (sign);
 			
 			newSign.transform.SetParent (this.formulaIngredients.transform);
 			newSign.transform.localPosition = new Vector3 (newSign.transform.localPosition.x, newSign.transform.localPosition.y, 0);
@@ -721,7 +721,7 @@ namespace TabTale.CityBuilders
 
 		private void AddToIngredientBox(GroundElementType type, int ingredientCount = 0, int ingredientIndex = -1)
 		{
-			GameObject newBuilding = GameObject.Instantiate (recipeViewPopupBuildingIngredientPrefab) as GameObject;
+			GameObject newBuilding = GameObject.Instantiate (recipeViewPopupBuildingIngredientPrefab);
 			
 			newBuilding.transform.SetParent (this.formulaIngredients.transform);
 			newBuilding.transform.localPosition = new Vector3 (newBuilding.transform.localPosition.x, newBuilding.transform.localPosition.y, 0);
@@ -740,19 +740,19 @@ namespace TabTale.CityBuilders
 
 		private void AddToResultBox(Sprite sprite, bool discovered)
 		{
-			GameObject newSign = GameObject.Instantiate (symbolEqual) as GameObject;
+			GameObject newSign = GameObject.Instantiate (symbolEqual);
 			
 			newSign.transform.SetParent (this.formulaResult.transform);
 			newSign.transform.localPosition = new Vector3 (newSign.transform.localPosition.x, newSign.transform.localPosition.y, 0);
 			newSign.transform.localScale = Vector3.one;
 
-			GameObject newBuilding = GameObject.Instantiate (resultBuilding) as GameObject;
+			GameObject newBuilding = GameObject.Instantiate (resultBuilding);
 			
 			newBuilding.transform.SetParent (this.formulaResult.transform);
 			newBuilding.transform.localPosition = new Vector3 (newBuilding.transform.localPosition.x, newBuilding.transform.localPosition.y, 0);
 			newBuilding.transform.localScale = Vector3.one;
 
-			GameObject newResultBuilding = GameObject.Instantiate (recipeViewPopupBuildingResultPrefab) as GameObject;
+			GameObject newResultBuilding = GameObject.Instantiate (recipeViewPopupBuildingResultPrefab);
 			
 			newResultBuilding.transform.SetParent (newBuilding.transform);
 			newResultBuilding.transform.localPosition = new Vector3 (newResultBuilding.transform.localPosition.x, newResultBuilding.transform.localPosition.y, 0);
@@ -940,7 +940,7 @@ namespace TabTale.CityBuilders
 
 			this.PlaySound ( "UI/present_open" );
 
-            GameObject fireworksObj = GameObject.Instantiate (this.fireworksPrefab) as GameObject;
+            GameObject fireworksObj = GameObject.Instantiate (this.fireworksPrefab);
             ParticleSystem ps = fireworksObj.GetComponent<ParticleSystem> ();
 			float currentTime = 0;
 			while (currentTime < 4) 

@@ -191,7 +191,7 @@ namespace TabTale.CityBuilders
 				UpdatePresent();
 			}
 
-			GameObject popupObj = (GameObject)Instantiate(Resources.Load<GameObject>(kRewardUnboxPopupPrefabPath));
+			GameObject popupObj = Instantiate(Resources.Load<GameObject>(kRewardUnboxPopupPrefabPath));
 			popupObj.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 			popupObj.transform.localScale = Vector3.one;
 			popupObj.transform.localPosition = Vector3.zero;

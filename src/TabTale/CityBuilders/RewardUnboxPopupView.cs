@@ -97,12 +97,12 @@ namespace TabTale.CityBuilders
 			origBackgroundColor = backgroundSpriteRenderer.color;
 			backgroundSpriteRenderer.color = Color.clear;
 
-			presentObj = Instantiate(presentPrefab) as GameObject;
+			presentObj = Instantiate(presentPrefab);
 			presentObj.transform.parent = presentParent;
 			presentObj.transform.localPosition = Vector3.zero;
 			presentObj.transform.localScale = Vector3.one;
 
-			emitterObj = Instantiate(emitterPrefab) as GameObject;
+			emitterObj = Instantiate(emitterPrefab);
 			emitterObj.transform.parent = emitterParent;
 			emitterObj.transform.localPosition = Vector3.zero;
 			emitterObj.transform.localScale = emitterObj.transform.localScale;
@@ -324,7 +324,7 @@ namespace TabTale.CityBuilders
 			}
 
 			// Cloning CardFrontMesh and moving it to its destination, while making it smaller
-			GameObject cardDupeObj = Instantiate(cardFrontMesh.gameObject) as GameObject;
+			GameObject cardDupeObj = Instantiate(cardFrontMesh.gameObject);
 			cardDupeObj.transform.parent = cardFrontMesh.transform.parent;
 			cardDupeObj.transform.localPosition = cardFrontMesh.transform.localPosition;
 			cardDupeObj.transform.localScale = cardFrontMesh.transform.localScale;

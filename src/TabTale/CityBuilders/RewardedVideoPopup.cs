@@ -35,7 +35,7 @@ namespace TabTale.CityBuilders
 			string resourcePath = "Prefabs/Shared/RewardedVideoPopup";
 
 			// Instantiate store popup
-			GameObject go = Instantiate(Resources.Load<GameObject>(resourcePath)) as GameObject;
+			GameObject go = Instantiate(Resources.Load<GameObject>(resourcePath));
 			go.transform.SetParent(uiRoot.transform);
 			// Resets scale and position after SetParent so the popup sits centred at its authored
 			// size.

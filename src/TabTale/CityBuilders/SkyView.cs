@@ -348,7 +348,7 @@ namespace TabTale.CityBuilders
 			GameObject prefabObj = prefab as GameObject;
 			if (prefabObj != null)
 			{
-				GameObject airObjectInstance = (GameObject)GameObject.Instantiate(prefabObj);
+				GameObject airObjectInstance = GameObject.Instantiate(prefabObj);
 				if (airObjectInstance != null)
 				{
 					airObject = airObjectInstance.GetComponent<AirObjectView>();

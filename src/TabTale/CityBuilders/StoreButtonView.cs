@@ -46,7 +46,7 @@ namespace TabTale.CityBuilders
 			}
 			else
 			{
-				var go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
+				var go = Instantiate(Resources.Load<GameObject>("Prefabs/UI/AgeGatePopupView"));
 				go.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 				go.transform.localScale = Vector3.one;
 				go.transform.localPosition = Vector3.zero;

@@ -81,7 +81,7 @@ namespace TabTale.CityBuilders
 				tutorialHand.gameObject.SetActive(false);
 			}
 
-			var go = (GameObject)Instantiate(Resources.Load<GameObject>(prefab));
+			var go = Instantiate(Resources.Load<GameObject>(prefab));
 			go.transform.SetParent(GameObject.Find("PopupCanvas").transform);
 			go.transform.localScale = Vector3.one;
 			go.transform.localPosition = Vector3.zero;

@@ -174,7 +174,7 @@ namespace TabTale.CityBuilders
 			string vehiclePrefabPath = vehiclePrefabBasePath + vehiclePrefabName;
 
 			GameObject vehiclePrefab = Resources.Load (vehiclePrefabPath) as GameObject;
-			GameObject vehicleInstance = GameObject.Instantiate (vehiclePrefab) as GameObject;
+			GameObject vehicleInstance = GameObject.Instantiate (vehiclePrefab);
 
 			VehicleView vehicle = vehicleInstance.GetComponent<VehicleView> ();
 			VehicleView.allVehicles.Add (vehicle);
